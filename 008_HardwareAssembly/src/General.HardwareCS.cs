@@ -328,7 +328,7 @@ namespace HardwareAssembly
             poInfoTmp = null;
             // Reached when no adapter name matches, a call fails or an exception is caught; the
             // caller gets MACAddress built from null.
-            return new MACAddress(null);
+            return new MACAddress((string)null);
         }
 
         public bool IsBluetoothAvailable()

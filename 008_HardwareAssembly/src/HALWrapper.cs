@@ -3,6 +3,7 @@ using System.Collections;
 using System.Data;
 using System.Net;
 using System.Threading;
+using Microsoft.Win32;
 
 using soldeTec;
 using taltaFen;

@@ -65,6 +65,56 @@ namespace VeltaLio
 	/// </summary>
 	public class DebugLogger
 	{
+		// Levels passed to SLogLine, SLogSuppLine and SLogError. A line is written when its level
+		// is at or below the configured one, so a smaller level is more important:
+		// 0 errors, 1 start and end of work, 5 details, 10 verbose.
+		public const int DBGLEVEL_IMPORTANT = 0;
+		public const int DBGLEVEL_DETAIL = 1;
+		public const int DBGLEVEL_VERBOSE = 5;
+		public const int DBGLEVEL_DEBUG = 10;
+
+		public const int FAILURE = 0;
+		public const int DETAIL = 1;
+		public const int DEBUGINFO = 5;
+
+		public enum LogTarget : uint
+		{
+			ERROR_HAL = 0,
+			DEBUG_HAL = 1,
+			INFO_HAL = 5,
+			VERBOSE_HAL = 10
+		}
+
+		public enum DebugLevel
+		{
+			DEBUG = 5,
+			TRIVIAL = 10
+		}
+
+		public class DebugLevels
+		{
+			public const int High = 0;
+			public const int Med = 5;
+			public const int Verbose = 10;
+		}
+
+		public class eDebugDetailLevel
+		{
+			public const int eMinimalDebug = 0;
+			public const int eDetailedDebug = 1;
+			public const int ePacketDebug = 5;
+		}
+
+		public static void SLogLine (object iObject, uint iLevel, string iString)
+		{
+			SLogLine(iObject, (int) iLevel, iString);
+		}
+
+		public static void SLogError (object iObject, uint iLevel, string iString)
+		{
+			SLogError(iObject, (int) iLevel, iString);
+		}
+
                 /// <summary>
         /// static createInstance is used to create the debug logger because
         /// some of the initializations might throw, indicating that logging
@@ -887,4 +937,30 @@ namespace VeltaLio
 		}
 	}
 
+	/// <summary>
+	/// Log levels of the quality-log code.
+	/// </summary>
+	public class TRACE_DETAILS
+	{
+		public const int L1 = 1;
+		public const int L5 = 5;
+		public const int L10 = 10;
+	}
+
+	public class TRACE_LEVEL
+	{
+		public const int ERROR = 0;
+		public const int TRACE = 1;
+		public const int USER_TRACE = 5;
+	}
+
+	public class LogFlag
+	{
+		public const int Info = 1;
+	}
+
+	public class LogEntryType
+	{
+		public const int Error = 0;
+	}
 }

@@ -10,6 +10,7 @@ namespace VeltaLio
 	{
 		private	int		mCounter;
 		private	bool	mStripEncoding;
+		private	bool	mOpened;
 
 		public bool StripEncoding
 		{
@@ -32,6 +33,7 @@ namespace VeltaLio
 		{
 			mCounter = 0;
 			mStripEncoding = false;
+			mOpened = true;
 		}
 
 		/// <summary>
@@ -42,6 +44,7 @@ namespace VeltaLio
 		{
 			mCounter = 0;
 			mStripEncoding = false;
+			mOpened = true;
 		}
 
 		/// <summary>
@@ -53,11 +56,15 @@ namespace VeltaLio
 			mCounter = iCounter;
 		}
 
+		/// <summary>
+		/// Not seekable once open; while the base stream is being opened it may seek (Mono's
+		/// FileStream reads Length and seeks to the end for Append).
+		/// </summary>
 		public override bool CanSeek
 		{
 			get
 			{
-				return false;
+				return mOpened ? false : base.CanSeek;
 			}
 		}
 

@@ -9,6 +9,14 @@ using System.Collections;
 namespace VeltaLio
 {
 	/// <summary>
+	/// Log levels of thread activity.
+	/// </summary>
+	public enum ThreadActivityLevels
+	{
+		THREAD_ACTIVITY_MAJOR = 1
+	}
+
+	/// <summary>
     /// Class for managing threads, managing means keeping track of the number and
     /// names of all threads.
 	/// </summary>

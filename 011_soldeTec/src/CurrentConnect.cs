@@ -1,7 +1,6 @@
 using System.Data;
 using VeltaLio;
 using taltaFen;
-using Constants;
 
 
 

@@ -4,7 +4,6 @@ using System.IO;
 using System.Text;
 using System.Text.RegularExpressions;
 using VeltaLio;
-using Constants;
 
 namespace soldeTec
 {

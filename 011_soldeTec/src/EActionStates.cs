@@ -70,6 +70,22 @@ namespace soldeTec
 		/// <summary>
 		/// On error
 		/// </summary>
-		eOnError = 99
+		eOnError = 99,
+
+		// The same stages as the main program names them.
+		appLaunch = eAppLaunch,
+		connectionBegin = ePreConnect,
+		stnDialBegin = ePreDial,
+		stnModemNegotiated = eModemNegotiated,
+		stnTunnelBegin = ePreTunnel,
+		stnTunnelCreated = eTunnel,
+		stnComplete = ePostConnect,
+		Post = ePostConnect,
+		OTHER = ePostConnect,
+		disconnectBegin = ePreDisconnect,
+		disconnectComplete = ePostDisconnect,
+		userCancelled = eOnCancel,
+		appExit = eAppExit,
+		connectError = eOnError
 	}
 }

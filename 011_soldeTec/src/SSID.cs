@@ -2,7 +2,6 @@ using System;
 using System.Data;
 using System.IO;
 using VeltaLio;
-using Constants;
 
 namespace soldeTec
 {

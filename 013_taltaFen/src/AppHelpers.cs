@@ -30,7 +30,7 @@ namespace taltaFen
 
 		public static void LoadUiConfigParams()
 		{
-			strDefInstallPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+			strDefInstallPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 			strAppName		  = Path.GetFileNameWithoutExtension(Assembly.GetCallingAssembly().GetName().CodeBase);
 
 			string strFileLoc = strDefInstallPath +	"\\Support\\Data\\"+FILE_NAME;

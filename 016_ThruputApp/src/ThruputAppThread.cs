@@ -11,7 +11,6 @@ using System.Windows.Forms;
 
 using VeltaLio;
 using ThruputAssembly;
-using HelperAssembly;
 using taltaFen;
 using Microsoft.Win32;
 

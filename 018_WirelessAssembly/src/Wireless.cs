@@ -682,6 +682,20 @@ namespace WirelessAssembly
             return ret;
         }
 
+        /// <summary>
+        /// The networks in range of the adapter: the bssid table of one query, or null when the
+        /// query fails.
+        /// </summary>
+        public BaseDataTable GetSSIDList(string adapterName)
+        {
+            BaseDataTable interfaceStatusTable = null;
+            BaseDataTable bssidTable = null;
+            BaseDataTable staticSSIDTable = null;
+            if (!QueryInterface(adapterName, ref interfaceStatusTable, ref bssidTable, ref staticSSIDTable))
+                return null;
+            return bssidTable;
+        }
+
         //this may not work. seems to depend upon optional parameter in 
         //enumInterfaces.
         public unsafe string GetCurrentSSID(string adapter)
