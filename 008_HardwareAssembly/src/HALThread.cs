@@ -43,13 +43,13 @@ namespace HardwareAssembly
 		{
 			DebugLogger.SLogLine(this, DebugLogger.DETAIL, "Start realThreadProc");
 
-			// One wakeup may run only one action, so several actions queued before it runs can
-			// stay pending until further wakeups.
+			// One wakeup runs every queued action; a callback is queued after its action.
 			while (!wakeupWait())
 			{
 
 				DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, "awakened");
 
+				while (theNotifyCompletionQueue.Count > 0)
 				try
 				{
 					string action = theActionQueue.Dequeue() as string;

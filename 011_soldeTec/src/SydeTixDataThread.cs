@@ -32,8 +32,8 @@ namespace soldeTec
 			: base ("SydeTixDataThread")
 		{
 			mSydeTixDataRef = iSydeTixData;
-			theActionQueue = new System.Collections.Queue ();
-			theNotifyCompletionQueue = new System.Collections.Queue ();
+			theActionQueue = System.Collections.Queue.Synchronized (new System.Collections.Queue ());
+			theNotifyCompletionQueue = System.Collections.Queue.Synchronized (new System.Collections.Queue ());
 		}
 		#endregion // Constructor / Destructor
 
@@ -66,8 +66,7 @@ namespace soldeTec
 			// the call.
 			theNotifyCompletionQueue.Enqueue (iNotifyCall);
 
-			// Each call wakes the worker once, and each wake dequeues one action, so one queued
-			// action is handled per wake.
+			// Each call wakes the worker once; each wake runs every queued action.
 			wakeup ();
 		}
 
@@ -87,6 +86,8 @@ namespace soldeTec
 				// test if forced awake
 				DebugLogger.SLogLine (this, 5,  "awakened");
 				
+				// a callback is queued after its action, so both are there
+				while (theNotifyCompletionQueue.Count > 0)
 				try
 				{
 					// see what to do

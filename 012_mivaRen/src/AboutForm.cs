@@ -138,10 +138,10 @@ namespace mivaRen
 			string frmTitle = ResWrapper.GetString("00007.About");
 			mTitleBar.initializeTitle(jalsaLor3App.GetProductString(), frmTitle);
 
-			string pathHelpImage = ResWrapper.GetImage(ResWrapper.GetString("BG000.HelpBtnImage"));
+			Bitmap pathHelpImage = ResWrapper.GetImage(ResWrapper.GetString("BG000.HelpBtnImage"));
 			mTitleBar.initializeHelpButton(pathHelpImage,new EventHandler(this.helpBtn_Click));
 
-			string pathOKImage = ResWrapper.GetImage(ResWrapper.GetString("BG000.OkBtnImage"));
+			Bitmap pathOKImage = ResWrapper.GetImage(ResWrapper.GetString("BG000.OkBtnImage"));
 			mTitleBar.initializeOkButton(pathOKImage,new EventHandler(this.okBtn_Click));
 
 			bFormCreated = true;

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Data;
 
-using sydeTixOSAbs;
 using soldeTec;
 using VeltaLio;
 using SQMAssembly;

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Text;
 using System.Windows.Forms;
 using taltaFen;
-using HelperAssembly;
 using SQMAssembly;
 using VeltaLio;
 using Microsoft.Win32;

@@ -10,6 +10,16 @@ using soldeTec;
 
 namespace mivaRen
 {
+    /// <summary>
+    /// The store a connect row is saved back to: the current connection, a bookmark or history.
+    /// </summary>
+    public class ConnectType
+    {
+        public const int Current = 0;
+        public const int Bookmark = 1;
+        public const int History = 2;
+    }
+
     public class ConnectDataDetailsForm : Form
     {
 
@@ -34,6 +44,14 @@ namespace mivaRen
 
         DataRow mRow;
         int mSrcType;
+
+        /// <summary>
+        /// Where the row shown comes from (a ConnectType).
+        /// </summary>
+        public class Mode
+        {
+            public const int bookmarkDialup = ConnectType.Bookmark;
+        }
         
         Dictionary<Control, Rectangle> ControlInitalRegion = new Dictionary<Control,Rectangle>();
         int lastHeigh = 0;

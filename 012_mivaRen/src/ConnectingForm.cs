@@ -5,7 +5,6 @@ using System.Data;
 
 using taltaFen;
 using HardwareAssembly;
-using HelperAssembly;
 using soldeTec;
 using VeltaLio;
 

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 
-namespace mivaren
+namespace mivaRen
 {
 	/// <summary>
 	/// Pages through the connection logs one file at a time; mIndex is -1 when there are none,

@@ -6,10 +6,8 @@ using System.Text;
 using System.Windows.Forms;
 
 
-using sydeTixOSAbs;
 using VeltaLio;
 using soldeTec;
-using DiagnosticAssembly;
 using HardwareAssembly;
 using taltaFen;
 using SQMAssembly;

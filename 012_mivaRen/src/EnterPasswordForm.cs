@@ -9,10 +9,8 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 
 using VeltaLio;
-using HelperAssembly;
 using soldeTec;
 using taltaFen;
-using AP_GI_1Assembly;
 //-----------------------------------------------
 
 namespace mivaRen {

@@ -2,7 +2,7 @@ using System;
 using System.Windows.Forms;
 using System.Drawing;
 
-namespace mivaren
+namespace mivaRen
 {
 	/// <summary>
 	/// Shows the message set in ErrorText, which is cleared as soon as the dialog is shown.

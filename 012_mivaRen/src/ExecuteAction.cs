@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.Drawing.Drawing2D;
 
 using VeltaLio;
-using HelperAssembly;
 using soldeTec;
 using taltaFen;
 using ThruputAssembly;

@@ -5,7 +5,6 @@ using System.Windows.Forms;
 using System.Data;
 
 using soldeTec;
-using HelperAssembly;
 using ThruputAssembly;
 using HelpAssembly;
 using VeltaLio;

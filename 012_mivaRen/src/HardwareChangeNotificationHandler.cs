@@ -5,7 +5,6 @@ using System.Security.Cryptography;
 using SQMAssembly;
 using taltaFen;
 using VeltaLio;
-using HelperAssembly;
 
 namespace mivaRen
 {

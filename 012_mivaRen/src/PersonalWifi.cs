@@ -2,10 +2,9 @@
 using System;
 using System.Threading;
 using System.Windows.Forms;
-using HelperAssembly;
 using HardwareAssembly;
+using SQMAssembly;
 using VeltaLio;
-using AP_NONE_1Assembly;
 using soldeTec;
 using taltaFen;
 using System.Data;
@@ -343,4 +342,22 @@ namespace mivaRen
             mLog.AddText(iTime.ToShortTimeString() + " " + iString);
 		}
     }
+
+	/// <summary>
+	/// Privacy codes of a network row, as the scan reports them.
+	/// </summary>
+	public enum KeyType
+	{
+		WEP = 0,
+		NONE = 1,
+		WPA = 6
+	}
+
+	/// <summary>
+	/// Failure codes of a personal network; the text is CF(code).ConnReason.
+	/// </summary>
+	public enum ErrorCode
+	{
+		WALLED_GARDEN = 504
+	}
 }

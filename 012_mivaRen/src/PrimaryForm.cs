@@ -3,10 +3,10 @@ using System.Drawing;
 using System.Windows.Forms;
 using System.Data;
 using System.Xml;
+using Microsoft.Win32;
 using Microsoft.WindowsMobile.Configuration;
 
 using soldeTec;
-using HelperAssembly;
 using taltaFen;
 using HardwareAssembly;
 using VeltaLio;

@@ -7,9 +7,6 @@ using soldeTec;
 using taltaFen;
 using VeltaLio;
 using HardwareAssembly;
-using AP_NONE_1Assembly;
-using AP_NX_1Assembly;
-using AP_GI_1Assembly;
 using HelpAssembly;
 using SQMAssembly;
 

@@ -1,7 +1,7 @@
 using System;
 using System.Collections;
 
-namespace mivaren
+namespace mivaRen
 {
 	public class SystemNotification
 	{

@@ -3,6 +3,7 @@ using System.Data;
 using System.Threading;
 using System.Text;
 using System.IO;
+using Microsoft.Win32;
 
 using VeltaLio;
 using soldeTec;
@@ -10,8 +11,7 @@ using SQMAssembly;
 using taltaFen;
 using HardwareAssembly;
 using HelpAssembly;
-using HelperAssembly;
-using PrimaryForm;
+using static mivaRen.PrimaryForm;
 
 namespace mivaRen
 {

@@ -8,7 +8,6 @@ using taltaFen;
 using soldeTec;
 using VeltaLio;
 using HardwareAssembly;
-using DiagnosticAssembly;
 using SQMAssembly;
 using ThruputAssembly;
 
