@@ -1,5 +1,6 @@
 using System.Data;
 using System.IO;
+using mivaRen;
 using soldeTec;
 using Xunit;
 
@@ -27,5 +28,21 @@ public class DataTests
 		TestData.Load(aDir);
 		Assert.Equal("example.net", sydeTixData.GetConfigValue("DomainName"));
 		Assert.Equal("TRUE", sydeTixData.GetUserPrefValue("Update.Settings.AutoCheck", "FALSE"));
+	}
+
+	[Fact]
+	public void DialStringIsAssembledFromTheDialRules()
+	{
+		TestData.Load(TestData.CopyDataDir());
+		DialString aDial = DialString.GetUserPrefDialString();
+		aDial.OutsideLine = "9";
+		aDial.LocationSame = false;
+		aDial.FromAreacode = "212";
+		aDial.ToAreacode = "408";
+		aDial.ToNumber = "5550100";
+		Assert.Equal("9,14085550100", aDial.CalcDialingString(true));
+		aDial.ToCountryISOCode = "DE";
+		aDial.ToAreacode = "30";
+		Assert.Equal("9,01149305550100", aDial.CalcDialingString(true));
 	}
 }

@@ -195,7 +195,7 @@ namespace mivaRen
 
             imgDirectory = AppHelpers.GetImageDir();
             if (!isPartnerBrand)
-                bmpAbout = new Bitmap(imgDirectory + "\\logo_partner_brand.bmp");
+                bmpAbout = new Bitmap(FileHelpers.AppendPath(imgDirectory, "logo_partner_brand.bmp"));
 
             brandNameLabel.Text = AppHelpers.GetPrivateProfileString("", "ProductName", "sydeTixConnect");
             phonebookVersionLabel.Text = ResWrapper.GetString("00007.Phonebook");

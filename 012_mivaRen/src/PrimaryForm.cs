@@ -248,12 +248,12 @@ namespace mivaRen
 
 			if (fullCobrand)
 			{
-				Cust = new Bitmap(resPath + "\\cobrand.bmp");
+				Cust = new Bitmap(FileHelpers.AppendPath(resPath, "cobrand.bmp"));
 			}
 				else
 			{
-				Cust = new Bitmap(resPath + "\\logo_customer_brand.bmp");
-				Brand = new Bitmap(resPath + "\\logo_partner_brand.bmp");
+				Cust = new Bitmap(FileHelpers.AppendPath(resPath, "logo_customer_brand.bmp"));
+				Brand = new Bitmap(FileHelpers.AppendPath(resPath, "logo_partner_brand.bmp"));
 			}
 			#endregion
 			#region Component Creation

@@ -44,6 +44,9 @@ namespace mivaRen
 	 */
 	protected override void Dispose( bool disposing )
 	{
+	    // The animation stops with the form, so it no longer draws into a closed window.
+	    if (splashTimer != null)
+		splashTimer.Dispose();
 	    base.Dispose( disposing );
 	}
 

@@ -64,6 +64,10 @@ namespace mivaRen
                 Thread t = new Thread(jalsaLor3App.StartSplash);
                 Cursor.Current = Cursors.Default;
                 t.Start();
+                // Text is not drawn safely on two threads at once: the main window is built only
+                // once the splash has loaded (or its thread has ended).
+                while (t.IsAlive && mSplashForm == null)
+                    Thread.Sleep(50);
 
             }
             catch (Exception e)
@@ -98,8 +102,9 @@ namespace mivaRen
 
         public static void StartSplash()
         {
-            mSplashForm = new SplashForm(AppHelpers.GetInstallDir());
-            Application.Run(mSplashForm);
+            SplashForm lSplashForm = new SplashForm(AppHelpers.GetInstallDir());
+            lSplashForm.Load += delegate { mSplashForm = lSplashForm; };
+            Application.Run(lSplashForm);
         }
 
         public static void CloseSplash()

@@ -176,9 +176,9 @@ namespace ThruputApp
                 msAtomicLock = new object();
                 msWorkerThread = new ThruputAppThread(msSupportDir);
                 msWorkerThread.StartThread(ThreadPriority.Lowest);
-                // Uses the calling assembly's file name as both the window title and the process
-                // name the watchdog looks for.
-                TimerClass.DialerName = Path.GetFileNameWithoutExtension(Assembly.GetCallingAssembly().GetName().CodeBase);
+                // The watchdog looks for the main program's window, titled with the product name.
+                taltaFen.AppHelpers.LoadUiConfigParams();
+                TimerClass.DialerName = taltaFen.AppHelpers.GetPrivateProfileString("", "ProductName", "sydeTixConnect");
                 TimerClass.StartTimer();
             }
             catch
