@@ -6,7 +6,8 @@
      record of a 4-byte length and the queue's message size; handles 1..64; waits poll the FIFOs;
    - CreateMutex: a lock file in run/locks/ held with flock, error 183 while any process holds it;
    - FindWindowW/SetForegroundWindow on the X11 display; CreateProcess (\windows\ is stubs/windows/,
-     a managed .exe runs under mono), the process list from /proc and kill;
+     a managed .exe runs under mono), the process list from /proc (the processes started with this
+     device folder) and kill;
    - Request{Power,Device}Notifications keep the queue in run/power/ or run/device/, where the
      notify command finds it. */
 #define OPENSSL_SUPPRESS_DEPRECATED
@@ -459,6 +460,8 @@ int32_t CreateProcess(const uint8_t *image, const uint8_t *cmd, void *pa, void *
 		argc += split(line, args, argv + argc, 62);
 	}
 	argv[argc] = NULL;
+	dev_path(line, "");
+	setenv("STUB_DEVICE", line, 0); /* the child runs on this device */
 	if (posix_spawnp(&pid, argv[0], NULL, NULL, argv, environ)) {
 		last_error = 2;
 		return 0;
@@ -499,6 +502,24 @@ int32_t CloseToolhelp32Snapshot(intptr_t snap)
 	return closedir((DIR *)snap) == 0;
 }
 
+/* The processes of this device are those started with the same device folder (STUB_DEVICE). */
+static int on_device(int pid)
+{
+	static char env[65536];
+	char path[64], mine[PATH_MAX], theirs[PATH_MAX], *e;
+	int fd, n;
+	snprintf(path, sizeof path, "/proc/%d/environ", pid);
+	n = (fd = open(path, O_RDONLY | O_CLOEXEC)) < 0 ? 0 : read(fd, env, sizeof env - 1);
+	if (fd >= 0)
+		close(fd);
+	env[n > 0 ? n : 0] = 0;
+	dev_path(path, "");
+	for (e = env; e < env + n; e += strlen(e) + 1)
+		if (!strncmp(e, "STUB_DEVICE=", 12))
+			return realpath(e + 12, theirs) && realpath(path, mine) && !strcmp(mine, theirs);
+	return 0;
+}
+
 /* PROCESSENTRY32: the process id at 8, the exe name at 36. A program run by mono is named by
    its .exe. */
 int32_t Process32Next(intptr_t snap, uint8_t *entry)
@@ -507,7 +528,7 @@ int32_t Process32Next(intptr_t snap, uint8_t *entry)
 	struct dirent *de;
 	int fd, pid, n;
 	while ((de = readdir((DIR *)snap))) {
-		if ((pid = atoi(de->d_name)) <= 0)
+		if ((pid = atoi(de->d_name)) <= 0 || !on_device(pid))
 			continue;
 		snprintf(path, sizeof path, "/proc/%d/cmdline", pid);
 		n = (fd = open(path, O_RDONLY | O_CLOEXEC)) < 0 ? 0 : read(fd, cmd, sizeof cmd - 1);
