@@ -352,8 +352,8 @@ static Window find_window(Display *d, Window w, const char *title)
 		found = w;
 	XFree(name);
 	if (!found && XQueryTree(d, w, &root, &parent, &kids, &n))
-		for (i = 0; i < n && !found; i++)
-			found = find_window(d, kids[i], title);
+		for (i = n; i > 0 && !found; i--) /* from the top of the stacking order, as on the device */
+			found = find_window(d, kids[i - 1], title);
 	XFree(kids);
 	return found;
 }

@@ -1,47 +1,19 @@
 using System;
-using System.Diagnostics;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using mivaRen;
 using taltaFen;
-using VeltaLio;
 using Xunit;
 
 public class StartupTests
 {
-	static object State()
-	{
-		return typeof(jalsaLor3App).GetField("mAppState", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
-	}
-
-	static bool ThruputRunning()
-	{
-		Win32.ProcessEntry[] aProcesses = Win32.ProcessEntry.GetProcesses();
-		return aProcesses.Any(p => p.ExeFile == "Thruput.exe");
-	}
-
-	static bool WaitFor(Func<bool> iCondition, int iSeconds)
-	{
-		for (int i = 0; i < iSeconds * 10 && !iCondition(); i++)
-			Thread.Sleep(100);
-		return iCondition();
-	}
-
 	[Fact]
 	public void StartsToReadyWithThruputAndExitsWithIt()
 	{
-		// The program makes its own thread manager, as at a real start.
-		ThreadMgr.SThreadMgr = null;
-		Thread aApp = new Thread(() => typeof(jalsaLor3App).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
-		aApp.Start();
-		Assert.True(WaitFor(() => EAppStates.appIdle.Equals(State()), 60), "ready");
-		Assert.True(jalsaLor3App.thePrimaryForm.Visible);
-		Assert.True(WaitFor(ThruputRunning, 20), "Thruput.exe started");
-
-		AppStatus.SSetAppState(EAppStates.GearDown);
-		Assert.True(aApp.Join(60000), "exit");
-		Assert.True(WaitFor(() => !ThruputRunning(), 20), "Thruput.exe ended");
+		using (new AppRun())
+		{
+			Assert.True(AppRun.OnUI(() => jalsaLor3App.thePrimaryForm.Visible));
+			Assert.True(AppRun.WaitFor(AppRun.ThruputRunning, 20), "Thruput.exe started");
+		}
 	}
 
 	[Fact]

@@ -178,12 +178,9 @@ namespace soldeTec
 
 		protected string makeSimpleMatch(string iKey1, string iKey2, string iKey3)
 		{
-			// Builds the tab-joined prefix "country\tregion\t[city]" for a cheap StartsWith test
-			// before the costlier regex split; a line with a blank region will not pass it unless
-			// the region key is also empty.
-			string simpleMatch = iKey1 + "\t" + iKey2 + "\t";
-			if (iKey3 != null) simpleMatch += iKey3;
-			return simpleMatch;
+			// Builds the prefix "country\t" for a cheap StartsWith test before the costlier regex
+			// split; region and city are left to that test, where blank ones are wildcards.
+			return iKey1 + "\t";
 		}
 
 		/// <summary>
@@ -207,6 +204,8 @@ namespace soldeTec
 
 
 			string simpleMatch = makeSimpleMatch(iKey1, iKey2, iKey3);
+			// The city key is escaped; the file holds the raw name.
+			if (iKey3 != null) iKey3 = UnEscapeString(iKey3);
 			
 			foreach (DataRow actRow in rows)
 			{
@@ -371,7 +370,8 @@ namespace soldeTec
 			// region for later city lookups.
 			if (iEscapedCityName != null)
 			{
-				string filter = "EscapedCityName = '"+iEscapedCityName+"'";
+				// Rows with a blank city stand for every city.
+				string filter = "EscapedCityName = '"+iEscapedCityName+"' OR EscapedCityName = ''";
 				DataRow[] dtRows = mCachedDT.Select(filter);
 
 				BaseDataTable iPhonebook = new BaseDataTable(false, "PhoneBookForCity", CachedDTColumnNames);

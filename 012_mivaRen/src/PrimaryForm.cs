@@ -865,7 +865,8 @@ namespace mivaRen
 					cancelConnectBtn.Enabled = true;
 					DataRow conDr = sydeTixData.GetCurrentConnectRow();
 					connectTimeLabel.Text = "";
-					switch((string)conDr["RowType"])
+					// A connect that has already failed may have dropped the row.
+					switch(conDr == null ? "" : (string)conDr["RowType"])
 					{
 						case "DIALUP":
 							connectLabel.Text = (string)conDr["DialStringAssembled"];
@@ -1929,7 +1930,7 @@ namespace mivaRen
 				//this moves the whole status bar down
 				float newheight = statusLabel.Height*YAdjust;
 				
-				statusLabel.Top = this.Height - (int)newheight; //compensates for title bar
+				statusLabel.Top = this.ClientSize.Height - (int)newheight; //the bottom of the client area, under any title bar and menu
 				statusLabel.Left = 0;
 
 				// The panels fill the space from their top down to 5 pixels above the status

@@ -1125,6 +1125,8 @@ public	class SearchLocationForm : Form
 				if ( mRegionDT.Rows.Count == 1 ) 
 				{
 					regionComboBox.SelectedIndex = 0; //Set the 1 item as the selection.
+					// setRegionBySelection refuses while regions are loading, so the code is taken here.
+					mSelectedRegionISOCode = ( string ) mRegionDT.Rows[ 0 ][ "RegionISOCode" ];
 					postMessage( "RCs" );             //Get cities.
 				}
 				else 
@@ -1343,7 +1345,7 @@ public	class SearchLocationForm : Form
 				string lSecondTierStr = sydeTixData.GetPhonebookDisplayString( row, "City" );
 				t = new TreeNode( lSecondTierStr );
 				mModemNode.Nodes.Add( t );
-				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( lSecondTierStr ) + "'";
+				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( ( string ) row[ lFilterIndex ] ) + "'";
 				foreach ( DataRow record in lTheModemSubset.Select( lFilterStr ) )
 				{
 					string lThirdTierStr = sydeTixData.GetPhonebookDisplayString( record, "PhoneNumber" );
@@ -1385,7 +1387,7 @@ public	class SearchLocationForm : Form
 				string lSecondTierStr = sydeTixData.GetPhonebookDisplayString( row, "City" );
 				t = new TreeNode( lSecondTierStr );
 				mGSMNode.Nodes.Add( t );
-				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( lSecondTierStr ) + "'";
+				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( ( string ) row[ lFilterIndex ] ) + "'";
 				foreach ( DataRow record in lTheGSMSubset.Select( lFilterStr ) )
 				{
 					string lThirdTierStr = sydeTixData.GetPhonebookDisplayString( record, "PhoneNumber" );
@@ -1425,7 +1427,7 @@ public	class SearchLocationForm : Form
 				string lSecondTierStr = sydeTixData.GetPhonebookDisplayString( row, "City" );
 				t = new TreeNode( lSecondTierStr );
 				mPHSNode.Nodes.Add( t );
-				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( lSecondTierStr ) + "'";
+				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( ( string ) row[ lFilterIndex ] ) + "'";
 				foreach ( DataRow record in lThePHSSubset.Select( lFilterStr ) )
 				{
 					string lThirdTierStr = sydeTixData.GetPhonebookDisplayString( record, "PhoneNumber" );
@@ -1465,7 +1467,7 @@ public	class SearchLocationForm : Form
 				string lSecondTierStr = sydeTixData.GetPhonebookDisplayString( row, "City" );
 				t = new TreeNode( lSecondTierStr );
 				mWiredNode.Nodes.Add( t );
-				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( lSecondTierStr ) + "'";
+				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( ( string ) row[ lFilterIndex ] ) + "'";
 				foreach ( DataRow record in lTheWiredSubset.Select( lFilterStr ) )
 				{
 					// Wired and wireless leaves are labelled with ShortLocation instead of a phone
@@ -1507,7 +1509,7 @@ public	class SearchLocationForm : Form
 				string lSecondTierStr = sydeTixData.GetPhonebookDisplayString( row, "City" );
 				t = new TreeNode( lSecondTierStr );
 				mWirelessNode.Nodes.Add( t );
-				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( lSecondTierStr ) + "'";
+				string lFilterStr = lFilterIndex + " = '" + EscapeFilterValue( ( string ) row[ lFilterIndex ] ) + "'";
 				foreach ( DataRow record in lTheWirelessSubset.Select( lFilterStr ) )
 				{
 					string lThirdTierStr = sydeTixData.GetPhonebookDisplayString( record, "ShortLocation" );
@@ -1831,7 +1833,8 @@ public	class SearchLocationForm : Form
 
             if (lAccessType == "GSM" || lAccessType == "PHS" || lAccessType == "MODEM")
             {
-                string ModemName = sydeTixData.GetUserPrefValue("DialConnectionSettings.Modem.ModemName", "");
+                // The modem of this access type, as HALWrapper reads it when dialing.
+                string ModemName = sydeTixData.GetUserPrefValue("DialConnectionSettings." + (lAccessType == "MODEM" ? "Modem" : lAccessType) + ".ModemName", "");
                 // Dial-up access types need a configured modem. With none set, the settings dialog
                 // opens on its second tab and the connect attempt ends, whatever the dialog
                 // returns.

@@ -326,6 +326,8 @@ namespace mivaRen
                     case taltaFen.EAppStates.appError:
                         {
                             mMostRecentApplicationError = e.mStatusString;
+                            // Shown once this handler has returned, so the states behind it go on.
+                            thePrimaryForm.BeginInvoke(new EventHandler(showAppError));
                             break;
                         }
 
@@ -552,6 +554,14 @@ namespace mivaRen
         public static void ShowError(string iString)
         {
             AppHelpers.ErrorAppMessageBox(iString);
+        }
+
+        private static void showAppError(object sender, EventArgs e)
+        {
+            ErrorForm lErrorForm = new ErrorForm();
+            lErrorForm.ErrorText = mMostRecentApplicationError;
+            lErrorForm.ShowDialog();
+            lErrorForm.Dispose();
         }
 
         public static void ShowAppErrorOrDefault(string iDefaultErrorText)
