@@ -8,6 +8,6 @@ cd "$(dirname "$0")"
 export MONO_IOMAP=all STUB_DEVICE="${STUB_DEVICE:-$PWD/stubs/device}"
 case "${LANG:-C}" in C|C.*|POSIX) export LANG=en_US.UTF-8 ;; esac
 if [ -z "$DISPLAY" ]; then
-	exec xvfb-run -a -s "-screen 0 240x320x24" mono bin/jalsaLor3.exe
+	exec xvfb-run -a -s "-screen 0 240x294x24" mono bin/jalsaLor3.exe
 fi
 exec mono bin/jalsaLor3.exe
