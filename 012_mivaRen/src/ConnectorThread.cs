@@ -7,19 +7,19 @@ using taltaFen;
 namespace mivaRen
 {
     /// <summary>
-    /// Runs the connector's queued connect and disconnect requests on a background thread and
-    /// reports each result to its own callback, on this thread.
+    /// Runs the queued actions of one owner on a background thread and reports each result to
+    /// its own callback, on this thread.
     /// </summary>
-    public class ConnectorThread : BaseThread
+    public class ActionQueueThread : BaseThread
     {
         protected Queue theActionQueue;
         protected Queue theNotifyCompletionQueue;
-        private Connector mConnector;
+        private Func<string, bool> mDoAction;
 
-        public ConnectorThread(Connector iConnector)
-            : base("ConnectorThread")
+        public ActionQueueThread(string iName, Func<string, bool> iDoAction)
+            : base(iName)
         {
-            mConnector = iConnector;
+            mDoAction = iDoAction;
             theActionQueue = Queue.Synchronized(new Queue());
             theNotifyCompletionQueue = Queue.Synchronized(new Queue());
         }
@@ -44,7 +44,7 @@ namespace mivaRen
                         bool bActionResult = false;
                         try
                         {
-                            bActionResult = mConnector.DoAction(action);
+                            bActionResult = mDoAction(action);
                         }
                         catch
                         {
@@ -60,6 +60,17 @@ namespace mivaRen
                     }
                 }
             }
+        }
+    }
+
+    /// <summary>
+    /// Runs the connector's connect and disconnect requests.
+    /// </summary>
+    public class ConnectorThread : ActionQueueThread
+    {
+        public ConnectorThread(Connector iConnector)
+            : base("ConnectorThread", iConnector.DoAction)
+        {
         }
     }
 }

@@ -1,65 +1,15 @@
 using System;
-using System.Collections;
-
-using VeltaLio;
-using taltaFen;
 
 namespace mivaRen
 {
     /// <summary>
-    /// Runs the queued program launches of ExecuteAction on a background thread and
-    /// reports each result to its own callback, on this thread.
+    /// Runs the program launches queued by ExecuteAction.
     /// </summary>
-    public class ExecuteActionThread : BaseThread
+    public class ExecuteActionThread : ActionQueueThread
     {
-        protected Queue theActionQueue;
-        protected Queue theNotifyCompletionQueue;
-        private ExecuteAction mExecuteAction;
-
         public ExecuteActionThread(ExecuteAction iExecuteAction)
-            : base("ExecuteActionThread")
+            : base("ExecuteActionThread", iExecuteAction.DoAction)
         {
-            mExecuteAction = iExecuteAction;
-            theActionQueue = Queue.Synchronized(new Queue());
-            theNotifyCompletionQueue = Queue.Synchronized(new Queue());
-        }
-
-        public void SetAction(string iAction, NotifyCompletion iNotifyCall)
-        {
-            theActionQueue.Enqueue(iAction);
-            theNotifyCompletionQueue.Enqueue(iNotifyCall);
-            wakeup();
-        }
-
-        protected override void realThreadProc()
-        {
-            while (!wakeupWait())
-            {
-                // One wake runs every queued action; a callback is queued after its action.
-                while (theNotifyCompletionQueue.Count > 0)
-                {
-                    try
-                    {
-                        string action = theActionQueue.Dequeue() as string;
-                        bool bActionResult = false;
-                        try
-                        {
-                            bActionResult = mExecuteAction.DoAction(action);
-                        }
-                        catch
-                        {
-                            bActionResult = false;
-                        }
-                        NotifyCompletion notifier = theNotifyCompletionQueue.Dequeue() as NotifyCompletion;
-                        if (notifier != null)
-                            notifier(bActionResult);
-                    }
-                    catch (Exception e)
-                    {
-                        DebugLogger.SLogError(this, 0, "realThreadProc threw " + e.Message);
-                    }
-                }
-            }
         }
     }
 }
