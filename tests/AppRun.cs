@@ -26,7 +26,15 @@ public class AppRun : IDisposable
 		Environment.SetEnvironmentVariable("STUB_DEVICE", Device);
 		// The program makes its own thread manager, as at a real start.
 		ThreadMgr.SThreadMgr = null;
-		mMain = new Thread(() => typeof(jalsaLor3App).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null));
+		mMain = new Thread(() =>
+		{
+			// The thread gets its window message queue first, as the process's first thread has it
+			// when the program starts alone; the program's timers are started before its windows.
+			Application.DoEvents();
+			typeof(jalsaLor3App).GetMethod("Main", BindingFlags.NonPublic | BindingFlags.Static).Invoke(null, null);
+		});
+		// A program that does not end fails its test without keeping the test run alive.
+		mMain.IsBackground = true;
 		mMain.Start();
 		Assert.True(WaitFor(() => EAppStates.appIdle.Equals(State), 60), "ready");
 	}

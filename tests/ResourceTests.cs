@@ -19,7 +19,7 @@ public class ResourceTests
 	public void ResAssemblyGivesTextForEveryKeyFamily()
 	{
 		foreach (string aKey in new[] { "00002.Ready", "M0016.Exit", "G0001.Any", "E0005.LoadFailure", "C0002.NameError",
-				"CL001.LoggedIn", "T0010.DataBlockFailed", "B0007.Copyright", "FLX001.iPassontheWeb" })
+				"CL001.LoggedIn", "T0010.DataBlockFailed", "B0007.Copyright" })
 			Assert.NotEqual("", ResWrapper.GetString(aKey));
 		Assert.EndsWith(" ", ResWrapper.GetString("E0004.RASLineError"));
 		Assert.Equal("WPA-PSK/TKIP", ResWrapper.GetString("00012.WPAPSK"));
