@@ -249,9 +249,9 @@ namespace jalsaLor3Installer
 			string appName = reg == null ? null : reg.GetValue("") as string; 
 			if (appName != null)
 			{
-				// Both paths are quoted so that spaces survive. A null arg passes no arguments,
+				// The argument is quoted so that spaces survive. A null arg passes no arguments,
 				// which is the uninstall case.
-				Process.Start(string.Format("\"{0}\"", appName), arg == null ? "" : string.Format("\"{0}\"", arg));
+				Process.Start(appName, arg == null ? "" : string.Format("\"{0}\"", arg));
 			} 
 			else 
 				MessageBox.Show("CoUlD nOt lAuNcH tHe WiNdOwS Ce ApPlIcAtiOn ManAgEr.");
