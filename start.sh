@@ -6,6 +6,7 @@ set -e
 cd "$(dirname "$0")"
 [ -f bin/jalsaLor3.exe ] && [ -f bin/libcoredll.so ] || { make -C stubs && dotnet build jalsaLor3.slnx; }
 export MONO_IOMAP=all STUB_DEVICE="${STUB_DEVICE:-$PWD/stubs/device}"
+python3 stubs/updateserver.py 8099 stubs/updates "$STUB_DEVICE/run/sqm" >/dev/null & # the update server, ends with the program
 case "${LANG:-C}" in C|C.*|POSIX) export LANG=en_US.UTF-8 ;; esac
 if [ -z "$DISPLAY" ]; then
 	exec xvfb-run -a -s "-screen 0 240x320x24" mono bin/jalsaLor3.exe
