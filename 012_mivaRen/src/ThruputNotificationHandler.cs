@@ -101,7 +101,7 @@ namespace mivaRen
                                     jalsaLor3App.thePrimaryForm.mUIState = jalsaLor3App.thePrimaryForm.mUIStateLastChanged;
                                     jalsaLor3App.thePrimaryForm.UpdateUIState();
                                     break;
-                                case @"T0010.DataMoveFailure":
+                                case @"T0011.DataMoveFailure":
                                     AppHelpers.InfoAppMessageBox(ResWrapper.GetString(@"T0010.DataMoveFailure"));
                                     break;
                                 case @"T0010.NotActiveManifest":
