@@ -95,15 +95,18 @@ public class ThruputTests : IDisposable
 	}
 
 	[Fact]
-	public void QualityRecordIsPostedAndDeleted()
+	public void AfterAConnectTheQualityRecordIsPostedAndTheAutoUpdateRuns()
 	{
 		SQM.SMakeInstance(mInstall, Path.Combine(mInstall, "Support", "Data"));
 		SQM.StartSQMData();
 		SQM.SetSQMFixedWirelessData("P106", "US", "CA", "", "0x10", "", "DemoHotspot", "NONE.1");
-		SQM.EndSQMData();
-		Assert.True(Thruput.UploadSQM());
+		sydeTixData.SetUserPrefValue("Update.Settings.AutoCheck", "TRUE");
+		jalsaLor3App.DoPostConnectAction();
 		Assert.True(Wait(() => Directory.Exists(mSqmDir) && Directory.GetFiles(mSqmDir).Length == 1 && !Directory.GetFiles(SQM.GetSQMLogDirectory(), "Q*").Any()));
 		Assert.Contains("\"P106\"", File.ReadAllText(Directory.GetFiles(mSqmDir)[0]));
+		List<string> aMessages = MessagesUntil("thruput:T0000.DataDownloadSuccess");
+		Assert.Contains("thruput:T0000.DataDownloadSuccess", aMessages);
+		Assert.DoesNotContain("thruput:T0010.UpdatePBUpdateStatus", aMessages);
 	}
 }
 

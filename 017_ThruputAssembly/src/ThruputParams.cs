@@ -178,8 +178,8 @@ namespace ThruputAssembly
 		private string createNewFile( string iPath )
 		{
 			System.DateTime tNow = System.DateTime.Now;
-			// The name has one-second resolution, e.g. TP20240105093007.xml for 09:30:07; two
-			// saves within the same second reuse the name and the second overwrites the first.
+			// The name carries the time down to 100 ns, e.g. TP202401050930071234567.xml, so two
+			// saves in a row (the quality upload and the auto update after a connect) differ.
 			string tFileName = iPath + "\\TP"
 			+ tNow.Year.ToString( "0000" ) 
 			+ tNow.Month.ToString( "00" ) 
@@ -187,6 +187,7 @@ namespace ThruputAssembly
 			+ tNow.Hour.ToString( "00" )
 			+ tNow.Minute.ToString( "00" )
 			+ tNow.Second.ToString( "00" )
+			+ tNow.ToString( "fffffff" )
 			+ ".xml";
 
 			return tFileName;
