@@ -70,7 +70,7 @@ class Handler(BaseHTTPRequestHandler):
             name = "global.ver"
         elif self.cookie() not in sessions:
             return self.answer(403)
-        if not re.fullmatch(r"[^/\\:]+", name) or name in (".", "..") or not os.path.isfile(os.path.join(UPDATES, name)):
+        if not re.fullmatch(r"[^/\\:]+", name) or not os.path.isfile(os.path.join(UPDATES, name)):
             return self.answer(404)
         data = read(os.path.join(UPDATES, name))
         m = re.fullmatch(r"bytes=(\d+)-(\d*)", self.headers.get("Range", ""))
