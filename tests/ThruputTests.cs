@@ -51,20 +51,13 @@ public class ThruputTests : IDisposable
 	public void Dispose()
 	{
 		Thruput.Terminate();
-		Assert.True(Wait(() => !Win32.ProcessEntry.GetProcesses().Any(p => p.ExeFile == "Thruput.exe")), "Thruput.exe ended");
+		Assert.True(AppRun.WaitFor(() => !AppRun.ThruputRunning(), 30), "Thruput.exe ended");
 		while (mFromThruput.IPCReadMessage() != null)
 			;
 		mFromThruput.Dispose(true);
 		mMainWindow.Dispose();
 		mServer.Kill();
 		Directory.Delete(mInstall, true);
-	}
-
-	static bool Wait(Func<bool> iCondition)
-	{
-		for (int i = 0; i < 300 && !iCondition(); i++)
-			Thread.Sleep(100);
-		return iCondition();
 	}
 
 	/// <summary>Messages from Thruput.exe up to and including iLast.</summary>
@@ -102,7 +95,7 @@ public class ThruputTests : IDisposable
 		SQM.SetSQMFixedWirelessData("P106", "US", "CA", "", "0x10", "", "DemoHotspot", "NONE.1");
 		sydeTixData.SetUserPrefValue("Update.Settings.AutoCheck", "TRUE");
 		jalsaLor3App.DoPostConnectAction();
-		Assert.True(Wait(() => Directory.Exists(mSqmDir) && Directory.GetFiles(mSqmDir).Length == 1 && !Directory.GetFiles(SQM.GetSQMLogDirectory(), "Q*").Any()));
+		Assert.True(AppRun.WaitFor(() => Directory.Exists(mSqmDir) && Directory.GetFiles(mSqmDir).Length == 1 && !Directory.GetFiles(SQM.GetSQMLogDirectory(), "Q*").Any(), 30));
 		Assert.Contains("\"P106\"", File.ReadAllText(Directory.GetFiles(mSqmDir)[0]));
 		List<string> aMessages = MessagesUntil("thruput:T0000.DataDownloadSuccess");
 		Assert.Contains("thruput:T0000.DataDownloadSuccess", aMessages);
@@ -125,9 +118,7 @@ public class ThruputMessageTests
 		Thread aReader = new Thread(() => aHandler.HandleSystemNotificationEvent(null, null));
 		aReader.Start();
 		Form aBox = null;
-		for (int i = 0; i < 100 && aBox == null; i++, Thread.Sleep(100))
-			aBox = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResWrapper.GetString("00000.MessageTitle"));
-		Assert.NotNull(aBox);
+		Assert.True(AppRun.WaitFor(() => (aBox = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResWrapper.GetString("00000.MessageTitle"))) != null, 10));
 		aBox.Invoke((MethodInvoker)aBox.Close);
 		Assert.True(aReader.Join(10000));
 	}
