@@ -1,11 +1,13 @@
 #!/usr/bin/env bash
 # Starts the program from bin/ with the stand-ins of stubs/ (building first when bin/ lacks it):
-# the stand-in device folder, Xvfb when there is no display, MONO_IOMAP for the program's
+# the stand-in device folder, the stand-in hotspot gateway as the web proxy (arguments: the user
+# name and password it accepts), Xvfb when there is no display, MONO_IOMAP for the program's
 # backslash paths and a named culture.
 set -e
 cd "$(dirname "$0")"
 [ -f bin/jalsaLor3.exe ] && [ -f bin/libcoredll.so ] || { make -C stubs && dotnet build jalsaLor3.slnx; }
 export MONO_IOMAP=all STUB_DEVICE="${STUB_DEVICE:-$PWD/stubs/device}"
+export http_proxy=http://127.0.0.1:8098; python3 stubs/gateway.py 8098 "$@" &
 case "${LANG:-C}" in C|C.*|POSIX) export LANG=en_US.UTF-8 ;; esac
 if [ -z "$DISPLAY" ]; then
 	exec xvfb-run -a -s "-screen 0 240x320x24" mono bin/jalsaLor3.exe
