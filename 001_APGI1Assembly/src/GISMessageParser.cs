@@ -155,21 +155,21 @@ namespace AP_GI_1Assembly
 
                     string endName = "";
                     endName = "</" + versionTagValue;
-                    // Each pass reads one child element; anything that is not a '<' is passed over
-                    // only as whitespace or a comment by skipInnerspace.
+                    // Each pass reads one child element; text up to the next '<' is passed over.
                     while (buffer.Length > 0 && !compareBuffer(endName))
                     {
                         // Get to the next start tag
 
                         if (compareBuffer("<"))
                         {
-                            // nextString stops at whitespace or '>', so attributes remain in the
-                            // buffer after the tag name.
+                            // nextString stops at whitespace, '/' or '>', so attributes remain in
+                            // the buffer after the tag name.
                             string tag = nextString();
                             if (tag.Length > 0)
                             {
-                                // Skip past any whitespace in front of the value.
-                                skipWhitespace();
+                                // Skip past any attributes and whitespace in front of the value.
+                                while (buffer.Length > 0 && buffer[0] != '>' && !buffer.StartsWith("/>"))
+                                    buffer = buffer.Substring(1);
 
                                 // Check for a single, open tag.
                                 if (compareBuffer("/>"))
@@ -217,6 +217,9 @@ namespace AP_GI_1Assembly
                                                 // section.
                                                 skipPastChar('>');
                                             }
+                                            // A nested element: its start tag is skipped below.
+                                            else if (s.Length == 0)
+                                                break;
                                         }
 
                                         // An empty element such as "<Tag></Tag>" stores no row at
@@ -231,6 +234,8 @@ namespace AP_GI_1Assembly
                                 }
                             }
                         }
+                        else
+                            stringToChar('<');
 
                         skipInnerspace();
                     }
@@ -371,12 +376,12 @@ namespace AP_GI_1Assembly
         protected string nextString()
         {
             int i = 0;
-            while (buffer.Length-i > 0 && !Char.IsWhiteSpace(buffer[i]) && buffer[i] != '>')
+            while (buffer.Length-i > 0 && !Char.IsWhiteSpace(buffer[i]) && buffer[i] != '/' && buffer[i] != '>')
             {
                 i++;
             }
-            // An empty return means the buffer was empty or started with whitespace or '>';
-            // nothing is consumed in that case.
+            // An empty return means the buffer was empty or started with whitespace, '/' or
+            // '>'; nothing is consumed in that case.
             if (i == 0)
                 return "";
 

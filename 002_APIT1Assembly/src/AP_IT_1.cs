@@ -285,7 +285,7 @@ namespace AP_IT_1Assembly
 					mRedirectURL = mTransaction.RedirectURL;
 					DebugLogger.SLogLine(this, 20, "Redirect URL = " + mRedirectURL);
 
-					if (mRedirectURL == "")
+					if (String.IsNullOrEmpty(mRedirectURL))
 					{
 						if (statusCode == HttpStatusCode.OK)
 						{

@@ -347,7 +347,7 @@ namespace AP_NX_1Assembly
 					mRedirectDelay = mTransaction.RedirectDelay;
 					VeltaLio.DebugLogger.SLogLine( this, 20, "Redirect URL   = " + mRedirectURL );
 					VeltaLio.DebugLogger.SLogLine( this, 20, "Redirect Delay = " + mRedirectDelay );
-					if ((mRedirectURL == "") && (status == HttpStatusCode.OK))
+					if (string.IsNullOrEmpty(mRedirectURL) && (status == HttpStatusCode.OK))
 					{
 						VeltaLio.DebugLogger.SLogLine( this, 10, "OK with no redirect" );
 						mState = "notapplicable";
