@@ -916,7 +916,7 @@ namespace HardwareAssembly {
         mSignalStrength = row["RSSI"] as String;
         bool connectResult = mWireless.Connect(row);
         // Make a test connection to make sure that it is a valid WEP enabled wifi association
-        if (connectResult && row["Privacy"] == (object)"0") {
+        if (connectResult && (row["Privacy"] as String) == "0") {
           connectResult = ValidateWEPEnabledWifiAssociation();
         }
         if (!connectResult) {

@@ -61,6 +61,7 @@ namespace soldeTec
 			try
 			{
 				addRow(Ntdata, iName);
+				Save();
 			}
 			catch(System.Exception ee)
 			{
@@ -90,8 +91,6 @@ namespace soldeTec
 
 
 				mPersonalWiFiDT.Rows.Add(newrow);
-				// Changes are accepted in memory only; nothing is written to disk until Save is
-				// called.
 				mDS.AcceptChanges();
 				DebugLogger.SLogLine(this, 10,"End  Personal WiFi addRow");
 			}
@@ -249,10 +248,10 @@ namespace soldeTec
 			DataRow[] foundDRA = mPersonalWiFiDT.Select(filterstring);
 			if ((foundDRA != null) && (foundDRA.Length > 0) )
 			{
-				// Only the first matching row is removed, and the change is not saved to disk
-				// here.
+				// Only the first matching row is removed.
 				mPersonalWiFiDT.Rows.Remove(foundDRA[0]);
 				mDS.AcceptChanges();
+				Save();
 				return true;
 			}
 			else

@@ -451,6 +451,9 @@ namespace mivaRen
 			// search, which leaves the menu in its Ready-like layout.
 			taltaFen.AppStatus.SSetAppState(taltaFen.EAppStates.SSIDRescan);
 			taltaFen.AppStatus.SSetAppState(taltaFen.EAppStates.SearchForHardware);
+			// No handler takes SSIDRescan, so the scan is started here; it reports back through
+			// OnDataChange, as after the wireless settings.
+			HardwareAssembly.HALWrapper.DoSniff(new taltaFen.NotifyCompletion(OnDataChange));
 		}
 
 		private void menuRescanHW_Click(object sender, System.EventArgs e)

@@ -417,7 +417,6 @@ namespace mivaRen
 			this.wirelessImageList.Images.Add(ResWrapper.GetImage(ResWrapper.GetString("BW000.WL20Image")));
 			this.wirelessImageList.Images.Add(ResWrapper.GetImage(ResWrapper.GetString("BW000.WL21Image")));
 			this.wirelessImageList.Images.Add(ResWrapper.GetImage(ResWrapper.GetString("BW000.WL22Image")));
-			this.wirelessImageList.Images.Add(ResWrapper.GetImage(ResWrapper.GetString("BW000.WL22Image")));
 			this.wirelessImageList.Images.Add(ResWrapper.GetImage(ResWrapper.GetString("BW000.WL23Image")));
 			this.wirelessListView.SmallImageList = this.wirelessImageList;
 #endregion
@@ -1929,7 +1928,7 @@ namespace mivaRen
 				//this moves the whole status bar down
 				float newheight = statusLabel.Height*YAdjust;
 				
-				statusLabel.Top = this.Height - (int)newheight; //compensates for title bar
+				statusLabel.Top = this.ClientSize.Height - (int)newheight; //compensates for title bar
 				statusLabel.Left = 0;
 
 				// The panels fill the space from their top down to 5 pixels above the status
@@ -2027,7 +2026,7 @@ namespace mivaRen
 			{
 				if(regKey != null)
 				{	
-					regKeyValue = (uint)regKey.GetValue("Wireless",0);		                                         
+					regKeyValue = (uint)(int)regKey.GetValue("Wireless",0);		                                         
 
 					// Any change of the Wireless power-state value from the stored regKeyVal1 is
 					// taken as a disconnect, but only while Connected.
@@ -2046,7 +2045,7 @@ namespace mivaRen
 					{						
 						// This runs even after a disconnect was just posted above, because
 						// mUIState changes only when the queued message is handled later.
-						wirelessDeviceRegValue = (uint)regKey.GetValue( @"{98C5250D-C29A-4985-AE5F-AFE5367E5006}" 
+						wirelessDeviceRegValue = (uint)(int)regKey.GetValue( @"{98C5250D-C29A-4985-AE5F-AFE5367E5006}" 
 														  + @"\" + mStrWirelessDeviceName,0); 
 
 						if(wirelessDeviceRegValue != regKeyVal2)
@@ -2059,7 +2058,7 @@ namespace mivaRen
 			{
 				try
 				{
-					wirelessDeviceRegValue = (uint)regKey.GetValue(@"{98C5250D-C29A-4985-AE5F-AFE5367E5006}" 
+					wirelessDeviceRegValue = (uint)(int)regKey.GetValue(@"{98C5250D-C29A-4985-AE5F-AFE5367E5006}" 
 						+ @"\" + mStrWirelessDeviceName, 0); 
 					if(wirelessDeviceRegValue != regKeyVal2)
 						AppStatus.SSetAppState(EAppStates.eDisconnect);

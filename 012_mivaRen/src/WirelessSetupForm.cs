@@ -50,6 +50,8 @@ namespace mivaRen
         private static bool bFormCreated = false;
         NetworkSettings m_cnetworksettings;
         private static readonly char[] HEX_CHARS = "0123456789ABCDEF".ToCharArray();
+        // The stored mode names, in ModeTypecomboBox order, whatever the items' translated text.
+        private static readonly string[] MODE_NAMES = { "None", "WEP", "WPA-PSK/TKIP" };
         private Dictionary<Control, Rectangle> ControlInitalRegion = new Dictionary<Control, Rectangle>();
         int lastHeigh = 0;
         int lastWidth = 0;
@@ -73,6 +75,8 @@ namespace mivaRen
             mTitleBar.initializeTitle(jalsaLor3App.GetProductString(), ResWrapper.GetString("00012.WirelessConnectionSettings"));
             mTitleBar.initializeHelpButton(ResWrapper.GetImage(ResWrapper.GetString("BG000.HelpBtnImage")), new EventHandler(helpBtn_Click));
             mTitleBar.initializeCancelButton( ResWrapper.GetImage(ResWrapper.GetString("BG000.CancelBtnImage")), new EventHandler(cancelBtn_Click));
+            mTitleBar.initializeOkButton(ResWrapper.GetImage(ResWrapper.GetString("BG000.OkBtnImage")), new EventHandler(okBtn_Click));
+            mTitleBar.bDontClose = true;
 
             wirelessSetupBookmarkBtn.Enabled = false;
             wirelessSetupBookmarkBtn.Visible = false;
@@ -293,6 +297,7 @@ namespace mivaRen
             // 
             ControlInitalRegion[this.ssidApplyBtn] = this.ssidApplyBtn.Bounds = new System.Drawing.Rectangle(128, 158, 104, 20);
             this.ssidApplyBtn.Text = "aPpLy";
+            this.ssidApplyBtn.Click += new System.EventHandler(this.ssidApplyBtn_Click);
             // 
             // ssidTextBox
             // 
@@ -768,7 +773,7 @@ namespace mivaRen
 
             m_cnetworksettings.SSID = ssidTextBox.Text;
             m_cnetworksettings.SSID = ssidTextBox.Text;
-            m_cnetworksettings.Mode = ModeTypecomboBox.SelectedItem.ToString();
+            m_cnetworksettings.Mode = MODE_NAMES[ModeTypecomboBox.SelectedIndex];
             m_cnetworksettings.NetworkKey = AppHelpers.Encryptdetails(wepTextBox.Text);
 
           
@@ -802,7 +807,7 @@ namespace mivaRen
                 mConnectRow["SSID"] = ssidTextBox.Text;
                 m_cnetworksettings.SSID = ssidTextBox.Text;
             }
-            m_cnetworksettings.Mode = ModeTypecomboBox.SelectedItem.ToString();
+            m_cnetworksettings.Mode = MODE_NAMES[ModeTypecomboBox.SelectedIndex];
             m_cnetworksettings.NetworkKey = AppHelpers.Encryptdetails(wepTextBox.Text);
             mConnectRow["KeyIndex"] = "0"; 
         }

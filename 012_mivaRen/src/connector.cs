@@ -186,17 +186,17 @@ namespace mivaRen
                     {
                         if (lmPowerState != null)
                         {
-                            // A cast failure on the first value lands in the catch, which retries
+                            // A failure on the first value lands in the catch, which retries
                             // only the second value.
-                            SPrimaryForm.regKeyVal1 = (UInt32)lmPowerState.GetValue("Wireless", 0);
-                            SPrimaryForm.regKeyVal2 = (UInt32)lmPowerState.GetValue("{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\" + SPrimaryForm.mStrWirelessDeviceName, 0);
+                            SPrimaryForm.regKeyVal1 = (UInt32)(int)lmPowerState.GetValue("Wireless", 0);
+                            SPrimaryForm.regKeyVal2 = (UInt32)(int)lmPowerState.GetValue("{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\" + SPrimaryForm.mStrWirelessDeviceName, 0);
                         }
                     }
                     catch
                     {
                         try
                         {
-                            SPrimaryForm.regKeyVal2 = (UInt32)lmPowerState.GetValue("{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\" + SPrimaryForm.mStrWirelessDeviceName, 0);
+                            SPrimaryForm.regKeyVal2 = (UInt32)(int)lmPowerState.GetValue("{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\" + SPrimaryForm.mStrWirelessDeviceName, 0);
                         }
                         catch
                         {
