@@ -100,15 +100,16 @@ int32_t QueryWZC(const uint8_t *adapter, uint8_t *iface, uint8_t *list, int32_t 
 	return 0;
 }
 
-/* ConnectionInfo: SSID length at 0, SSID at 4. Associates with a network in range. */
+/* ConnectionInfo: SSID length at 0, SSID at 4, key at 84. Associates with a network in range, a
+   protected one (privacy 0 or 6) only when given a key. */
 int32_t ConnectWZC(const uint8_t *adapter, const uint8_t *info, int32_t size)
 {
 	struct table a, w;
 	char ssid[256], n[NAME_MAX], path[PATH_MAX];
-	int row = wifi(&a, adapter), len = get32(info);
+	int row = wifi(&a, adapter), len = get32(info), net;
 	FILE *f;
 	get_str(ssid, info + 4, len < 32 ? len : 32, sizeof ssid);
-	if (row < 0 || network(&w, ssid) < 0)
+	if (row < 0 || (net = network(&w, ssid)) < 0 || (atoi(w.f[net][2]) != 1 && !(info[84] | info[85])))
 		return 1;
 	ssid_name(n, a.f[row][0]);
 	run_path(path, NULL, n);

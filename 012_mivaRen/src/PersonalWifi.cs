@@ -119,8 +119,13 @@ namespace mivaRen
                     {  
                         return Retstatus;
                     }
-                    WirelessSetupForm WirelessDialog = new WirelessSetupForm(tRow, -1,true);
-                    if (WirelessDialog.ShowDialog() == DialogResult.OK)// user confirmed to change information
+                    // Shown on the main window's thread: a form on this worker hangs under Mono.
+                    DialogResult dialogResult = (DialogResult)PrimaryForm.SPrimaryForm.Invoke(new Func<DialogResult>(delegate
+                    {
+                        using (WirelessSetupForm WirelessDialog = new WirelessSetupForm(tRow, -1, true))
+                            return WirelessDialog.ShowDialog();
+                    }));
+                    if (dialogResult == DialogResult.OK)// user confirmed to change information
                     {
 
                         if (AbortConnect.Abort == true) 
@@ -157,11 +162,9 @@ namespace mivaRen
 								}
 								break;
 						}
-                        WirelessDialog.Dispose();
                     }
                     else // User Canceled the dial attempt
                     {
-                        WirelessDialog.Dispose();
                         Retstatus = false;
                         break;  
                     }
