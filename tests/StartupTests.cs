@@ -10,7 +10,7 @@ using Xunit;
 
 public class StartupTests
 {
-	static object State()
+	internal static object State()
 	{
 		return typeof(jalsaLor3App).GetField("mAppState", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
 	}
@@ -21,7 +21,7 @@ public class StartupTests
 		return aProcesses.Any(p => p.ExeFile == "Thruput.exe");
 	}
 
-	static bool WaitFor(Func<bool> iCondition, int iSeconds)
+	internal static bool WaitFor(Func<bool> iCondition, int iSeconds)
 	{
 		for (int i = 0; i < iSeconds * 10 && !iCondition(); i++)
 			Thread.Sleep(100);
