@@ -156,6 +156,7 @@ namespace soldeTec
             mRow.ItemArray = iRow.ItemArray;
             // Changes are accepted at once, so the replaced row is not left marked as modified.
             mConnectDT.AcceptChanges();
+            Save();
             DebugLogger.SLogLine(this, 1, "End replaceRow");
         }
 
@@ -226,7 +227,7 @@ namespace soldeTec
         {
             DebugLogger.SLogLine(this, 10, "Start  BookMark getBookMarkByName");
 
-            string filter = "SSID='" + EscapeString(iSSID) + "'";
+            string filter = "SSID='" + EscapeFilterValue(iSSID) + "'";
 
             DataRow[] dr = mConnectDT.Select(filter);
             if (dr != null && dr.Length > 0)

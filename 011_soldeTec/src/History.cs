@@ -75,8 +75,9 @@ namespace soldeTec
 		public void ReplaceRow (DataRow iRow, int iIndex)
 		{
 			DataRow srcRow = mConnectDT.Rows[iIndex];
-			srcRow=iRow;
+			srcRow.ItemArray = iRow.ItemArray;
 			mConnectDT.AcceptChanges();
+			Save();
 		}
 		public DataRow GetHistoryByName(string iSSID)
 		{
@@ -94,9 +95,8 @@ namespace soldeTec
 		protected DataRow getHistoryByName(string iSSID) // look for the named ssid
 		{
 			DebugLogger.SLogLine(this,DebugLogger.DBGLEVEL_DEBUG,"Start  PersonalWiFi getSSID" );
-			// The SSID is escaped before it goes into the filter. Only the first match is
-			// returned.
-			string selectCommand = "SSID='" + EscapeString(iSSID) + "'";
+			// Quotes in the SSID are doubled for the filter. Only the first match is returned.
+			string selectCommand = "SSID='" + EscapeFilterValue(iSSID) + "'";
 			DataRow [] dr = mConnectDT.Select(selectCommand);
 			if (dr != null && dr.Length > 0)
 			{
