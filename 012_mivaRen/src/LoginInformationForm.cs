@@ -69,8 +69,10 @@ namespace mivaRen
             // populate domain combo box
             if (populateDomainList() == false)
             {
+                this.domainComboBox.Visible = false;
                 this.domainTextBox.Visible = false;
                 this.domainLabel.Visible = false;
+                this.customDomainLabel.Visible = false;
             }
             else
             {
@@ -598,7 +600,7 @@ namespace mivaRen
                     soldeTec.sydeTixData.SetUserPrefValue("DomainName", theString);
                 }
             }
-            else
+            else if (mDomainList != null)
             {
                 taltaFen.AppHelpers.ErrorAppMessageBox(VeltaLio.ResWrapper.GetString("C0004.SelectDomain"));
                 return;
@@ -663,7 +665,7 @@ namespace mivaRen
                     this.mDomainList = new ArrayList();
                 mDomainList.Add(VeltaLio.ResWrapper.GetString("00005.CustomProjCode"));
             }
-            return true;
+            return mDomainList != null;
         }
 
         private void domainComboBox_SelectedIndexChanged(object sender, System.EventArgs e)
