@@ -238,10 +238,14 @@ namespace mivaRen
 		}
 		private void okBtn_Click(object sender, System.EventArgs e)
 		{
-			// An empty description or program saves nothing.
+			// An empty description or program saves nothing and keeps the dialog open.
 			if(this.actionDescriptionTextBox.Text == ""
 				|| this.programTextBox.Text == "")
+			{
+				taltaFen.AppHelpers.ErrorAppMessageBox(ResWrapper.GetString("C0004.EmptyActionError"));
+				this.DialogResult = DialogResult.None;
 				return;
+			}
 
 			DataTable workTable = sydeTixData.GetActionTable(EActionStates.OTHER, false, true);
 			int nCount = 0;

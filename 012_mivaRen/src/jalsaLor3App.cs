@@ -779,7 +779,7 @@ namespace mivaRen
                 {
                     for (int i = 0; i < mActionList.Count; i++)
                     {
-                        string kLegacyAction = sydeTixData.GetConfigValue("Action" + i.ToString());
+                        string kLegacyAction = (string)mActionList[i];
                         if (kLegacyAction.Length > 0)
                         {
                             string[] ary = kLegacyAction.Split(',');
