@@ -800,18 +800,13 @@ namespace mivaRen
             if (soldeTec.sydeTixData.GetUserPrefValue(kPrefHardwareShowModemKey, "INSTALL") == "INSTALL")
             {
                 installedCheckBox.Checked = true;
-                wiredCheckBox.Visible = false;
             }
-            else
-            {
-                // A missing key defaults to "INSTALL", which is not "TRUE", so such a box starts
-                // unchecked.
-                modemCheckBox.Checked = (soldeTec.sydeTixData.GetUserPrefValue(kPrefHardwareShowModemKey, "INSTALL") == "TRUE");
-                gsmCheckBox.Checked = (soldeTec.sydeTixData.GetUserPrefValue(kPrefHardwareShowGSMKey, "INSTALL") == "TRUE");
-                wiredCheckBox.Visible = false;
-                wirelessCheckBox.Checked = (soldeTec.sydeTixData.GetUserPrefValue(kPrefHardwareShowWirelessKey, "INSTALL") == "TRUE");
-                phsCheckBox.Checked = (soldeTec.sydeTixData.GetUserPrefValue(kPrefHardwareShowPHSKey, "INSTALL") == "TRUE");
-            }
+            // Each box shows whether the search lists the type: "INSTALL" when the hardware is there.
+            modemCheckBox.Checked = isShown(kPrefHardwareShowModemKey, HardwareAssembly.HALWrapper.IsModem());
+            gsmCheckBox.Checked = isShown(kPrefHardwareShowGSMKey, HardwareAssembly.HALWrapper.IsGSM());
+            wiredCheckBox.Checked = isShown(kPrefHardwareShowWiredKey, HardwareAssembly.HALWrapper.IsWired());
+            wirelessCheckBox.Checked = isShown(kPrefHardwareShowWirelessKey, HardwareAssembly.HALWrapper.IsWireless());
+            phsCheckBox.Checked = isShown(kPrefHardwareShowPHSKey, HardwareAssembly.HALWrapper.IsPHS());
             if (soldeTec.sydeTixData.GetUserPrefValue(kPrefLocationAllCountryKey, "TRUE") == "TRUE")
                 allCheckBox.Checked = true;
             else
@@ -823,13 +818,19 @@ namespace mivaRen
             mCurrentStart = 0;
         }
 
+        private bool isShown(string iKey, bool iInstalled)
+        {
+            string lShow = soldeTec.sydeTixData.GetUserPrefValue(iKey, "INSTALL");
+            return lShow == "TRUE" || (lShow == "INSTALL" && iInstalled);
+        }
+
        private void installedCheckBox_CheckStateChanged(object sender, EventArgs e)
         {
             // In installed-only mode the individual hardware boxes are disabled but keep their
             // check states.
             modemCheckBox.Enabled = !installedCheckBox.Checked;
             gsmCheckBox.Enabled = !installedCheckBox.Checked;
-            wiredCheckBox.Visible = false;
+            wiredCheckBox.Enabled = !installedCheckBox.Checked;
             wirelessCheckBox.Enabled = !installedCheckBox.Checked;
             phsCheckBox.Enabled = !installedCheckBox.Checked;
         }
@@ -844,8 +845,7 @@ namespace mivaRen
             {
                 soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowModemKey, "INSTALL");
                 soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowGSMKey, "INSTALL");
-                // Wired is always saved as FALSE and its checkbox is always hidden.
-                soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowWiredKey, "FALSE");
+                soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowWiredKey, "INSTALL");
                 soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowWirelessKey, "INSTALL");
                 soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowPHSKey, "INSTALL");
             }
@@ -859,7 +859,10 @@ namespace mivaRen
                     soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowGSMKey, "TRUE");
                 else
                     soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowGSMKey, "FALSE");
-                soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowWiredKey, "FALSE");
+                if (wiredCheckBox.Checked)
+                    soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowWiredKey, "TRUE");
+                else
+                    soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowWiredKey, "FALSE");
                 if (wirelessCheckBox.Checked) 
                     soldeTec.sydeTixData.SetUserPrefValue(kPrefHardwareShowWirelessKey, "TRUE");
                 else
@@ -897,7 +900,6 @@ namespace mivaRen
             }
             else
             {
-                soldeTec.sydeTixData.SetUserPrefValue(kPrefLocationAllCountryKey, "FALSE");
                 // Save List
                 string lCountryCodes = "";
                 for (int i = 0; i < countryListView.Items.Count; i++)
@@ -911,10 +913,12 @@ namespace mivaRen
                         lCountryCodes += (string)mCountryDT.Rows[i]["CountryISOCode"];
                     }
                 }
-                // An empty selection is not saved, so the earlier country list stays, although
-                // AllCountry has already been written as FALSE.
+                // An empty selection saves nothing.
                 if (lCountryCodes.Length > 0)
+                {
+                    soldeTec.sydeTixData.SetUserPrefValue(kPrefLocationAllCountryKey, "FALSE");
                     soldeTec.sydeTixData.SetUserPrefValue(kPrefLocationCountryListKey, lCountryCodes);
+                }
                 else // Must have at least 1 country selected
                     AppHelpers.ErrorAppMessageBox(ResWrapper.GetString("E0004.OneCountrySelected"));
             }
