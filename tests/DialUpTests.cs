@@ -38,7 +38,7 @@ public class DialUpTests : IClassFixture<AppRun>
 	}
 
 	/// <summary>Opens the search, picks the place and returns the access points listed under the type.</summary>
-	static TreeNode[] Search(out SearchLocationForm oForm, string iCountry, string iRegion, string iCity, string iType)
+	internal static TreeNode[] Search(out SearchLocationForm oForm, string iCountry, string iRegion, string iCity, string iType)
 	{
 		SearchLocationForm aForm = oForm = AppRun.OnUI(() => { SearchLocationForm f = new SearchLocationForm(); f.Show(); return f; });
 		Choose(aForm, "countryComboBox", "CountryName", iCountry);
@@ -51,7 +51,7 @@ public class DialUpTests : IClassFixture<AppRun>
 		return aType == null ? new TreeNode[0] : AppRun.OnUI(() => aType.Nodes.Cast<TreeNode>().SelectMany(c => c.Nodes.Cast<TreeNode>()).ToArray());
 	}
 
-	static void Close(Form iForm)
+	internal static void Close(Form iForm)
 	{
 		AppRun.OnUI(() => iForm.Close());
 	}
@@ -96,7 +96,7 @@ public class DialUpTests : IClassFixture<AppRun>
 			Assert.Equal("Hayes Compatible on COM1:", sydeTixData.GetUserPrefValue("DialConnectionSettings." + aType + ".ModemName", ""));
 	}
 
-	static void LogIn()
+	internal static void LogIn()
 	{
 		sydeTixData.SetUserPrefValue("UserName", "alice");
 		sydeTixData.SetUserPrefValue("UserPassword", "secret");
@@ -106,7 +106,7 @@ public class DialUpTests : IClassFixture<AppRun>
 	}
 
 	/// <summary>Connects from the search's San Jose modem, as its Connect button and the main window do.</summary>
-	static void ConnectFromSearch()
+	internal static void ConnectFromSearch()
 	{
 		SearchLocationForm aForm;
 		TreeNode aModem = Search(out aForm, "United States", "California", "San Jose", "Modem")[0];
