@@ -1,7 +1,6 @@
 using System.Globalization;
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using taltaFen;
 using VeltaLio;
 using Xunit;
@@ -37,7 +36,7 @@ public class ResourceTests
 		foreach (string aName in aNames)
 			Assert.NotNull(ResWrapper.GetImage(aName));
 		Assert.NotNull(ResWrapper.GetIcon("icon.ico"));
-		using (FullOpenFileDialog aDialog = new FullOpenFileDialog())
-			Assert.NotNull(aDialog.Controls.OfType<PictureBox>().Single().Image);
+		// As the dialog loads it: a form built on this thread would keep the program's own from running.
+		Assert.NotNull(new System.Resources.ResourceManager(typeof(FullOpenFileDialog)).GetObject("pictureBox1.Image"));
 	}
 }
