@@ -1,6 +1,6 @@
 /* Stands in for GeneralAdapterInterface.dll, the device's network adapter list
-   (008_HardwareAssembly/src/General.HardwareCS.cs): the adapters of adapters.txt of the device folder.
-   Debug logging is ignored. */
+   (008_HardwareAssembly/src/General.HardwareCS.cs): the adapters present (adapters.txt of the device
+   folder less those detached). Debug logging is ignored. */
 #include "stub.h"
 
 struct adapter_info {
@@ -23,7 +23,7 @@ void StopDebugLog(void)
 void GetNetworkAdapters(struct adapter_info *o, int32_t *count, int32_t max_name, int32_t max_list)
 {
 	struct table a;
-	int i, n = load(&a, "adapters.txt");
+	int i, n = adapters(&a);
 	if (n > max_list)
 		n = max_list;
 	for (i = 0; o && i < n && i < *count; i++) {

@@ -1,7 +1,7 @@
 /* Stands in for WirelessAdapterInterface.dll, the device's Wi-Fi radio (018_WirelessAssembly/src/Wireless.cs).
-   Its interfaces are the adapters of adapters.txt of type 71 (IEEE 802.11); every interface sees the
-   networks of networks.txt; the network an interface is associated with is kept in
-   run/ssid.<adapter>. Debug logging is ignored. */
+   Its interfaces are the adapters present (adapters.txt less those detached) of type 71 (IEEE 802.11);
+   every interface sees the networks of networks.txt; the network an interface is associated with is
+   kept in run/ssid.<adapter>. Debug logging is ignored. */
 #include "stub.h"
 #include <unistd.h>
 
@@ -19,7 +19,7 @@ static int wifi(struct table *a, const uint8_t *name)
 	char n[512];
 	int i;
 	get_str(n, name, 128, sizeof n);
-	for (i = load(a, "adapters.txt"); i-- > 0 && (strcmp(a->f[i][0], n) || atoi(a->f[i][2]) != 71);)
+	for (i = adapters(a); i-- > 0 && (strcmp(a->f[i][0], n) || atoi(a->f[i][2]) != 71);)
 		;
 	return i;
 }
@@ -51,7 +51,7 @@ static void current(char *out, const char *adapter)
 int32_t EnumInterfacesWZC(uint8_t *buf, int32_t size, int32_t *count)
 {
 	struct table a;
-	int i, n = 0, rows = load(&a, "adapters.txt");
+	int i, n = 0, rows = adapters(&a);
 	for (i = 0; i < rows && (!buf || n < *count); i++)
 		if (atoi(a.f[i][2]) == 71) {
 			if (buf)

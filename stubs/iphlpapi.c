@@ -1,5 +1,5 @@
 /* Stands in for iphlpapi.dll, the device's IP helper (008_HardwareAssembly/src/General.HardwareCS.cs):
-   GetAdaptersInfo lists the adapters of adapters.txt of the device folder. */
+   GetAdaptersInfo lists the adapters present (adapters.txt of the device folder less those detached). */
 #include "stub.h"
 
 /* IP_ADAPTER_INFO records as on the 32-bit device, 640 bytes each: Next (low 32 bits of the next
@@ -8,7 +8,7 @@
 int32_t GetAdaptersInfo(uint8_t *buf, int32_t *size)
 {
 	struct table a;
-	int i, n = load(&a, "adapters.txt");
+	int i, n = adapters(&a);
 	uint8_t *r;
 	if (!n)
 		return 232;

@@ -1,10 +1,12 @@
 /* The device's power and adapter events, made by a person:
      notify power on|off|critical|boot|idle|suspend|unattended|reset   POWER_BROADCAST of a transition
-     notify attach|detach NAME   DEVDETAIL of the class asked for
+     notify attach|detach NAME   DEVDETAIL of the class asked for; a detached adapter (run/detached/NAME)
+                                 is left out of adapters.txt by the adapter stand-ins until attached
    posted into every queue that asked for them (RequestPowerNotifications and
    RequestDeviceNotifications of coredll.c, kept in run/power/ and run/device/). */
 #include "stub.h"
 #include <dirent.h>
+#include <unistd.h>
 
 intptr_t CreateMsgQueue(const uint8_t *name, const int32_t *options);
 int32_t WriteMsgQueue(intptr_t h, const uint8_t *buf, uint32_t len, uint32_t ms, uint32_t flags);
@@ -34,6 +36,11 @@ int main(int argc, char **argv)
 		put32(msg + 4, 0x10000 << i);
 		put32(msg + 8, 2 * (put_str16(msg + 12, argv[2], 32) + 1));
 	} else {
+		run_path(path, "detached", argv[2]);
+		if (!strcmp(argv[1], "attach"))
+			unlink(path);
+		else if ((f = fopen(path, "w")))
+			fclose(f);
 		put32(msg + 20, !strcmp(argv[1], "attach"));
 		put32(msg + 24, 2 * (put_str16(msg + 28, argv[2], 200) + 1));
 	}

@@ -79,6 +79,21 @@ static inline int load(struct table *t, const char *name)
 	return n;
 }
 
+/* The adapters present: the rows of adapters.txt less those detached (run/detached/NAME, made by notify). */
+static inline int adapters(struct table *t)
+{
+	char path[PATH_MAX], name[PATH_MAX];
+	struct stat st;
+	int i, n = 0, rows = load(t, "adapters.txt");
+	for (i = 0; i < rows; i++) {
+		snprintf(name, sizeof name, "run/detached/%s", t->f[i][0]);
+		dev_path(path, name);
+		if (stat(path, &st))
+			memmove(t->f[n++], t->f[i], sizeof t->f[i]);
+	}
+	return n;
+}
+
 static inline void put32(uint8_t *p, int32_t v)
 {
 	memcpy(p, &v, 4);
