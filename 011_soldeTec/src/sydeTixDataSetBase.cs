@@ -151,8 +151,7 @@ namespace soldeTec
 				DataRow	newrow = mVersionDT.NewRow();
 
 				// Takes the second space-separated word, so "Version 2.1" stores "2.1". A line
-				// with no space stores "0". A null line adds no row, and GetVersion then throws on
-				// the empty table.
+				// with no space stores "0". A null line adds no row.
 				string[] words = System.Text.RegularExpressions.Regex.Split(iString, @" \s*");
 				if(words.Length > 1)
 					newrow[0] = words[1];
@@ -168,7 +167,7 @@ namespace soldeTec
 		//--------------------------------------------
 		public string GetVersion()
 		{
-			return (string)mVersionDT.Rows[0][0];
+			return mVersionDT.Rows.Count > 0 ? (string)mVersionDT.Rows[0][0] : "0";
 		}
 		//--------------------------------------------
 		protected virtual void IndexTxtFile(string iPath)

@@ -24,6 +24,7 @@ namespace taltaFen
 		private static string strAppName;
 		private static string striPassHomeUrl;
         private static string strCustomerBrand;
+        private static string strPartnerBrand;
 		public AppHelpers()
 		{
 		}
@@ -45,6 +46,7 @@ namespace taltaFen
 						strAbbrCompanyName	  = FindValue("AbbrCompanyName", ref inputStr);
 						striPassHomeUrl		  = FindValue("sydeTixHomeUrl", ref inputStr);
                         strCustomerBrand      = FindValue("CustomerBrand", ref inputStr);
+                        strPartnerBrand       = FindValue("PartnerBrand", ref inputStr);
 					}
 					else
 					{
@@ -95,6 +97,8 @@ namespace taltaFen
 				case "sydeTixHomeUrl"	  : strReturn = striPassHomeUrl;
 					break;
                 case "CustomerBrand": strReturn = strCustomerBrand;
+                    break;
+                case "PartnerBrand": strReturn = strPartnerBrand;
                     break;
 				default               : break;
 			}
