@@ -62,8 +62,8 @@ namespace HardwareAssembly
 
 			string[] colNames2 =
 			{
-				"Name",
-				"Type"
+				"ModemName",
+				"ModemType"
 			};
 
 			mModems = new BaseDataTable(false, "DummyModems", colNames2);
@@ -125,7 +125,7 @@ namespace HardwareAssembly
 
 		public BaseDataTable GetWirelessNetworks()
 		{
-			return mWirelessData;
+			return (BaseDataTable)mWirelessData.Copy();
 		}
 
 		public BaseDataTable GetModems()
@@ -270,7 +270,7 @@ namespace HardwareAssembly
 							DataRow modem;
 
 							modem = mModems.NewRow();
-							modem["Name"] = line.Substring(key.Length+p);
+							modem["ModemName"] = line.Substring(key.Length+p);
 
 							mModems.Rows.Add(modem);
 							mModemsIndex++;
@@ -282,7 +282,7 @@ namespace HardwareAssembly
 						p = line.IndexOf(key);
 						if ( p >= 0 )
 						{
-							mModems.Rows[mModemsIndex]["Type"] = line.Substring(key.Length+p);
+							mModems.Rows[mModemsIndex]["ModemType"] = line.Substring(key.Length+p);
 						}
 
 						// SSID= starts a new network row with fixed dummy values; RSSI= and MAC=
