@@ -86,9 +86,10 @@ public class DialUpTests : IClassFixture<AppRun>
 			aDial.SaveToUserPref();
 
 			DialupConnectionSettingsForm aSettings = new DialupConnectionSettingsForm();
+			aSettings.Show();
 			AppRun.Field<ListBox>(aSettings, "modemListBox").SelectedIndex = 0;
 			AppRun.Click(aSettings, "okBtn_Click");
-			aSettings.Dispose();
+			aSettings.Close();
 		});
 		DialString aSaved = DialString.GetUserPrefDialString();
 		Assert.Equal(new object[] { "9", false, "212" }, new object[] { aSaved.OutsideLine, aSaved.LocationSame, aSaved.FromAreacode });
