@@ -17,9 +17,26 @@ public class AppRun : IDisposable
 {
 	public readonly string Device = Path.Combine(Path.GetTempPath(), "jl3dev-" + Guid.NewGuid().ToString("N"));
 	private readonly Thread mMain;
+	// The install's data as built, put back before every start: runs write their bookmarks,
+	// history and phonebook updates there as the program does.
+	private static readonly string sData = Path.Combine(TestData.InstallDir, "Support", "Data");
+	private static readonly string sBuilt = CopyDir(sData, Path.Combine(Path.GetTempPath(), "jl3data-" + Guid.NewGuid().ToString("N")));
+
+	static string CopyDir(string iFrom, string iTo)
+	{
+		Directory.CreateDirectory(iTo);
+		foreach (string aFile in Directory.GetFiles(iFrom))
+			File.Copy(aFile, Path.Combine(iTo, Path.GetFileName(aFile)));
+		foreach (string aDir in Directory.GetDirectories(iFrom))
+			CopyDir(aDir, Path.Combine(iTo, Path.GetFileName(aDir)));
+		return iTo;
+	}
 
 	public AppRun()
 	{
+		Assert.Equal("", string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name)));
+		Directory.Delete(sData, true);
+		CopyDir(sBuilt, sData);
 		Directory.CreateDirectory(Device);
 		foreach (string aFile in Directory.GetFiles(Path.Combine(TestData.InstallDir, "..", "stubs", "device")))
 			File.Copy(aFile, Path.Combine(Device, Path.GetFileName(aFile)));
@@ -89,7 +106,7 @@ public class AppRun : IDisposable
 	public void Dispose()
 	{
 		AppStatus.SSetAppState(EAppStates.GearDown);
-		Assert.True(mMain.Join(60000), "exit");
+		Assert.True(mMain.Join(60000), "exit " + string.Join(",", Application.OpenForms.Cast<Form>().Select(f => f.GetType().Name)));
 		Assert.True(WaitFor(() => !ThruputRunning(), 20), "Thruput.exe ended");
 		Environment.SetEnvironmentVariable("STUB_DEVICE", null);
 	}

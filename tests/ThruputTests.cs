@@ -103,23 +103,14 @@ public class ThruputTests : IDisposable
 	}
 }
 
-public class ThruputMessageTests
+public class ThruputMessageTests : IClassFixture<AppRun>
 {
 	[Fact]
 	public void MoveFailureFromThruputIsShownToTheUser()
 	{
-		string aInstall = TestData.InstallDir;
-		ResWrapper.SMakeInstance(aInstall, Path.Combine(aInstall, "Support", "Images"), CultureInfo.CurrentCulture);
-		AppStatus.SMakeInstance();
-		if (ThreadMgr.SThreadMgr == null)
-			new ThreadMgr();
-		ThruputNotificationHandler aHandler = new ThruputNotificationHandler(new SystemNotificationThread(), "ThruputToiPPC3");
+		// Thruput.exe's message to the running program, as it sends it.
 		Assert.True(new IPCMessageQueue("ThruputToiPPC3", false).IPCWriteMessage("thruput:T0011.DataMoveFailure"));
-		Thread aReader = new Thread(() => aHandler.HandleSystemNotificationEvent(null, null));
-		aReader.Start();
-		Form aBox = null;
-		Assert.True(AppRun.WaitFor(() => (aBox = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == ResWrapper.GetString("00000.MessageTitle"))) != null, 10));
-		aBox.Invoke((MethodInvoker)aBox.Close);
-		Assert.True(aReader.Join(10000));
+		Assert.Equal(ResWrapper.GetString("T0010.DataMoveFailure"), AppRun.CloseDialog("MessageBoxForm", f => AppRun.Field<string>(f, "msgbox_text")));
 	}
 }
+

@@ -120,7 +120,12 @@ namespace mivaRen
 
         public static void ExitApplication()
         {
-            Application.Exit();
+            // Under Mono, Application.Exit ends only the calling thread's message loop: it runs on
+            // the main window's thread, where Application.Run waits.
+            if (Application.OpenForms.Count > 0 && Application.OpenForms[0].InvokeRequired)
+                Application.OpenForms[0].BeginInvoke(new MethodInvoker(Application.Exit));
+            else
+                Application.Exit();
         }
         /// <summary>
         /// Do the minimal initialization necessary to test our components
