@@ -34,6 +34,13 @@ public class SettingsTests : IClassFixture<AppRun>, IDisposable
 		jalsaLor3App.thePrimaryForm.BeginInvoke(new MethodInvoker(() => AppRun.Click(iForm, iHandler)));
 	}
 
+	/// <summary>Taps a dialog's title-bar OK button, without waiting for what it opens.</summary>
+	static void PressOk(Form iForm)
+	{
+		Control aOk = AppRun.Field<Control>(AppRun.Field<sydeTixTitleBar>(iForm, "mTitleBar"), "mOkBtn");
+		jalsaLor3App.thePrimaryForm.BeginInvoke(new MethodInvoker(() => typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(aOk, new object[] { EventArgs.Empty })));
+	}
+
 	static Form Opened(string iTypeName)
 	{
 		Form aForm = null;
@@ -79,6 +86,12 @@ public class SettingsTests : IClassFixture<AppRun>, IDisposable
 		TreeNode aModem = DialUpTests.Search(out aSearch, "United States", "California", "San Jose", "Modem")[0];
 		AppRun.OnUI(() => AppRun.Field<TreeView>(aSearch, "listTreeView").SelectedNode = aModem);
 		Press(aSearch, "bookmarkBtn_Click");
+		// OK with an empty name is refused and the dialog stays.
+		Form aAdd = Opened("AddBookmarkForm");
+		AppRun.OnUI(() => AppRun.Field<TextBox>(aAdd, "nameTextBox").Text = "");
+		PressOk(aAdd);
+		Assert.Equal(ResWrapper.GetString("C0002.NameError"), Message());
+		Assert.False(AppRun.WaitFor(() => !AppRun.OnUI(() => aAdd.Visible), 3), "dialog stays");
 		AppRun.CloseDialog("AddBookmarkForm", f => { AppRun.Field<TextBox>(f, "nameTextBox").Text = aName; AppRun.Click(f, "okBtn_Click"); return ""; });
 		DialUpTests.Close(aSearch);
 		Assert.Contains(Saved(new Bookmark()), r => (string)r["ConnectName"] == aName && (string)r["PopID"] == "P100");
@@ -199,9 +212,9 @@ public class SettingsTests : IClassFixture<AppRun>, IDisposable
 		// OK with an empty program is refused and the dialog stays.
 		Form aAdd = Opened("AddPostActionForm");
 		AppRun.OnUI(() => AppRun.Field<TextBox>(aAdd, "actionDescriptionTextBox").Text = "Notes");
-		Press(aAdd, "okBtn_Click");
+		PressOk(aAdd);
 		Assert.Equal(ResWrapper.GetString("C0004.EmptyActionError"), Message());
-		Assert.True(AppRun.OnUI(() => aAdd.Visible));
+		Assert.False(AppRun.WaitFor(() => !AppRun.OnUI(() => aAdd.Visible), 3), "dialog stays");
 		AppRun.OnUI(() =>
 		{
 			AppRun.Field<TextBox>(aAdd, "programTextBox").Text = @"\windows\iexplore.exe";

@@ -46,6 +46,9 @@ namespace mivaRen
 			mTitleBar.initializeHelpButton(ResWrapper.GetImage(ResWrapper.GetString("BG000.HelpBtnImage")), new EventHandler(helpBtn_Click));
 			mTitleBar.initializeCancelButton(ResWrapper.GetImage(ResWrapper.GetString("BG000.CancelBtnImage")), new EventHandler(cancelBtn_Click));
 			mTitleBar.initializeOkButton(ResWrapper.GetImage(ResWrapper.GetString("BG000.OkBtnImage")), new EventHandler(okBtn_Click));
+			// OK closes only from okBtn_Click: under Mono a DialogResult set by the title bar closes
+			// the dialog even when the handler sets it back to None.
+			mTitleBar.bDontClose = true;
 			
             // The default name starts from the connection name and is extended below with the dial
             // string or SSID; the user can still edit it before OK.

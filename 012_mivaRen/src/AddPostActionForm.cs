@@ -55,6 +55,9 @@ namespace mivaRen
 			mTitleBar.initializeHelpButton(ResWrapper.GetImage(ResWrapper.GetString("BG000.HelpBtnImage")),new System.EventHandler(this.helpBtn_Click));
 			mTitleBar.initializeCancelButton(ResWrapper.GetImage(ResWrapper.GetString("BG000.CancelBtnImage")),new System.EventHandler(this.cancelBtn_Click));
 			mTitleBar.initializeOkButton(ResWrapper.GetImage(ResWrapper.GetString("BG000.OkBtnImage")),new System.EventHandler(this.okBtn_Click));
+			// OK closes only from okBtn_Click: under Mono a DialogResult set by the title bar closes
+			// the dialog even when the handler sets it back to None.
+			mTitleBar.bDontClose = true;
 			
 			this.actionDescriptionTextBox.Focus();
 
@@ -285,6 +288,7 @@ namespace mivaRen
 							false,
 							true);
 			}
+			this.DialogResult = DialogResult.OK;
 		}
 		
 		private void browseBtn_Click(object sender, System.EventArgs e)
