@@ -41,6 +41,14 @@ public class SettingsTests : IClassFixture<AppRun>, IDisposable
 		jalsaLor3App.thePrimaryForm.BeginInvoke(new MethodInvoker(() => typeof(Control).GetMethod("OnClick", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).Invoke(aOk, new object[] { EventArgs.Empty })));
 	}
 
+	/// <summary>Taps OK, expects the message it refuses with, and the dialog still open.</summary>
+	static void RefusedOk(Form iForm, string iMessageKey)
+	{
+		PressOk(iForm);
+		Assert.Equal(ResWrapper.GetString(iMessageKey), Message());
+		Assert.False(AppRun.WaitFor(() => !AppRun.OnUI(() => iForm.Visible), 3), "dialog stays");
+	}
+
 	static Form Opened(string iTypeName)
 	{
 		Form aForm = null;
@@ -89,9 +97,7 @@ public class SettingsTests : IClassFixture<AppRun>, IDisposable
 		// OK with an empty name is refused and the dialog stays.
 		Form aAdd = Opened("AddBookmarkForm");
 		AppRun.OnUI(() => AppRun.Field<TextBox>(aAdd, "nameTextBox").Text = "");
-		PressOk(aAdd);
-		Assert.Equal(ResWrapper.GetString("C0002.NameError"), Message());
-		Assert.False(AppRun.WaitFor(() => !AppRun.OnUI(() => aAdd.Visible), 3), "dialog stays");
+		RefusedOk(aAdd, "C0002.NameError");
 		AppRun.CloseDialog("AddBookmarkForm", f => { AppRun.Field<TextBox>(f, "nameTextBox").Text = aName; AppRun.Click(f, "okBtn_Click"); return ""; });
 		DialUpTests.Close(aSearch);
 		Assert.Contains(Saved(new Bookmark()), r => (string)r["ConnectName"] == aName && (string)r["PopID"] == "P100");
@@ -212,9 +218,7 @@ public class SettingsTests : IClassFixture<AppRun>, IDisposable
 		// OK with an empty program is refused and the dialog stays.
 		Form aAdd = Opened("AddPostActionForm");
 		AppRun.OnUI(() => AppRun.Field<TextBox>(aAdd, "actionDescriptionTextBox").Text = "Notes");
-		PressOk(aAdd);
-		Assert.Equal(ResWrapper.GetString("C0004.EmptyActionError"), Message());
-		Assert.False(AppRun.WaitFor(() => !AppRun.OnUI(() => aAdd.Visible), 3), "dialog stays");
+		RefusedOk(aAdd, "C0004.EmptyActionError");
 		AppRun.OnUI(() =>
 		{
 			AppRun.Field<TextBox>(aAdd, "programTextBox").Text = @"\windows\iexplore.exe";
