@@ -2053,6 +2053,10 @@ public	class SearchLocationForm : Form
         private void OnClose(object sender, EventArgs e)
         {
             SearchLocationForm.bFormCreated = false;
+            // The combo boxes are bound to the data layer's shared cache tables, which the next
+            // search refills on its worker thread; a closed form lets go of them and of its queue.
+            mMessageQueue.Stop( );
+            countryComboBox.DataSource = regionComboBox.DataSource = cityComboBox.DataSource = null;
         }
     }
 }
