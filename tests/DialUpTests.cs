@@ -157,10 +157,13 @@ public class DialUpTests : IClassFixture<AppRun>
 		{
 			LogIn();
 			ConnectFromSearch();
-			string aError = AppRun.CloseDialog("ErrorForm", f => AppRun.Field<TextBox>(f, "errorTextBox").Text);
-			Assert.Equal(ResWrapper.GetString("E0004.RASPhoneNumberError") + "678", aError);
+			// ErrorForm and the program's own message box open one over the other; a dialog closes
+			// only once it is on top, as a user closes them.
+			Form[] aDialogs = null;
+			Assert.True(AppRun.WaitFor(() => (aDialogs = AppRun.OnUI(() => Application.OpenForms.Cast<Form>().Where(f => f.Visible && (f is ErrorForm || f.GetType().Name == "MessageBoxForm")).ToArray())).Length == 2, 30), "dialogs");
+			Assert.Equal(ResWrapper.GetString("E0004.RASPhoneNumberError") + "678", AppRun.OnUI(() => AppRun.Field<TextBox>(aDialogs.OfType<ErrorForm>().Single(), "errorTextBox").Text));
+			Assert.True(AppRun.WaitFor(() => AppRun.OnUI(() => { foreach (Form f in aDialogs.Reverse().Where(f => f.Visible)) f.Close(); return !aDialogs.Any(f => f.Visible); }), 20), "closed");
 			Assert.True(AppRun.WaitFor(() => EAppStates.appIdle.Equals(AppRun.State), 30), "ready");
-			AppRun.CloseDialog("MessageBoxForm", f => f.Text);
 		}
 		finally
 		{
