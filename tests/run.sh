@@ -5,7 +5,7 @@ cd "$(dirname "$0")/.."
 runner=${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe
 # bin/ as the tests found it, put back when they end: their runs of the program write data, logs
 # and settings there as the program does.
-built=$(mktemp -d) && cp -a bin/. "$built" && trap 'rm -rf bin && mv "$built" bin' EXIT
+found=$(mktemp -d) && cp -a bin/. "$found" && trap 'rm -rf bin && mv "$found" bin' EXIT
 status=0
 for file in tests/*.cs; do
 	namespace=$(sed -n 's/^namespace \([A-Za-z0-9_.]*\).*/\1./p' "$file")
