@@ -71,6 +71,7 @@ namespace AP_GI_1Assembly
 			DebugLogger.SLogLine(this, 2, "password = *******");
 			DebugLogger.SLogResponseInfo(this, 5, "**************New Connection Attempt**************");
 			mState = "login";
+			bHttp = false;
 
 			mArbitraryURLIndex = 0; //Restart counter
 			DebugLogger.SLogLine(this,5,"initial get " + kArbitraryURL[mArbitraryURLIndex]);
@@ -291,6 +292,7 @@ namespace AP_GI_1Assembly
 			}
 			else if (mParser.GetGISTagValue("responsecode") == "50")
 			{
+				mState = "accept";
 				AP_Logout();
 				goto exit;
 			}
