@@ -129,13 +129,16 @@ namespace HardwareAssembly
             // A null buffer asks only for the adapter count.
             GetNetworkAdapters(null, ref adapterCount, MAX_ADAPTER_NAME_LENGTH, MAX_ADAPTER_LIST_LENGTH);
             AdapterInfo[] fAdapterList;
+            GCHandle[] nameHandles = new GCHandle[0];
             // Algorithm gets list of adapters that fit into a single call and continues
             // until the return count is the same as the last return count. This handles the
             // problem that adding an adapter can make the next call expand by one
             do
             {
-                // Name buffers are pinned only inside each fixed statement, so the pointers stored
-                // in the entries are no longer pinned when the native call runs.
+                // Name buffers stay pinned through the native call and the table build below.
+                foreach (GCHandle h in nameHandles)
+                    h.Free();
+                nameHandles = new GCHandle[adapterCount * 2];
                 fAdapterList = new AdapterInfo[adapterCount];
                 string[] name1 = new string[adapterCount];
                 string[] name2 = new string[adapterCount];
@@ -143,10 +146,10 @@ namespace HardwareAssembly
                 {
                     name1[i] = new string((char)0, MAX_ADAPTER_NAME_LENGTH);
                     name2[i] = new string((char)0, MAX_ADAPTER_NAME_LENGTH);
-                    fixed (char* p = name1[i].ToCharArray())
-                        fAdapterList[i].adapterName = p;
-                    fixed (char* p = name2[i].ToCharArray())
-                        fAdapterList[i].friendlyName = p;
+                    nameHandles[2 * i] = GCHandle.Alloc(name1[i].ToCharArray(), GCHandleType.Pinned);
+                    fAdapterList[i].adapterName = (char*)nameHandles[2 * i].AddrOfPinnedObject();
+                    nameHandles[2 * i + 1] = GCHandle.Alloc(name2[i].ToCharArray(), GCHandleType.Pinned);
+                    fAdapterList[i].friendlyName = (char*)nameHandles[2 * i + 1].AddrOfPinnedObject();
                 }
                 adapterCountPrev = adapterCount;
                 // With no adapters the loop ends at once and the table is built empty.
@@ -187,6 +190,8 @@ namespace HardwareAssembly
                         mAdapterTable.Rows.Add(r);
                     }
             }
+            foreach (GCHandle h in nameHandles)
+                h.Free();
         }
 
         public BaseDataTable GetAdapters()
