@@ -33,8 +33,11 @@ namespace HardwareAssembly
 		public void SetAction(string iAction, NotifyCompletion iNotifyCall)
 		{
 			// Enqueue in a thread safe way
-			theActionQueue.Enqueue(iAction);
-			theNotifyCompletionQueue.Enqueue(iNotifyCall);
+			lock (theActionQueue.SyncRoot)
+			{
+				theActionQueue.Enqueue(iAction);
+				theNotifyCompletionQueue.Enqueue(iNotifyCall);
+			}
 
 			wakeup();
 		}
