@@ -583,9 +583,17 @@ namespace VeltaLio
 						{
 							// Yes, too big.  Start a new file and
 							// possibly delete old ones.
-							mCurrentFile = makeFileName();
-							mFileWriter = File.CreateText(mCurrentFile);
-							deleteOldest();
+							string myNewFile = makeFileName();
+							if (myNewFile == mCurrentFile)
+							{
+								mFileWriter = File.AppendText(mCurrentFile);
+							}
+							else
+							{
+								mCurrentFile = myNewFile;
+								mFileWriter = File.CreateText(mCurrentFile);
+								deleteOldest();
+							}
 						}
 						else
 						{
