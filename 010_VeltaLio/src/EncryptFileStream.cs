@@ -160,5 +160,13 @@ namespace VeltaLio
 			Write(mByteArray, 0, 1);
 		}
 
+		public override int ReadByte()
+		{
+			byte[]	mByteArray = new Byte[1];
+			if(Read(mByteArray, 0, 1) == 0)
+				return -1;
+			return mByteArray[0];
+		}
+
 	}
 }
