@@ -25,7 +25,7 @@ namespace VeltaLio
 
         private string[] mDirectories;
         private string[] mFiles;
-        public string Filter = ".*";
+        public string Filter = "*.*";
         public string InitialDirectory = "\\";
         public string FileName = "";
         public string FilePath = "";
@@ -208,6 +208,7 @@ namespace VeltaLio
             // If the path is .. then change the Initial Directory to the parent
 
             if (subFolderComboBox.SelectedIndex < 0) return;
+            string aPreviousDirectory = InitialDirectory;
             string aSubFolder = subFolderComboBox.Items[subFolderComboBox.SelectedIndex].ToString();
             if (aSubFolder == "..")
             {
@@ -218,8 +219,17 @@ namespace VeltaLio
             {
                 InitialDirectory = FileHelpers.AppendPath(InitialDirectory, aSubFolder);
             }
-            populateFolderComboBox();
-            populateFileList();
+            try
+            {
+                populateFolderComboBox();
+                populateFileList();
+            }
+            catch (Exception)
+            {
+                InitialDirectory = aPreviousDirectory;
+                populateFolderComboBox();
+                populateFileList();
+            }
         }
 
         private bool handleFolderSelect(string iString)
@@ -256,8 +266,8 @@ namespace VeltaLio
         private void populateFileList()
         {
             fileListBox.Items.Clear();
-            // Filter is used as a search pattern against file names, so the default ".*" matches
-            // only names that contain a dot.
+            // Filter is used as a search pattern against file names, so the default "*.*" matches
+            // every file.
             mFiles = Directory.GetFiles(this.InitialDirectory, Filter);
             foreach (string aPath in mFiles)
             {
