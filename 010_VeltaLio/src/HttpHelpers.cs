@@ -360,29 +360,28 @@ namespace VeltaLio
         // Stripping out the & will take care of any trailing ; automatically
 
         ioString = ioString.Replace("&lt;",  "<");
-        // Numeric forms without the semicolon are matched, so any trailing semicolon stays in the
-        // text.
-        ioString = ioString.Replace("&#60",  "<");
-        ioString = ioString.Replace("&#x3C", "<");
-        ioString = ioString.Replace("&#x3c", "<");
+        // Numeric forms are matched with the semicolon first, then without it.
+        ioString = ioString.Replace("&#60;",  "<").Replace("&#60",  "<");
+        ioString = ioString.Replace("&#x3C;", "<").Replace("&#x3C", "<");
+        ioString = ioString.Replace("&#x3c;", "<").Replace("&#x3c", "<");
 
         ioString = ioString.Replace("&gt;",  ">");
-        ioString = ioString.Replace("&#62",  ">");
-        ioString = ioString.Replace("&#x3E", ">");
-        ioString = ioString.Replace("&#x3e", ">");
+        ioString = ioString.Replace("&#62;",  ">").Replace("&#62",  ">");
+        ioString = ioString.Replace("&#x3E;", ">").Replace("&#x3E", ">");
+        ioString = ioString.Replace("&#x3e;", ">").Replace("&#x3e", ">");
 
         ioString = ioString.Replace("&apos;", "'");
-        ioString = ioString.Replace("&#39",   "'");
-        ioString = ioString.Replace("&#x27",  "'");
+        ioString = ioString.Replace("&#39;",   "'").Replace("&#39",   "'");
+        ioString = ioString.Replace("&#x27;",  "'").Replace("&#x27",  "'");
 
         ioString = ioString.Replace("&quot;",  "\"");
-        ioString = ioString.Replace("&#34",    "\"");
-        ioString = ioString.Replace("&#x22",   "\"");
+        ioString = ioString.Replace("&#34;",    "\"").Replace("&#34",    "\"");
+        ioString = ioString.Replace("&#x22;",   "\"").Replace("&#x22",   "\"");
 
         // DO THIS LAST! After this, remaining & must be FAKE
         ioString = ioString.Replace("&amp;",  "&#38");
-        ioString = ioString.Replace("&#x26",  "&");
-        ioString = ioString.Replace("&#38",   "&");
+        ioString = ioString.Replace("&#x26;",  "&").Replace("&#x26",  "&");
+        ioString = ioString.Replace("&#38;",   "&").Replace("&#38",   "&");
 
         return ioString;
     }
