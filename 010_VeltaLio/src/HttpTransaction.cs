@@ -22,6 +22,7 @@ namespace VeltaLio
             mRequest = null;
             mResponse = null;
             mAllDone = new ManualResetEvent(false);
+            mCallbackDone = new ManualResetEvent(false);
             // Created disarmed; RecvResponse arms it for each request and disarms it afterwards.
             mTimer = new Timer(new TimerCallback(timeoutCallback), this, Timeout.Infinite, Timeout.Infinite);
             mCookie = null;
@@ -137,7 +138,7 @@ namespace VeltaLio
                 mRequest = (HttpWebRequest)WebRequest.Create(mURI);
                 configureRequest();
                 if (iCloseConnection)
-                    mRequest.Connection = "Close";
+                    mRequest.KeepAlive = false;
                 mRequest.Method = "GET";
                 if (iEndRange > 0)
                 {
@@ -210,6 +211,13 @@ namespace VeltaLio
             // response and reporting BadRequest.
             if (AbortRequest)
             {
+                if (mRequest != null)
+                {
+                    // Abort completes the pending call, so respCallback runs for this request
+                    // before the request is dropped.
+                    mRequest.Abort();
+                    mCallbackDone.WaitOne();
+                }
                 mRequest = null;
                 if (mResponse != null)
                 {
@@ -250,6 +258,7 @@ namespace VeltaLio
                 reqst.Close();
             }
             #region SendAsync
+            mCallbackDone.Reset();
             DebugLogger.SLogLine(this, 10, "start async");
             // The callback receives this object as its state and signals mAllDone when it
             // finishes.
@@ -408,6 +417,7 @@ namespace VeltaLio
                 }
                 // Released under the lock, so the waiting thread resumes only after all response
                 // fields are written.
+                aHTTPTransaction.mCallbackDone.Set();
                 aHTTPTransaction.mAllDone.Set();
             }
             DebugLogger.SLogLine(null, 1, "End respCallback");
@@ -601,6 +611,7 @@ namespace VeltaLio
 		protected string mStatusString; // status string (error description)
 		protected WebExceptionStatus mWebExceptionStatus; // web-exception status code
 		protected ManualResetEvent mAllDone; // async wait
+		protected ManualResetEvent mCallbackDone; // set when respCallback has finished
 		protected Timer mTimer; // timeout system
 
 		// return data from transaction
