@@ -97,6 +97,7 @@ namespace VeltaLio
 					msgEvent = (MessageAvailEventArgs) mMsgQueue.Dequeue();
 				}
 			}
+			mAmBusy = false;
 		}
 
 		/// <summary>
@@ -113,11 +114,11 @@ namespace VeltaLio
 
 				MessageAvailEventArgs myMsgEvent = (MessageAvailEventArgs) mMsgQueue.Peek();
 
-				if(myMsgEvent == null)
+				if(myMsgEvent == null || myMsgEvent.mParams[0] == null)
+				{
+					mMsgQueue.Dequeue();
 					return false;
-
-				if(myMsgEvent.mParams[0] == null)
-					return false;
+				}
 			}
 
 			return true;
@@ -139,8 +140,11 @@ namespace VeltaLio
 
 			if(gotValidMessage())
 			{
-				MessageAvailEventArgs myMsgEvent =
-					(MessageAvailEventArgs) mMsgQueue.Dequeue();
+				MessageAvailEventArgs myMsgEvent;
+				lock(mQueueLock)
+				{
+					myMsgEvent = (MessageAvailEventArgs) mMsgQueue.Dequeue();
+				}
 			
 				if(MessageAvailEvent != null)
 				{
