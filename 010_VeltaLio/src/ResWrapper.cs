@@ -54,7 +54,7 @@ namespace VeltaLio {
 				}
 				// Create the object
 				Type[] aTypes = new Type[] { typeof(CultureInfo)};
-				object[] aObjects = new object[] {CultureInfo.CurrentCulture};
+				object[] aObjects = new object[] {mCultureInfo ?? CultureInfo.CurrentCulture};
 				aBool = ConstructObject(mAssemblyAndClassName, aTypes, aObjects);
 				if (!aBool) {
 					// Unload also clears the static SRes, so a failed Load on any instance drops
