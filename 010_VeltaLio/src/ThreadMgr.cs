@@ -73,7 +73,7 @@ namespace VeltaLio
 
             mThreadsList = new ArrayList(1);
             mCallInvokerList = new ArrayList(1);
-            mInvokeQueue = new Queue();
+            mInvokeQueue = Queue.Synchronized(new Queue());
             mCallInvokerListLock = new object();
 
             SThreadMgr = this;
