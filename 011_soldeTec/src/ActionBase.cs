@@ -291,9 +291,9 @@ namespace soldeTec
 				iTable.Rows.RemoveAt(iRowID);
 
 				BaseDataTable tab = iTable.Clone();
-				// Order is a string, so this sort is textual: "10" sorts before "2" once a table
-				// holds more than ten actions.
-				rows=iTable.Select("","Order ASC");
+				// Order is a string, so it is compared as a number here: "2" sorts before "10".
+				rows=iTable.Select("");
+				Array.Sort(rows, compareOrder);
 
 				tab.ImportFromDataRows(rows);
 				DebugLogger.SLogSuppLine(this,DebugLogger.DBGLEVEL_DEBUG,"reordering");
@@ -424,6 +424,18 @@ namespace soldeTec
 			mDS.AcceptChanges();
 			save();
 			DebugLogger.SLogLine(this,DebugLogger.DBGLEVEL_VERBOSE,"End changeRow");
+		}
+		private static int compareOrder(DataRow a, DataRow b)
+		{
+			int na, nb;
+			int c;
+			if (int.TryParse(a["Order"].ToString(), out na) && int.TryParse(b["Order"].ToString(), out nb))
+				c = na.CompareTo(nb);
+			else
+				c = string.Compare(a["Order"].ToString(), b["Order"].ToString());
+			if (c != 0)
+				return c;
+			return a.Table.Rows.IndexOf(a).CompareTo(b.Table.Rows.IndexOf(b));
 		}
 	}
 }
