@@ -149,7 +149,7 @@ namespace soldeTec
 		public DataRow GetByMACAddress(string iMACAddress)
 		{
 			DataRow[] rows;
-			rows = mConnectDT.Select("MACAddress = '" + (iMACAddress == null ? "" : iMACAddress.Replace("'", "''")) + "'");
+			rows = mConnectDT.Select("APMacAddress = '" + (iMACAddress == null ? "" : iMACAddress.Replace("'", "''")) + "'");
 			if (rows.Length > 0) return rows[0];
 			return null;
 		}
