@@ -50,7 +50,7 @@ namespace soldeTec
 				int nLineNumber = 0;
 
 				TextReader tFile = new StreamReader(new FileStream(iPath
-					, FileMode.Open)
+					, FileMode.Open, FileAccess.Read, FileShare.ReadWrite)
 					, System.Text.Encoding.ASCII
 					);
 			
