@@ -184,6 +184,8 @@ namespace soldeTec
 			DebugLogger.SLogLine (this, 1, "Start AddSmartRowFromSimilar");
 			// duplicate the column
 		    DataRow aRow = DuplicateSmartRow(iRow);
+		    if (aRow == null)
+		    	return null;
 		    
 		    // Insert the name to the new row first
 			aRow["ConnectName"] =iName;
