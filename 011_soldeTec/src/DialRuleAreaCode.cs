@@ -151,7 +151,7 @@ namespace soldeTec
 				int		aIndex = 0;
 
 				// open the text file
-				using (TextReader aTR = new StreamReader (new FileStream (iPath, FileMode.Open), Encoding.ASCII))
+				using (TextReader aTR = new StreamReader (new FileStream (iPath, FileMode.Open, FileAccess.Read), Encoding.ASCII))
 				{
 			    	// The first line is read and counted before the skip, so line numbers in the
 			    	// index start at 1.
