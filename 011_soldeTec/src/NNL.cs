@@ -68,7 +68,7 @@ namespace soldeTec
 			{
 				int lineindex = 0;
 
-				using (TextReader tr = new StreamReader(new FileStream(iPath, FileMode.Open),Encoding.ASCII))
+				using (TextReader tr = new StreamReader(new FileStream(iPath, FileMode.Open, FileAccess.Read, FileShare.Read),Encoding.ASCII))
 				{
 					string line = tr.ReadLine();
 					lineindex++;
