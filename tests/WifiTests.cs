@@ -222,6 +222,12 @@ public class WifiTests : IClassFixture<WifiTests.Gateway>
 
 		DataTable aBookmarks = sydeTixData.GetAllBookmark();
 		sydeTixData.DeleteBookmark(aBookmarks.Rows.IndexOf(aBookmarks.Select("SSID = 'OfficeWPA'")[0]));
+
+		// A name with a quote is found and deleted like any other.
+		sydeTixData.SaveNetWorkSettings(new NetworkSettings { SSID = "Joe's Cafe", Mode = "Open", NetworkKey = "" }, "Joe's Cafe");
+		Assert.True(sydeTixData.DoesPersonalWiFiNameExist("Joe's Cafe"));
+		Assert.True(sydeTixData.DeletePersonalWiFi("Joe's Cafe"));
+		Assert.False(sydeTixData.DoesPersonalWiFiNameExist("Joe's Cafe"));
 	}
 
 	[Fact]

@@ -199,9 +199,9 @@ namespace soldeTec
 		{
 			DebugLogger.SLogLine(this, 10,"Start  PersonalWiFi getSSID");
 
-			// The SSID goes into a quoted filter through EscapeString, which turns quotes into
-			// "/U0027" instead of doubling them. Only the first match is returned.
-			string filterstring = "PersonalWiFiName = '" + EscapeString(iSSID) + "'";
+			// The SSID goes into a quoted filter with its quotes doubled. Only the first match is
+			// returned.
+			string filterstring = "PersonalWiFiName = '" + iSSID.Replace("'", "''") + "'";
 
 			DataRow[] foundDRA = mPersonalWiFiDT.Select(filterstring);
 			if ((foundDRA != null) && (foundDRA.Length > 0) )
@@ -233,7 +233,7 @@ namespace soldeTec
 			// An empty name is never looked up and counts as not existing.
 			if (strssid != "")
 			{
-				DataRow[] foundDRA = mPersonalWiFiDT.Select("PersonalWiFiName = '" + EscapeString(strssid) + "'");
+				DataRow[] foundDRA = mPersonalWiFiDT.Select("PersonalWiFiName = '" + strssid.Replace("'", "''") + "'");
 				if (foundDRA.Length > 0)
 					return true;
 			}
@@ -243,7 +243,7 @@ namespace soldeTec
 		//--------------------------------------------
 		public bool DeleteByName(string iName)
 		{
-			string filterstring = "PersonalWiFiName = '" + EscapeString(iName) + "'";
+			string filterstring = "PersonalWiFiName = '" + iName.Replace("'", "''") + "'";
 
 			DataRow[] foundDRA = mPersonalWiFiDT.Select(filterstring);
 			if ((foundDRA != null) && (foundDRA.Length > 0) )
@@ -261,7 +261,7 @@ namespace soldeTec
 		//--------------------------------------------
 		protected bool updateRow(NetworkSettings Ntdata, string iName)
 		{
-			string filterstring = "PersonalWiFiName = '" + EscapeString(iName) + "'";
+			string filterstring = "PersonalWiFiName = '" + iName.Replace("'", "''") + "'";
 
 			DataRow[] foundDRA = mPersonalWiFiDT.Select(filterstring);
 			if ((foundDRA != null) && (foundDRA.Length > 0) )
