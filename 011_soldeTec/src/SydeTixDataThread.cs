@@ -60,11 +60,14 @@ namespace soldeTec
 
 		public void SetAction (string iAction, jalsaLorLib.NotifyCompletion iNotifyCall)
 		{
-			// set the action
-			theActionQueue.Enqueue (iAction);
-			// A null callback is queued too, so the queues stay paired; the worker simply skips
-			// the call.
-			theNotifyCompletionQueue.Enqueue (iNotifyCall);
+			lock (theActionQueue.SyncRoot)
+			{
+				// set the action
+				theActionQueue.Enqueue (iAction);
+				// A null callback is queued too, so the queues stay paired; the worker simply skips
+				// the call.
+				theNotifyCompletionQueue.Enqueue (iNotifyCall);
+			}
 
 			// Each call wakes the worker once; each wake runs every queued action.
 			wakeup ();
@@ -91,7 +94,9 @@ namespace soldeTec
 				try
 				{
 					// see what to do
-					string	aAction = theActionQueue.Dequeue () as string;
+					string	aAction;
+					lock (theActionQueue.SyncRoot)
+						aAction = theActionQueue.Dequeue () as string;
 	
 					// Any failure inside DoAction counts as a false result, so the callback still
 					// runs.
@@ -109,7 +114,9 @@ namespace soldeTec
 					
 					// Dequeued after the action, so a callback is only taken once its action has
 					// finished.
-					jalsaLorLib.NotifyCompletion	aNotifyCall = theNotifyCompletionQueue.Dequeue () as jalsaLorLib.NotifyCompletion;
+					jalsaLorLib.NotifyCompletion	aNotifyCall;
+					lock (theActionQueue.SyncRoot)
+						aNotifyCall = theNotifyCompletionQueue.Dequeue () as jalsaLorLib.NotifyCompletion;
 					if (aNotifyCall != null)
 					{
 						DebugLogger.SLogLine (this, 5, "notify");
