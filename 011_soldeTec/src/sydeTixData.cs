@@ -178,26 +178,37 @@ namespace soldeTec
 		{
 			lock(mAsyncParamLock)
 			{
-				// Null arguments are skipped, so a null passed by a caller is never queued and the
-				// worker reads the following value in its place, or throws on an empty queue,
-				// which DoAction turns into a false result.
-				if(iP1 != null)	mParamQueue.Enqueue(iP1);
-				if(iP2 != null)	mParamQueue.Enqueue(iP2);
-				if(iP3 != null)	mParamQueue.Enqueue(iP3);
-				if(iP4 != null)	mParamQueue.Enqueue(iP4);
+				// Every argument is queued, nulls included, so the worker reads each value in the
+				// position its caller passed it.
+				mParamQueue.Enqueue(iP1);
+				mParamQueue.Enqueue(iP2);
+				mParamQueue.Enqueue(iP3);
+				mParamQueue.Enqueue(iP4);
 			}
 		}
 		protected void setAsyncParams(string iP1, string iP2, string iP3)
 		{
-			setAsyncParams(iP1, iP2, iP3, null);
+			lock(mAsyncParamLock)
+			{
+				mParamQueue.Enqueue(iP1);
+				mParamQueue.Enqueue(iP2);
+				mParamQueue.Enqueue(iP3);
+			}
 		}
 		protected void setAsyncParams(string iP1, string iP2)
 		{
-			setAsyncParams(iP1, iP2, null, null);
+			lock(mAsyncParamLock)
+			{
+				mParamQueue.Enqueue(iP1);
+				mParamQueue.Enqueue(iP2);
+			}
 		}
 		protected void setAsyncParams(string iP1)
 		{
-			setAsyncParams(iP1, null, null, null);
+			lock(mAsyncParamLock)
+			{
+				mParamQueue.Enqueue(iP1);
+			}
 		}
 		/// <summary>
 		/// Any iID outside 1 to 4 returns null without taking a value from the queue.
@@ -209,7 +220,7 @@ namespace soldeTec
 				switch(iID)
 				{
 					case 1:
-						// The queue holds only the non-null arguments in call order, so each call
+						// The queue holds the arguments in call order, so each call
 						// takes the next value whatever iID is; the action's read count must match
 						// what its public wrapper enqueued, or later actions read shifted values.
 						return(mParamQueue.Dequeue() as string);
