@@ -127,11 +127,20 @@ public class DialUpTests : IClassFixture<AppRun>
 		AppRun.OnUI(() => AppRun.Click(jalsaLor3App.thePrimaryForm, "disconnectBtn_Click"));
 		Assert.True(AppRun.WaitFor(() => EAppStates.appIdle.Equals(AppRun.State), 30), "disconnected");
 
+		HistoryForm aHistory = AppRun.OnUI(() => new HistoryForm());
 		AppRun.OnUI(() =>
 		{
-			HistoryForm aHistory = new HistoryForm();
 			aHistory.Show();
 			AppRun.Field<ListBox>(aHistory, "historyListBox").SelectedIndex = 0;
+		});
+		// Without a modem the dial-up row is refused, and the buttons stay usable.
+		sydeTixData.SetUserPrefValue("DialConnectionSettings.Modem.ModemName", "");
+		aHistory.BeginInvoke(new System.Action(() => AppRun.Click(aHistory, "historyConnectBtn_Click")));
+		AppRun.CloseDialog("MessageBoxForm", f => f.Text);
+		Assert.True(AppRun.OnUI(() => AppRun.Field<Button>(aHistory, "historyConnectBtn").Enabled));
+		LogIn();
+		AppRun.OnUI(() =>
+		{
 			AppRun.Click(aHistory, "historyConnectBtn_Click");
 			Assert.Equal(DialogResult.OK, aHistory.DialogResult);
 			aHistory.Close();

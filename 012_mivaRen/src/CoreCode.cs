@@ -392,8 +392,16 @@ namespace mivaRen
 				}
 			}
 
-			// Buttons are disabled before service-quality logging starts, and they stay disabled
-			// if the modem check returns early.
+			// A dial-up reconnect is refused without a configured modem, before the buttons are
+			// disabled and SQM data is started.
+			if((string)currentRow["RowType"] == "DIALUP"
+				&& sydeTixData.GetUserPrefValue("DialConnectionSettings.Modem.ModemName", "") == "")
+			{
+				AppHelpers.ErrorAppMessageBox(ResWrapper.GetString("E0003.NoModemSelected"));
+				return;
+			}
+
+			// Buttons are disabled before service-quality logging starts.
 			historyConnectBtn.Enabled = false;
 			historyDetailsBtn.Enabled = false;
 			historyClearBtn.Enabled = false;
@@ -402,13 +410,6 @@ namespace mivaRen
 			SQM.SetSQMStaticData(AppHelpers.GetAppVersion());
 			if((string)currentRow["RowType"] == "DIALUP")
 			{
-				// A dial-up reconnect is refused without a configured modem, after SQM data has
-				// already been started.
-				if (sydeTixData.GetUserPrefValue("DialConnectionSettings.Modem.ModemName", "") == "")
-				{
-					AppHelpers.ErrorAppMessageBox(ResWrapper.GetString("E0003.NoModemSelected"));
-					return;
-				}
 				SQM.SetSQMFixedDialupData(	(string)currentRow["PopID"],
 					(string)currentRow["ScriptFile"],
 					(string)currentRow["AreaCode"] + "/" + (string)currentRow["Phone"],
