@@ -171,7 +171,7 @@ namespace mivaRen
                 }
                 dialTries--;
                 
-                if (dialTries == 0)
+                if (!Retstatus && dialTries == 0)
                 {
                     DebugLogger.SLogLine(this, 10, "Personal Wi-Fi Launch-Associate Maximum tries reached");
                     Retstatus = false;
