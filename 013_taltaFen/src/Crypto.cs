@@ -153,6 +153,7 @@ namespace taltaFen
 				if (!b)
 				{
 					DebugLogger.SLogLine(null, 1, "CryptEncrypt failed");
+					return null;
 				}
 			}
 			finally
@@ -207,6 +208,7 @@ namespace taltaFen
 				if (!b)
 				{
 					DebugLogger.SLogLine(null, 1, "CryptDecrypt failed");
+					return new byte[0];
 				}
 
 				// copy decrypted buffer to original data byte[]
@@ -325,7 +327,7 @@ namespace taltaFen
 				switch (Marshal.GetLastWin32Error())
 				{
 					case ERROR_NOT_SUPPORTED: // device doesn't support get device id
-						break;
+						return null;
 
 					case ERROR_INSUFFICIENT_BUFFER: // outBuff was too small
 						outBuffSize = BitConverter.ToInt32(outBuff, 0);
@@ -335,7 +337,7 @@ namespace taltaFen
 						break;
 
 					default:
-						break; // problem!
+						return null; // problem!
 				}
 			} while (!b); // retry until we succeed
 
