@@ -23,7 +23,13 @@ namespace taltaFen
 		{
 			if(iChar == '\n' || iChar == '\r') 
 			{
-				int iCharNext = this.PeekChar();			
+				int iCharNext = -1;
+				if (this.BaseStream.CanSeek)
+				{
+					long iPos = this.BaseStream.Position;
+					iCharNext = this.BaseStream.ReadByte();
+					this.BaseStream.Position = iPos;
+				}
 				
 				if (iCharNext == -1) return true;
 				iCharNext = ((iCharNext^~mCounter) & 255);
