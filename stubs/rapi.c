@@ -1,18 +1,32 @@
 /* Stands in for rapi.dll, the desktop's link to a device on its cradle
    (014_jalsaLor3Installer/src/Installer.cs): the device is connected when its folder exists (E_FAIL
-   when not), and its registry is registry.txt of that folder. Keys open under HKEY_LOCAL_MACHINE
+   when not; when it does, the init event, waited on through kernel32.c, is signalled at once), and
+   its registry is registry.txt of that folder. Keys open under HKEY_LOCAL_MACHINE
    only; a key handle is 1 + its slot. */
 #include "stub.h"
 
 #define HKLM 0x80000002u
 static char keys[16][512];
 
-uint32_t CeRapiInitEx(void *init)
+/* RAPIINIT: its size, the event signalled when the connection is made, and the connection's result. */
+struct rapi_init {
+	int32_t cbsize;
+	int32_t *event;
+	uint32_t result;
+};
+static int32_t connected;
+
+uint32_t CeRapiInitEx(struct rapi_init *init)
 {
 	char path[PATH_MAX];
 	struct stat st;
 	dev_path(path, "");
-	return stat(path, &st) ? 0x80004005u : 0;
+	if (stat(path, &st))
+		return 0x80004005u;
+	init->event = &connected;
+	init->result = 0;
+	connected = 1;
+	return 0;
 }
 
 /* Opens the key; a key with no values in registry.txt opens as new. */

@@ -82,6 +82,10 @@ namespace jalsaLor3Installer
 		[DllImport("rapi.dll", EntryPoint = "CeRapiInitEx", SetLastError = false)]
 		public static extern uint CeRapiInitEx(ref RAPIINIT pRapiInit);
 
+		private const uint RAPI_INIT_TIMEOUT = 10000; // milliseconds
+		[DllImport("kernel32.dll", SetLastError = true)]
+		private static extern uint WaitForSingleObject(IntPtr hHandle, uint dwMilliseconds);
+
 		[DllImport("rapi.dll", EntryPoint = "CeRegCloseKey", SetLastError = false)]
 		public static extern int CeRegCloseKey (uint hkey);
 		[DllImport("rapi.dll", EntryPoint="CeCloseHandle", SetLastError = false)]
@@ -158,6 +162,13 @@ namespace jalsaLor3Installer
 				return;
 
 			uint dwRetVal = CeRapiInitEx(ref rapiInit);
+			if (dwRetVal == 0)
+			{
+				// Nonzero (timed out or failed) when the device has not connected in time.
+				dwRetVal = WaitForSingleObject(rapiInit.heRapiInit, RAPI_INIT_TIMEOUT);
+				if (dwRetVal == 0)
+					dwRetVal = rapiInit.hrRapiInit;
+			}
 			if (dwRetVal != 0)
 			{
 				MessageBox.Show("Failed to connect to the Windows Mobile device. Please make sure device is connected to the desktop machine", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
