@@ -746,9 +746,10 @@ namespace ThruputApp
 				}
 			}
 
-			if ( TerminateFlag == false && lDone == false )	// try to exit when user initiated
+			if ( lDone == false )	// try to exit when user initiated
 			{
-				QueueCommand("continueupdatedata", "");
+				if ( TerminateFlag == false )
+					QueueCommand("continueupdatedata", "");
 				return;
 			}
 
@@ -1128,9 +1129,10 @@ namespace ThruputApp
 				}
 			}
 
-			if ( TerminateFlag == false && lDone == false )	// try to exit when user initiated
+			if ( lDone == false )	// try to exit when user initiated
 			{
-				QueueCommand("continueupdatesw", "");
+				if ( TerminateFlag == false )
+					QueueCommand("continueupdatesw", "");
 				return;
 			}
 
