@@ -352,9 +352,9 @@ namespace WirelessAssembly
             int maxTryQuery = 2;
 
 
-            // Only WZC_STATUS_FAILURE counts as a try. Any other non-success code, including the
-            // buffer-too-small codes, does not change querySuccessful or tryQueryCount, so the
-            // loop runs again with whatever sizes QueryWZC wrote back.
+            // WZC_STATUS_FAILURE and any unknown code count as a try. The buffer-too-small codes
+            // do not change querySuccessful or tryQueryCount, so the loop runs again with whatever
+            // sizes QueryWZC wrote back.
             while (!querySuccessful && (tryQueryCount < maxTryQuery))
             {
                 
@@ -494,7 +494,7 @@ namespace WirelessAssembly
 
                             }
                         }
-                        else if (result == WZC_STATUS_FAILURE)
+                        else if (result < WZC_STATUS_BUFFER_TOO_SMALL || result > WZC_STATUS_STSSID_BUFFER_TOO_SMALL)
                         {
                             // Each failed try waits one second, so with maxTryQuery at 2 a failing
                             // adapter costs about two seconds before the method gives up.
@@ -621,8 +621,8 @@ namespace WirelessAssembly
                     }
                 }
                 // Verification still runs after the success check. A successful ConnectWZC can
-                // then be reported as a failure if the SSID does not match, although ret stays
-                // true, since the mismatch branch does not reset it.
+                // then be reported as a failure if the SSID does not match, and the mismatch
+                // branch then sets ret to false.
                 if (verifyConnection)
                 {
                     BaseDataTable bssidTable = new BaseDataTable();
@@ -674,6 +674,7 @@ namespace WirelessAssembly
                         {
                             AppStatus.SSetApplicationError(ResWrapper.GetString("E0005.SSIDAssociateFailure"));
                             DebugLogger.SLogLine(this,5,"Failed to connect to SSID");
+                            ret = false;
                         }
                     }
                 }
