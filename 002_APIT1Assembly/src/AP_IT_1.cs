@@ -118,6 +118,7 @@ namespace AP_IT_1Assembly
 			DebugLogger.SLogLine(this, 2, "password = ************");
 
 			mState = "login";
+			bHttp = false;
 
 			// Send a get for an arbitrary URL.  If the agency uses providor/IT combination,
 			// the server will redirect our request to an access page on the IT.

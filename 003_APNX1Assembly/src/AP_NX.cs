@@ -130,6 +130,7 @@ namespace AP_NX_1Assembly
 			VeltaLio.DebugLogger.SLogLine( this, 2, "password = ************" );
 			mArbitraryURLIndex = 0;
 			mState = "login";
+			bHttp = false;
 			VeltaLio.DebugLogger.SLogLine( this, 5, "initial get " + kArbitraryURL[mArbitraryURLIndex] );
 			while ((mArbitraryURLIndex < kArbitraryURL.Length) && 
 				!initialSendGetParse(kArbitraryURL[mArbitraryURLIndex]))
