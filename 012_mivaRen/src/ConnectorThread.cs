@@ -26,8 +26,11 @@ namespace mivaRen
 
         public void SetAction(string iAction, NotifyCompletion iNotifyCall)
         {
-            theActionQueue.Enqueue(iAction);
-            theNotifyCompletionQueue.Enqueue(iNotifyCall);
+            lock (theActionQueue.SyncRoot)
+            {
+                theActionQueue.Enqueue(iAction);
+                theNotifyCompletionQueue.Enqueue(iNotifyCall);
+            }
             wakeup();
         }
 
