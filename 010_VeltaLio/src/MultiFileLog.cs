@@ -115,9 +115,17 @@ namespace VeltaLio
 					{
 						// When a line would exceed the limit, it starts a new file rather than
 						// being split.
-						mCurrentFile = makeFileName( );
-						sw = File.CreateText( mCurrentFile );
-						deleteOldest();
+						string myNewFile = makeFileName( );
+						if (myNewFile == mCurrentFile)
+						{
+							sw = File.AppendText (mCurrentFile);
+						}
+						else
+						{
+							mCurrentFile = myNewFile;
+							sw = File.CreateText( mCurrentFile );
+							deleteOldest();
+						}
 					}
 					else
 					{
@@ -194,8 +202,8 @@ namespace VeltaLio
 		public string makeFileName()
 		{
 			DateTime now = DateTime.Now;
-			// Names have one-second resolution, so two rotations in the same second reuse one file
-			// and CreateText empties it.
+			// Names have one-second resolution, so two rotations in the same second reuse one file,
+			// which AddText then appends to.
 			string fileName = mFilePrefix + now.Year.ToString("0000") + now.Month.ToString("00") + now.Day.ToString("00") +  now.Hour.ToString("00") +  now.Minute.ToString("00") + now.Second.ToString("00") + ".txt";
 			string fullPath = FileHelpers.AppendPath(mLogDirectoryName, fileName);
 			return fullPath;
