@@ -107,6 +107,13 @@ namespace VeltaLio
 			// After an abort the buffer is null, so Clear must run before this object reads again.
 			if (AbortRequest)
 			{
+				if (mRequest != null)
+				{
+					// Abort completes the pending call, so respCallback runs for this request
+					// before the request is dropped.
+					mRequest.Abort();
+					mCallbackDone.WaitOne();
+				}
 				mRequest = null;
 				if (mResponse != null)
 				{
