@@ -257,6 +257,13 @@ public class SettingsTests : IClassFixture<AppRun>, IDisposable
 		}
 		Assert.Equal("no", sydeTixData.GetConfigValue("LaunchBrowser"));
 		Assert.Empty(sydeTixData.GetActionTable(EActionStates.Post, true, true).Rows);
+
+		// Past ten programs, a new one still goes last.
+		for (int i = 0; i < 11; i++)
+			sydeTixData.ActionAddRow(EActionStates.Post, "Program" + i, @"\windows\iexplore.exe", "", false, true);
+		Assert.Equal("Program10", sydeTixData.GetActionTable(EActionStates.Post, false, true).Rows[10]["Description"]);
+		for (int i = 0; i < 11; i++)
+			sydeTixData.ActionDeleteByIndex(EActionStates.Post, 0, false, true);
 	}
 
 	/// <summary>The search preferences as a first search leaves them.</summary>

@@ -327,7 +327,8 @@ namespace soldeTec
 				iTable.Rows.Remove(rows[0]);
 
 				BaseDataTable tab = iTable.Clone();
-				rows=iTable.Select("","Order ASC");
+				rows=iTable.Select("");
+				Array.Sort(rows, compareOrder);
 
 				tab.ImportFromDataRows(rows);
 				DebugLogger.SLogSuppLine(this,DebugLogger.DBGLEVEL_DEBUG,"reordering");
@@ -373,7 +374,8 @@ namespace soldeTec
 			iTable.Rows.Add(newRow);
 
 			BaseDataTable tab = iTable.Clone();
-			rows=iTable.Select("","Order ASC");
+			rows=iTable.Select("");
+			Array.Sort(rows, compareOrder);
 
 			tab.ImportFromDataRows(rows);
 			iTable.Clear();
@@ -414,7 +416,8 @@ namespace soldeTec
 			// The table is re-sorted so row positions follow the changed Order before saving.
 			BaseDataTable tab = iTable.Clone();
 			DataRow[] rows;
-			rows=iTable.Select("","Order ASC");
+			rows=iTable.Select("");
+			Array.Sort(rows, compareOrder);
 
 			tab.ImportFromDataRows(rows);
 			iTable.Clear();
