@@ -64,7 +64,7 @@ namespace ResAssembly
             {
                 // The stream is closed only on success; if the Icon constructor throws, the file
                 // handle stays open.
-                FileStream aStm = new FileStream(iIconPath, FileMode.Open);
+                FileStream aStm = new FileStream(iIconPath, FileMode.Open, FileAccess.Read);
                 Icon aIcon = new Icon(aStm);
                 aStm.Close();
                 return aIcon;

@@ -211,7 +211,7 @@ namespace soldeTec
 			{
 				int numLines = 0;
 				
-				TextReader tr = new StreamReader(new FileStream(iPath, FileMode.Open),System.Text.Encoding.ASCII);
+				TextReader tr = new StreamReader(new FileStream(iPath, FileMode.Open, FileAccess.Read),System.Text.Encoding.ASCII);
 				try
 				{
 					//Skip the first heading line
@@ -397,7 +397,7 @@ namespace soldeTec
 			// Surrounding the id with tabs keeps it from matching part of a longer field; the
 			// first matching line wins.
 			string simpleMatch = "\t" + iPopID + "\t";
-			TextReader tr = new StreamReader(new FileStream(mAFile, FileMode.Open),System.Text.Encoding.ASCII);
+			TextReader tr = new StreamReader(new FileStream(mAFile, FileMode.Open, FileAccess.Read),System.Text.Encoding.ASCII);
 			try
 			{
 				string line = ReadSydeTixLine(tr, out numLines);

@@ -56,7 +56,7 @@ namespace soldeTec
 				int	lineNumber	=	0;
 				// The file is reopened for every index row, so each StartIndex/EndIndex range is
 				// scanned from the first line; ranges may therefore appear in any order.
-				TextReader itr	= new StreamReader(new FileStream(iPath, FileMode.Open),Encoding.ASCII);
+				TextReader itr	= new StreamReader(new FileStream(iPath, FileMode.Open, FileAccess.Read),Encoding.ASCII);
 				try
 				{
 					// The first line is read with a plain ReadLine and counted as line 1; all

@@ -94,7 +94,7 @@ namespace soldeTec
 				int nLineNumber = 0;
 
 				TextReader tFile = new StreamReader(new FileStream(iPath
-					, FileMode.Open)
+					, FileMode.Open, FileAccess.Read)
 					, System.Text.Encoding.ASCII
 					);
 			

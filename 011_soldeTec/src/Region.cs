@@ -55,7 +55,7 @@ namespace soldeTec
 			foreach (DataRow dr in FileIndexRows)
 			{
 				int	lineNumber	=	0;
-				TextReader itr	= new StreamReader(new FileStream(iPath, FileMode.Open),Encoding.ASCII);
+				TextReader itr	= new StreamReader(new FileStream(iPath, FileMode.Open, FileAccess.Read),Encoding.ASCII);
 				try
 				{
 					string	record	=	itr.ReadLine();
