@@ -79,6 +79,8 @@ namespace soldeTec
 			
 			// duplicate the column
 			DataRow aRow = DuplicateRow( iRow );
+			if (aRow == null)
+				return null;
 			
 			// Insert the name to the new row first
 			aRow["ConnectName"] = iName;
