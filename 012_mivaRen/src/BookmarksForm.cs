@@ -374,8 +374,15 @@ namespace mivaRen
         }
       }
 
-      // The buttons are disabled before the modem check; if no modem is set the method returns and
-      // the buttons stay disabled until the selection changes.
+      // Dial-up cannot go on without a modem, so a bookmark is refused before the buttons are
+      // disabled and SQM data is started.
+      if ((string)drBookmark["RowType"] == "DIALUP"
+        && (string)sydeTixData.GetUserPrefValue("DialConnectionSettings.Modem.ModemName", "") == "")
+      {
+        taltaFen.AppHelpers.ErrorAppMessageBox(ResWrapper.GetString("E0003.NoModemSelected"));
+        return;
+      }
+
       bookmarkConnectBtn.Enabled = false;
       bookmarkDetailsBtn.Enabled = false;
       bookmarkDeleteBtn.Enabled = false;
@@ -383,13 +390,6 @@ namespace mivaRen
       SQM.SetSQMStaticData(taltaFen.AppHelpers.GetAppVersion());
       if ((string)drBookmark["RowType"] == "DIALUP")
       {
-        // Dial-up cannot go on without a modem, so this stops before the dial-up data is recorded
-        // and the dialog result is set.
-        if ((string)sydeTixData.GetUserPrefValue("DialConnectionSettings.Modem.ModemName", "") == "")
-        {
-          taltaFen.AppHelpers.ErrorAppMessageBox(ResWrapper.GetString("E0003.NoModemSelected"));
-          return;
-        }
         SQM.SetSQMFixedDialupData((string)drBookmark["PopID"], (string)drBookmark["ScriptFile"],
                                        (string)drBookmark["AreaCode"] + "/" + (string)drBookmark["Phone"], (string)drBookmark["CountryISOCode"],
                                        (string)drBookmark["RegionISOCode"], (string)drBookmark["CityName"],
