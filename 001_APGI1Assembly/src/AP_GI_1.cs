@@ -500,15 +500,15 @@ namespace AP_GI_1Assembly
 				// TEST - log every bit
 				if(DebugLogger.SReportLogLevel(GetType().ToString()) >= 20)
 				{
-					Uri test = new Uri(iURL);
-					DebugLogger.SLogLine(this,20, "URI AbsolutePath : " + test.AbsolutePath.ToString());
-					DebugLogger.SLogSuppLine(this,20, "URI AbsoluteUri : " + test.AbsoluteUri.ToString());
-					DebugLogger.SLogSuppLine(this,20, "URI Host : " + test.Host.ToString());
-					DebugLogger.SLogSuppLine(this,20, "URI LocalPath : " + test.LocalPath.ToString());
-					DebugLogger.SLogSuppLine(this,20, "URI PathAndQuery : " + test.PathAndQuery.ToString());
-					DebugLogger.SLogSuppLine(this,20, "URI Port : " + test.Port.ToString());
-					DebugLogger.SLogSuppLine(this,20, "URI Scheme : " + test.Scheme.ToString());
-					DebugLogger.SLogSuppLine(this,20, "URI UserInfo : " + test.UserInfo.ToString());
+					Uri loginUri = new Uri(iURL);
+					DebugLogger.SLogLine(this,20, "URI AbsolutePath : " + loginUri.AbsolutePath);
+					DebugLogger.SLogSuppLine(this,20, "URI AbsoluteUri : " + loginUri.AbsoluteUri);
+					DebugLogger.SLogSuppLine(this,20, "URI Host : " + loginUri.Host);
+					DebugLogger.SLogSuppLine(this,20, "URI LocalPath : " + loginUri.LocalPath);
+					DebugLogger.SLogSuppLine(this,20, "URI PathAndQuery : " + loginUri.PathAndQuery);
+					DebugLogger.SLogSuppLine(this,20, "URI Port : " + loginUri.Port.ToString());
+					DebugLogger.SLogSuppLine(this,20, "URI Scheme : " + loginUri.Scheme);
+					DebugLogger.SLogSuppLine(this,20, "URI UserInfo : " + loginUri.UserInfo);
 				}
 				
 				mTransaction.SendPostRequest(iURL, credentials, 0, 0, mTransaction.Cookie);
@@ -584,12 +584,10 @@ namespace AP_GI_1Assembly
 			string e_iPassword 
 				= StringHelpers.EncodeForHTTPPost (iPassword, true);
 			string e_iORIGURL = StringHelpers.EncodeForHTTPPost(kArbitraryURL[mArbitraryURLIndex], false);
-			string retval 
-				= "Password=" + e_iPassword
+			return "Password=" + e_iPassword
 				+ "&FNAME=0&button=Login&OriginatingServer=" 
 				+ e_iORIGURL 
 				+ "&UserName=" + e_iUserName;
-			return retval;
 		}
 
 		

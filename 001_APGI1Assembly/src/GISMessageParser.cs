@@ -74,9 +74,9 @@ namespace AP_GI_1Assembly
             // Single quotes are doubled so a tag such as a'b becomes the filter literal 'a''b'
             // instead of ending the string early.
             string sql = "Tag = '" + escapeFilterValue(iTag) + "'";
-            DataRow[] a = mMainDT.Select(sql);
+            DataRow[] rows = mMainDT.Select(sql);
             // No value for the tag
-            if (a.Length == 0)
+            if (rows.Length == 0)
             {
                 DebugLogger.SLogLine(this, (int)DebugLogger.DebugLevel.DEBUG, "End GetGISMessageValue (null)");
                 // Null means the tag was absent, while an empty string means a self-closing tag
@@ -84,7 +84,7 @@ namespace AP_GI_1Assembly
                 return null;
             }
             else
-                return (string)a[0]["Value"];
+                return (string)rows[0]["Value"];
         }
 
         /// <summary>
@@ -112,7 +112,7 @@ namespace AP_GI_1Assembly
 
             // Start the process of parsing.
             bool finished = false;
-            string versionTagValue = "";
+            string messageName = "";
 
             while (!finished && buffer.Length>0)
             {
@@ -141,11 +141,11 @@ namespace AP_GI_1Assembly
                         break;
                     // The first child element's name becomes the message name, and its closing tag
                     // marks the end of the tag loop. The leading '<' has already been consumed.
-                    versionTagValue = nextString();
-                    if (versionTagValue.Length <= 0)
+                    messageName = nextString();
+                    if (messageName.Length <= 0)
                         break;
 
-                    mMessageName = versionTagValue;
+                    mMessageName = messageName;
 
                     skipWhitespace();
                     if (!compareBuffer(">"))
@@ -154,7 +154,7 @@ namespace AP_GI_1Assembly
                     skipInnerspace();
 
                     string endName = "";
-                    endName = "</" + versionTagValue;
+                    endName = "</" + messageName;
                     // Each pass reads one child element; text up to the next '<' is passed over.
                     while (buffer.Length > 0 && !compareBuffer(endName))
                     {
@@ -425,10 +425,10 @@ namespace AP_GI_1Assembly
 
             // Check for matching values.
             string sql = "Tag = '" + escapeFilterValue(iTag) + "'";
-            DataRow[] a = mMainDT.Select(sql);
+            DataRow[] rows = mMainDT.Select(sql);
             
             // No value for the tag
-            if (a.Length == 0)
+            if (rows.Length == 0)
             {
                 DataRow newRow = mMainDT.NewRow();
                 // The tag is lowercased only when a row is first inserted; an update keeps the
@@ -439,7 +439,7 @@ namespace AP_GI_1Assembly
             }
             else
             {
-                a[0]["Value"] = iValue;
+                rows[0]["Value"] = iValue;
             }
             // Commits the rows so that every row is in the Unchanged state after each set.
             mDS.AcceptChanges();

@@ -426,8 +426,7 @@ namespace AP_IT_1Assembly
 			string encodedUsername = StringHelpers.EncodeForHTTPPost(iUserName, true);
 			string encodedPassword = StringHelpers.EncodeForHTTPPost(iPassword, true);
 
-			string postdata = "user=" + encodedUsername + "&password=" + encodedPassword;
-			return postdata;
+			return "user=" + encodedUsername + "&password=" + encodedPassword;
 		}
 
 		protected string makeURL(string iPage)

@@ -611,13 +611,11 @@ namespace AP_NX_1Assembly
 			string encodedPass = VeltaLio.StringHelpers.EncodeForHTTPPost( iPassword, true );
 			string OSUrl = 
 				VeltaLio.StringHelpers.EncodeForHTTPPost( kArbitraryURL[mArbitraryURLIndex], false );
-			string result;
-			result = "password=" + encodedPass + 
+			return "password=" + encodedPass + 
 				"&FNAME=0"+
 				"&button=Login"+
 				"&OS=" + OSUrl +
 				"&username=" + encodedUser;
-			return result;
 		}
 		//  --------------------------------------------------------------------------
 		/// <summary>
@@ -700,10 +698,10 @@ namespace AP_NX_1Assembly
 		public void DebugPrint()
 		{
 			VeltaLio.DebugLogger.SLogLine( this, 10, "NXParseTable" );
-			foreach (System.Data.DataRow i in mMainDT.Rows)
+			foreach (System.Data.DataRow row in mMainDT.Rows)
 			{
 				VeltaLio.DebugLogger.SLogSuppLine( this, 10, 
-					i["Tag"]+" : "+i["Value"] );
+					row["Tag"]+" : "+row["Value"] );
 			}
 		}
 		//  --------------------------------------------------------------------------

@@ -46,8 +46,7 @@ namespace ResAssembly
             try
             {
                 // Returns null on any load failure, so callers must check before use.
-                Bitmap aImage = new Bitmap(iImagePath);
-                return aImage;
+                return new Bitmap(iImagePath);
             }
             catch (Exception e)
             {

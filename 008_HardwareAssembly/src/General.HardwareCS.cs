@@ -140,15 +140,15 @@ namespace HardwareAssembly
                     h.Free();
                 nameHandles = new GCHandle[adapterCount * 2];
                 fAdapterList = new AdapterInfo[adapterCount];
-                string[] name1 = new string[adapterCount];
-                string[] name2 = new string[adapterCount];
+                string[] adapterNames = new string[adapterCount];
+                string[] friendlyNames = new string[adapterCount];
                 for (int i = 0; i < adapterCount; ++i)
                 {
-                    name1[i] = new string((char)0, MAX_ADAPTER_NAME_LENGTH);
-                    name2[i] = new string((char)0, MAX_ADAPTER_NAME_LENGTH);
-                    nameHandles[2 * i] = GCHandle.Alloc(name1[i].ToCharArray(), GCHandleType.Pinned);
+                    adapterNames[i] = new string((char)0, MAX_ADAPTER_NAME_LENGTH);
+                    friendlyNames[i] = new string((char)0, MAX_ADAPTER_NAME_LENGTH);
+                    nameHandles[2 * i] = GCHandle.Alloc(adapterNames[i].ToCharArray(), GCHandleType.Pinned);
                     fAdapterList[i].adapterName = (char*)nameHandles[2 * i].AddrOfPinnedObject();
-                    nameHandles[2 * i + 1] = GCHandle.Alloc(name2[i].ToCharArray(), GCHandleType.Pinned);
+                    nameHandles[2 * i + 1] = GCHandle.Alloc(friendlyNames[i].ToCharArray(), GCHandleType.Pinned);
                     fAdapterList[i].friendlyName = (char*)nameHandles[2 * i + 1].AddrOfPinnedObject();
                 }
                 adapterCountPrev = adapterCount;
@@ -181,12 +181,9 @@ namespace HardwareAssembly
                     fixed (AdapterInfo* p = &fAdapterList[0])
                     {
                         DataRow r = mAdapterTable.NewRow();
-                        string s = new string(p[i].adapterName, 0, p[i].adapterNameLength);
-                        string s1 = new string(p[i].friendlyName, 0, p[i].friendlyNameLength);
-                        string s2 = ((InterfaceTypes)p[i].ifType).ToString();
-                        r["Adapter"] = s;
-                        r["FriendlyName"] = s1;
-                        r["IFType"] = s2;
+                        r["Adapter"] = new string(p[i].adapterName, 0, p[i].adapterNameLength);
+                        r["FriendlyName"] = new string(p[i].friendlyName, 0, p[i].friendlyNameLength);
+                        r["IFType"] = ((InterfaceTypes)p[i].ifType).ToString();
                         mAdapterTable.Rows.Add(r);
                     }
             }
@@ -253,73 +250,73 @@ namespace HardwareAssembly
         {
             DebugLogger.SLogLine(this, DebugLogger.DETAIL, "GetMacAddress");
             DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, "adapterName: " + adapterName);
-            byte[] AdapterInfo = null;
-            uint iptr1 = 0, iptr2 = 0;
-            byte[] poInfoTmp = null;
+            byte[] adapterInfoBuffer = null;
+            uint bufferBase = 0, nextEntry = 0;
+            byte[] currentEntry = null;
             Int32 OutBufLen = 0;
-            Int32 iTmpout;
+            Int32 status;
             try
             {
                 // 1. Pass null as the buffer, and the API will tell us how much space is needed
-                AdapterInfo = null;
-                iTmpout = GetAdaptersInfo(AdapterInfo, ref OutBufLen);
+                adapterInfoBuffer = null;
+                status = GetAdaptersInfo(adapterInfoBuffer, ref OutBufLen);
                 // Any other result, including success with no adapters, falls through to the empty
                 // MAC address.
-                if (iTmpout == ERROR_BUFFER_OVERFLOW && OutBufLen != 0)
+                if (status == ERROR_BUFFER_OVERFLOW && OutBufLen != 0)
                 {
                     // Initialize buffer for MEMORY to receive adapters structure
-                    AdapterInfo = new byte[OutBufLen];
-                    fixed (byte* p = &AdapterInfo[0])
+                    adapterInfoBuffer = new byte[OutBufLen];
+                    fixed (byte* p = &adapterInfoBuffer[0])
                     {
                         // Native Next pointers are absolute addresses inside this buffer, so the
                         // pinned base is kept to turn them into offsets. This assumes 32-bit
                         // pointers.
-                        iptr1 = (uint)p;
+                        bufferBase = (uint)p;
                         // 2. Call it again, and it fills the buffer we gave it
-                        iTmpout = GetAdaptersInfo(AdapterInfo, ref OutBufLen);
+                        status = GetAdaptersInfo(adapterInfoBuffer, ref OutBufLen);
 
-                        if (iTmpout == ERROR_SUCCESS)
+                        if (status == ERROR_SUCCESS)
                         {
                             // 3. If it succeeded, the ADAPTER structure is populated the pOut pointer
-                            byte[] fullInfo = AdapterInfo;
-                            poInfoTmp = AdapterInfo;
+                            byte[] fullInfo = adapterInfoBuffer;
+                            currentEntry = adapterInfoBuffer;
                             Int32 EndPoint;
 
-                            while (poInfoTmp != null)
+                            while (currentEntry != null)
                             {
                                 // Get the adapter name (make sure it's null-terminated
-                                string tmpString = System.Text.Encoding.ASCII.GetString(poInfoTmp, AdapterNameOffset, MAX_WIFI_ADAPTER_NAME_LENGTH);
-                                EndPoint = tmpString.IndexOf((char)0);
+                                string entryAdapterName = System.Text.Encoding.ASCII.GetString(currentEntry, AdapterNameOffset, MAX_WIFI_ADAPTER_NAME_LENGTH);
+                                EndPoint = entryAdapterName.IndexOf((char)0);
                                 if (EndPoint != -1)
-                                    tmpString = tmpString.Substring(0, EndPoint);
+                                    entryAdapterName = entryAdapterName.Substring(0, EndPoint);
 
-                                DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, "Inside While loop adapterName:" + tmpString);
-                                if (tmpString == adapterName)
+                                DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, "Inside While loop adapterName:" + entryAdapterName);
+                                if (entryAdapterName == adapterName)
                                 {
                                     // Copies all 8 address bytes whatever AddressLength says.
                                     byte[] macAddr = new byte[MAX_ADAPTER_ADDRESS_LENGTH];
-                                    Array.Copy(poInfoTmp, PhysAddressOffset, macAddr, 0, MAX_ADAPTER_ADDRESS_LENGTH);
+                                    Array.Copy(currentEntry, PhysAddressOffset, macAddr, 0, MAX_ADAPTER_ADDRESS_LENGTH);
                                     return new MACAddress(macAddr);
                                 }
 
                                 // The Next pOno is the first 4 bytes of the buffer
-                                iptr2 = BitConverter.ToUInt32(poInfoTmp, NextOffset);
-                                DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, "While loop next offset" + iptr2 + " " + NextOffset);
+                                nextEntry = BitConverter.ToUInt32(currentEntry, NextOffset);
+                                DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, "While loop next offset" + nextEntry + " " + NextOffset);
 
-                                if (iptr2 == 0)
+                                if (nextEntry == 0)
                                 {
                                     DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, " While loop firstnext offset null");
                                     break;
                                 }
 
                                 // Get an offset based on the returned pointers from the API
-                                iptr2 -= iptr1;
-                                DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, " While loop else offset" + iptr2 + " " + NextOffset);
+                                nextEntry -= bufferBase;
+                                DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, " While loop else offset" + nextEntry + " " + NextOffset);
 
-                                AdapterInfo = new byte[IP_ADAPTER_INFO_SIZE];
-                                Array.Copy(fullInfo, (Int32)iptr2, AdapterInfo, 0, IP_ADAPTER_INFO_SIZE);
+                                adapterInfoBuffer = new byte[IP_ADAPTER_INFO_SIZE];
+                                Array.Copy(fullInfo, (Int32)nextEntry, adapterInfoBuffer, 0, IP_ADAPTER_INFO_SIZE);
                                 // next
-                                poInfoTmp = AdapterInfo;
+                                currentEntry = adapterInfoBuffer;
                             }
                         }
                     }
@@ -327,10 +324,10 @@ namespace HardwareAssembly
             }
             catch (Exception e)
             {
-                DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, "caught exception:" + e.Message.ToString());
+                DebugLogger.SLogLine(this, DebugLogger.DEBUGINFO, "caught exception:" + e.Message);
             }
             // Release the memory for adapters structure
-            poInfoTmp = null;
+            currentEntry = null;
             // Reached when no adapter name matches, a call fails or an exception is caught; the
             // caller gets MACAddress built from null.
             return new MACAddress((string)null);

@@ -60,13 +60,13 @@ namespace HardwareAssembly
 			mWirelessData = new BaseDataTable(false, "DummyWireless", colNames);
 			mWirelessDataIndex = -1;
 
-			string[] colNames2 =
+			string[] modemColNames =
 			{
 				"ModemName",
 				"ModemType"
 			};
 
-			mModems = new BaseDataTable(false, "DummyModems", colNames2);
+			mModems = new BaseDataTable(false, "DummyModems", modemColNames);
 			mModemsIndex = -1;
 
 			// Any failure reading the config leaves the stub off rather than failing construction.

@@ -9,7 +9,6 @@ using soldeTec;
 using taltaFen;
 
 using SQMAssembly ;
-using SQMAssemblyVanilla = SQMAssembly ;
 using VeltaLio ;
 
 using WirelessAssembly;
@@ -302,9 +301,9 @@ namespace HardwareAssembly {
     public BaseDataTable GetNetworkAdapters() {
       DebugLogger.SLogLine( this, (uint)DebugLogger.LogTarget.DEBUG_HAL, "Start GetNetworkAdapters" ) ;
       mGeneralHardware.EnumerateNetworkAdapters();
-      BaseDataTable iDataTable = mGeneralHardware.GetAdapters() ;
+      BaseDataTable adapters = mGeneralHardware.GetAdapters() ;
       DebugLogger.SLogLine( this, (uint)DebugLogger.LogTarget.DEBUG_HAL, "Start GetNetworkAdapters" ) ;
-      return iDataTable;
+      return adapters;
     }
     #endregion
 
@@ -355,15 +354,15 @@ namespace HardwareAssembly {
     protected BaseDataTable FilterModems(BaseDataTable modemTable) {
       DebugLogger.SLogLine(this, (uint)DebugLogger.LogTarget.DEBUG_HAL, "Start FilterModems");
       // Clone copies the schema only; the rows are added one at a time below.
-      BaseDataTable newTable = (BaseDataTable)modemTable.Clone();
-      bool removeBlutooth = !mGeneralHardware.IsBluetoothAvailable();
+      BaseDataTable newTable = modemTable.Clone();
+      bool removeBluetooth = !mGeneralHardware.IsBluetoothAvailable();
       if (modemTable.Rows.Count > 0) {
         for (int i = 0; i < modemTable.Rows.Count; i++) {
           string modemName = (string)modemTable.Rows[i]["ModemName"];
 
           // If we are removing Bluetooth and this is a bluetooth modem just loop
           // instead of importing the row.  All other rows will be imported below.
-          if ((removeBlutooth) && (modemName.StartsWith("Bluetooth"))) {
+          if ((removeBluetooth) && (modemName.StartsWith("Bluetooth"))) {
             continue;
           }
 
@@ -460,7 +459,7 @@ namespace HardwareAssembly {
             default:
               throw new AppExceptions("Illegal attempt to dial using unknown device type");
           }
-          mModemConnectionHandle = (IntPtr)mDialUp.Dial(iRow, UserName, UserPassword, Timeout);
+          mModemConnectionHandle = mDialUp.Dial(iRow, UserName, UserPassword, Timeout);
           if (mModemConnectionHandle == IntPtr.Zero) {
             DebugLogger.SLogLine( this, (uint)DebugLogger.LogTarget.INFO_HAL, "Dial attempt " + i + " failed (0)");
           } else {
@@ -559,7 +558,7 @@ namespace HardwareAssembly {
         if(sqmContainer!=null) {
           BaseDataTable sqmdynamic = (BaseDataTable)sqmContainer;
           if (sqmdynamic.Rows.Count > 0) {
-            SQMAssemblyVanilla.SQM.SetSQMDynamicDialupData(iRow["ModemName"]  as string,
+            SQM.SetSQMDynamicDialupData(iRow["ModemName"]  as string,
                                                            sqmdynamic.Rows[0]["softwareCompression"] as string,
                                                            sqmdynamic.Rows[0]["PPPLCPExtensions"]    as string,
                                                            sqmdynamic.Rows[0]["serverIP"]            as string,
@@ -648,7 +647,7 @@ namespace HardwareAssembly {
         mDialUp.HangUp(mModemConnectionHandle );
         // The handle is cleared so a later connectViaDialUp does not treat the connection as still
         // open.
-        mModemConnectionHandle = new IntPtr( 0 ) ;
+        mModemConnectionHandle = IntPtr.Zero ;
         if ( bDisableConnectionManagerSettings ){
           disableConnectionManagerSettings();
         }
@@ -854,8 +853,8 @@ namespace HardwareAssembly {
     protected BaseDataTable FilterSSIDList(BaseDataTable ssids) {
       DebugLogger.SLogLine( this, (uint)DebugLogger.LogTarget.DEBUG_HAL, "Start FilterSSIDList" ) ;
       // The null check below comes after Clone, so a null table throws here.
-      BaseDataTable newTable = (BaseDataTable)ssids.Clone();
-      BaseDataTable sortedTable = (BaseDataTable)ssids.Clone();
+      BaseDataTable newTable = ssids.Clone();
+      BaseDataTable sortedTable = ssids.Clone();
       if (ssids != null) {
         // Rows are visited in ascending RSSI order, so for a repeated SSID the unique import keeps
         // the first row met in that order.
@@ -966,7 +965,7 @@ namespace HardwareAssembly {
       // get the ip address
       String ipAddress = GetIPAddress( mWirelessDeviceName ) ;
 
-      SQMAssemblyVanilla.SQM.SetSQMDynamicWirelessData(mWirelessDeviceName, ipAddress, macAddress, authentication, signalStrength);
+      SQM.SetSQMDynamicWirelessData(mWirelessDeviceName, ipAddress, macAddress, authentication, signalStrength);
     }
 
     public static bool SSIDFilter(){

@@ -96,12 +96,12 @@ namespace HelpAssembly
             DebugLogger.SLogSuppLine(this, 10, "mHelpFile: " + mHelpFile);
             
             string tFileName = mHelpFile;
-            string tCurrentSpeechCultureCode = System.Globalization.CultureInfo.CurrentCulture.Name.ToString();
+            string tLanguageCode = System.Globalization.CultureInfo.CurrentCulture.Name;
             // Only the language part of the culture name is kept, so "de-AT" and "de-DE" both
             // select "\Windows\jalsaLor3Help.de.htm". Substring throws if the culture name is shorter
             // than two characters, as the invariant culture's empty name is.
-            tCurrentSpeechCultureCode = tCurrentSpeechCultureCode.Substring(0, 2);
-            tFileName += tCurrentSpeechCultureCode + ".htm";
+            tLanguageCode = tLanguageCode.Substring(0, 2);
+            tFileName += tLanguageCode + ".htm";
 
             DebugLogger.SLogLine(this, 5, "00002");
             DebugLogger.SLogSuppLine(this, 10, "tFileName: " + tFileName);
@@ -131,7 +131,7 @@ namespace HelpAssembly
             TextWriter tFile = new StreamWriter(tShortcutFile);
             // Shortcut body is the target's length, a "#", then the quoted path;
             // "\Windows\jalsaLor3Help.htm" gives 22#"\Windows\jalsaLor3Help.htm".
-            tFile.Write(tFileName.Length.ToString() + "#\"" + tFileName.ToString() + "\"");
+            tFile.Write(tFileName.Length.ToString() + "#\"" + tFileName + "\"");
             tFile.Close();
 
             DebugLogger.SLogLine(this, 5, "00007");
