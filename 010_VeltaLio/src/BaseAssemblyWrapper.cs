@@ -111,8 +111,7 @@ namespace VeltaLio
 					return null;
 				}
 
-				Object ret = mi.Invoke (mObject, iParams);
-				return ret;
+				return mi.Invoke (mObject, iParams);
 			}
 			catch
 			{

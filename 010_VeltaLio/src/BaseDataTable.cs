@@ -50,8 +50,7 @@ namespace VeltaLio
 		{
 			// The structure is copied with no rows; the cast relies on DataTable.Clone building
 			// this same type.
-			BaseDataTable clone = base.Clone() as BaseDataTable;
-			return clone;
+			return base.Clone() as BaseDataTable;
 		}
 
 		/// <summary>
@@ -70,8 +69,7 @@ namespace VeltaLio
 				uniqueBaseDataTable.ImportRowUnique(dr, uniqueColumn);
 			}
 			// An empty filter returns every row of the deduplicated copy.
-			DataRow[]	results = uniqueBaseDataTable.Select("");
-			return results;
+			return uniqueBaseDataTable.Select("");
 		}
 
 		/// <summary>
@@ -88,8 +86,7 @@ namespace VeltaLio
 			{
 				uniqueBaseDataTable.ImportRowUnique(dr, uniqueColumn);
 			}
-			DataRow[]	results = uniqueBaseDataTable.Select("");
-			return results;
+			return uniqueBaseDataTable.Select("");
 		}
 
 		/// <summary>
@@ -97,8 +94,7 @@ namespace VeltaLio
 		/// </summary>
 		public DataRow[] Sort(string sort)
 		{			
-			DataRow[]	results = this.Select("", sort);
-			return results;
+			return this.Select("", sort);
 		}
 
 		public void ImportRowUnique(DataRow iDR, string uniqueColumnName)

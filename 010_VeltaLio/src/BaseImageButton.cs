@@ -11,7 +11,7 @@ namespace VeltaLio
 	{
 		private Image		m_Image;
 		private bool		m_IsPushed;
-		private Color		m_BkColor;
+		private Color		m_TransparentColor;
 		private Bitmap		m_bmpOffScreen;
 		private int			m_ImageTop;
 		private int			m_ImageLeft;
@@ -22,7 +22,7 @@ namespace VeltaLio
 			m_Image = iBitmap;
 			Size = new Size(m_Image.Width, m_Image.Height);
 			// The top-left pixel of the bitmap is used as the transparent colour when drawing.
-			m_BkColor = iBitmap.GetPixel(0, 0);
+			m_TransparentColor = iBitmap.GetPixel(0, 0);
 			BackColor = iBackgroundColor;
             TabStop = false;
 		}
@@ -54,7 +54,7 @@ namespace VeltaLio
 					r.Y += 1;
 				}
 				var ia = new ImageAttributes();
-				ia.SetColorKey(m_BkColor, m_BkColor);
+				ia.SetColorKey(m_TransparentColor, m_TransparentColor);
 				g.DrawImage(m_Image, r, 0, 0, m_Image.Width, m_Image.Height, GraphicsUnit.Pixel, ia);
 			}
 

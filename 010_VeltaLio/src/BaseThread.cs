@@ -125,9 +125,7 @@ namespace VeltaLio
         public string GetName()
         {
             // Returns a new copy of the name.
-            string aName = new string(mName.ToCharArray());
-
-            return aName;
+            return new string(mName.ToCharArray());
         }
         public void HardTerminate()
         {

@@ -628,10 +628,9 @@ namespace VeltaLio
 		public string makeFileName()
 		{
 			DateTime	myTime;
-			string		myFileName;
 
 			myTime = DateTime.Now;
-			myFileName = mDebugFileDirectory +
+			return mDebugFileDirectory +
 			"\\D" +
 			myTime.Year.ToString("0000")	+
 			myTime.Month.ToString("00")	+
@@ -640,8 +639,6 @@ namespace VeltaLio
 			myTime.Minute.ToString("00")	+
 			myTime.Second.ToString("00")	+
 			".txt";
-
-			return myFileName;
 		}
 
 		/// <summary>

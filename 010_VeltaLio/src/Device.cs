@@ -54,7 +54,7 @@ namespace VeltaLio
 			Rectangle ExSize = Rect;
 
 			// Scale the font
-			float fNewFontSize = ResizeHeight * ((float) 105 / (float) Resolution);
+			float fNewFontSize = ResizeHeight * ((float) 105 / Resolution);
 			System.Drawing.Font newFont = new Font("Tahoma",  (10.0f * fNewFontSize), FontStyle.Regular);
 
 			ctrl.Width = (int)(ExSize.Width	 * ResizeWidth);

@@ -79,29 +79,29 @@ namespace VeltaLio
 			if (meta_refresh_index < 0)
 				return "";
 
-			String refresh_url=iString.Substring(meta_refresh_index+metaCacheStringOne.Length);
+			String meta_delay=iString.Substring(meta_refresh_index+metaCacheStringOne.Length);
 			String urlMetaCacheStringOne = "CONTENT=\"";
 			String urlMetaCacheStringTwo = "content=\"";
 
-			int url_index=refresh_url.IndexOf(urlMetaCacheStringOne);
+			int url_index=meta_delay.IndexOf(urlMetaCacheStringOne);
 			if (url_index < 0)
-				url_index = refresh_url.IndexOf(urlMetaCacheStringTwo);
+				url_index = meta_delay.IndexOf(urlMetaCacheStringTwo);
 
 			if (url_index < 0)
 				return "";
 
 			// Both content markers have the same length, so either match is skipped correctly.
-			refresh_url=refresh_url.Substring(url_index+urlMetaCacheStringOne.Length);
+			meta_delay=meta_delay.Substring(url_index+urlMetaCacheStringOne.Length);
 	
 			String urlEndString = ";";
-			int url_ending = refresh_url.IndexOf(urlEndString);
+			int url_ending = meta_delay.IndexOf(urlEndString);
 		
 			if (url_ending < 0)
 				return "";
 
-			refresh_url=refresh_url.Substring(0, url_ending);
+			meta_delay=meta_delay.Substring(0, url_ending);
 
-			return refresh_url;
+			return meta_delay;
 		}
 
 		/// <summary>
@@ -119,35 +119,35 @@ namespace VeltaLio
 			String metaCacheStringOne= "<META HTTP-EQUIV=\"set-cookie\"";
 			String metaCacheStringTwo = "<META HTTP-EQUIV=\"SET-COOKIE\"";
 			
-			int meta_refresh_index = iString.IndexOf(metaCacheStringOne);
-			if (meta_refresh_index < 0)
-				meta_refresh_index = iString.IndexOf(metaCacheStringTwo);
+			int meta_cookie_index = iString.IndexOf(metaCacheStringOne);
+			if (meta_cookie_index < 0)
+				meta_cookie_index = iString.IndexOf(metaCacheStringTwo);
 
-			if (meta_refresh_index < 0)
+			if (meta_cookie_index < 0)
 				return "";
 
-			String refresh_url=iString.Substring(meta_refresh_index+metaCacheStringOne.Length);
+			String meta_cookie=iString.Substring(meta_cookie_index+metaCacheStringOne.Length);
 			String urlMetaCacheStringOne = "CONTENT=\"";
 			String urlMetaCacheStringTwo = "content=\"";
 
-			int url_index=refresh_url.IndexOf(urlMetaCacheStringOne);
+			int url_index=meta_cookie.IndexOf(urlMetaCacheStringOne);
 			if (url_index < 0)
-				url_index = refresh_url.IndexOf(urlMetaCacheStringTwo);
+				url_index = meta_cookie.IndexOf(urlMetaCacheStringTwo);
 
 			if (url_index < 0)
 				return "";
 
-			refresh_url=refresh_url.Substring(url_index+urlMetaCacheStringOne.Length);
+			meta_cookie=meta_cookie.Substring(url_index+urlMetaCacheStringOne.Length);
 	
 			String urlEndString = ";";
-			int url_ending = refresh_url.IndexOf(urlEndString);
+			int url_ending = meta_cookie.IndexOf(urlEndString);
 		
 			if (url_ending < 0)
 				return "";
 
-			refresh_url=refresh_url.Substring(0, url_ending);
+			meta_cookie=meta_cookie.Substring(0, url_ending);
 
-			return refresh_url;
+			return meta_cookie;
 		}
 
 		/// <summary>

@@ -262,7 +262,7 @@ namespace VeltaLio
             DebugLogger.SLogLine(this, 10, "start async");
             // The callback receives this object as its state and signals mAllDone when it
             // finishes.
-            IAsyncResult aResult = (IAsyncResult)mRequest.BeginGetResponse(
+            mRequest.BeginGetResponse(
                 new AsyncCallback(respCallback), this);
 
             // The wait is limited by this timer: timeoutCallback sets mAllDone if no response
@@ -340,10 +340,10 @@ namespace VeltaLio
             }
             try
             {
-                bool aResponse = getResponseContent(mResponse);
+                bool aContentRead = getResponseContent(mResponse);
                 // A failed read still reports the server's status code when a response object
                 // exists.
-                if (!aResponse) 
+                if (!aContentRead) 
                 {
                     if(mResponse != null)
                         mStatusCode = mResponse.StatusCode; //the OK code
@@ -395,8 +395,8 @@ namespace VeltaLio
                 try
                 {
                     DebugLogger.SLogLine(null, 5, "HttpResponse status code = " + aHTTPTransaction.mResponse.StatusCode.ToString());
-                    bool aResponse = aHTTPTransaction.getResponseContent(aHTTPTransaction.mResponse);
-                    if (!aResponse)
+                    bool aContentRead = aHTTPTransaction.getResponseContent(aHTTPTransaction.mResponse);
+                    if (!aContentRead)
                     {
                         if (aHTTPTransaction.mResponse != null)
                             aHTTPTransaction.mStatusCode = aHTTPTransaction.mResponse.StatusCode; //the OK code

@@ -56,15 +56,15 @@ namespace VeltaLio
 		public byte[] IPCReadMessage()
 		{
 			// these are for the ReadMsgQueue call
-			int prio;
-			int dwResult;
+			int aBytesRead;
+			int aFlags;
         
 			try
 			{
 				// A read always returns the full 512-byte buffer, so trailing zeros are padding
 				// and not part of the message; null means a timeout or failure after one second.
 				byte [] recvbuffer = new byte[kQueueSize];
-				if (!Win32.ReadMsgQueue(mP2PQ, recvbuffer, kQueueSize, out prio, kReadTimeout, out dwResult))
+				if (!Win32.ReadMsgQueue(mP2PQ, recvbuffer, kQueueSize, out aBytesRead, kReadTimeout, out aFlags))
 					return null;
 				return recvbuffer;
 			}

@@ -93,8 +93,7 @@ namespace VeltaLio
 			{
 				while(mMsgQueue.Count > 0)
 				{
-					MessageAvailEventArgs msgEvent;
-					msgEvent = (MessageAvailEventArgs) mMsgQueue.Dequeue();
+					mMsgQueue.Dequeue();
 				}
 			}
 			mAmBusy = false;

@@ -205,8 +205,7 @@ namespace VeltaLio
 			// Names have one-second resolution, so two rotations in the same second reuse one file,
 			// which AddText then appends to.
 			string fileName = mFilePrefix + now.Year.ToString("0000") + now.Month.ToString("00") + now.Day.ToString("00") +  now.Hour.ToString("00") +  now.Minute.ToString("00") + now.Second.ToString("00") + ".txt";
-			string fullPath = FileHelpers.AppendPath(mLogDirectoryName, fileName);
-			return fullPath;
+			return FileHelpers.AppendPath(mLogDirectoryName, fileName);
 		}
 
 		protected void deleteOldest()

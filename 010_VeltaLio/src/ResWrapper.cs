@@ -47,16 +47,16 @@ namespace VeltaLio {
 			DebugLogger.SLogLine(this, 1, "Start Load");
 			try {
 				// Load the assembly
-				bool aBool = LoadAssembly(iDLLFile);
-				if (!aBool) {
+				bool aSuccess = LoadAssembly(iDLLFile);
+				if (!aSuccess) {
 					DebugLogger.SLogLine(this, 0, "End Load - load failure");
 					return false;
 				}
 				// Create the object
 				Type[] aTypes = new Type[] { typeof(CultureInfo)};
 				object[] aObjects = new object[] {mCultureInfo ?? CultureInfo.CurrentCulture};
-				aBool = ConstructObject(mAssemblyAndClassName, aTypes, aObjects);
-				if (!aBool) {
+				aSuccess = ConstructObject(mAssemblyAndClassName, aTypes, aObjects);
+				if (!aSuccess) {
 					// Unload also clears the static SRes, so a failed Load on any instance drops
 					// the shared instance.
 					Unload();

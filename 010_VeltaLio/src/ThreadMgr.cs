@@ -239,7 +239,7 @@ namespace VeltaLio
                 {
                     BaseThread bt = myEnumerator.Current as BaseThread;
                     if (bt.GetName() == iName)
-                        return myEnumerator.Current as BaseThread;
+                        return bt;
                 }
             }
             catch (Exception e)
@@ -311,7 +311,7 @@ namespace VeltaLio
                     {
                         CIEntry ci = myEnumerator.Current as CIEntry;
                         if (ci.mName == iName)
-                            return myEnumerator.Current as CIEntry;
+                            return ci;
                     }
                 }
             }

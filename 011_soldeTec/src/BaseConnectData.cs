@@ -196,8 +196,7 @@ namespace soldeTec
 		}
 		public void SetLastAccessByRow(DataRow iRow)
 		{
-			DataRow srcRow = iRow;
-			srcRow["LastAccessTime"] = System.DateTime.Now.ToUniversalTime().ToString();
+			iRow["LastAccessTime"] = System.DateTime.Now.ToUniversalTime().ToString();
 			mDS.AcceptChanges();
 			Save();
 		}

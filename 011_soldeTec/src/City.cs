@@ -45,7 +45,7 @@ namespace soldeTec
 			if(aFindedRows.Length<1)
 				return null;
 
-			foreach(DataRow A in aFindedRows)
+			foreach(DataRow aIndexRow in aFindedRows)
 			{
 				int nLineNumber = 0;
 
@@ -63,37 +63,37 @@ namespace soldeTec
 					nLineNumber++;
 
 					int nReadedLines;
-					DebugLogger.SLogLine(this, 10, "start index " + A[0].ToString());
-					while(nLineNumber<Convert.ToInt32(A[0]))
+					DebugLogger.SLogLine(this, 10, "start index " + aIndexRow[0].ToString());
+					while(nLineNumber<Convert.ToInt32(aIndexRow[0]))
 					{
 						sLine = ReadSydeTixLine(tFile, out nReadedLines);
 						nLineNumber+=nReadedLines;
 					}
-					DebugLogger.SLogLine(this, 10, "end index " + A[1].ToString());
+					DebugLogger.SLogLine(this, 10, "end index " + aIndexRow[1].ToString());
 					// Stops after EndIndex or at end of file, whichever comes first.
-					while((nLineNumber<=Convert.ToInt32(A[1]))&&(sLine!= null))
+					while((nLineNumber<=Convert.ToInt32(aIndexRow[1]))&&(sLine!= null))
 					{
 						// Columns are tab-separated; form-feed, newline, return and vertical-tab
 						// characters directly after a tab are absorbed into the separator.
-						string[] LV = System.Text.RegularExpressions.Regex.Split(sLine, @"\t[\f\n\r\v]*");
+						string[] aFields = System.Text.RegularExpressions.Regex.Split(sLine, @"\t[\f\n\r\v]*");
 
 						DataRow newRow = tDT.NewRow();
-						if(LV.Length>0)
-							newRow[0] = LV[0];
+						if(aFields.Length>0)
+							newRow[0] = aFields[0];
 						else
 							newRow[0] = "";
-						if(LV.Length>1)
-							newRow[1] = LV[1];
+						if(aFields.Length>1)
+							newRow[1] = aFields[1];
 						else
 							newRow[1] = "";
 						// The third field fills both the escaped-name column and the raw Name
 						// column; missing fields become "".
-						if(LV.Length>2)
-							newRow[2] = EscapeString(LV[2]);
+						if(aFields.Length>2)
+							newRow[2] = EscapeString(aFields[2]);
 						else
 							newRow[2] = "";
-						if(LV.Length>2)
-							newRow[3] = LV[2];
+						if(aFields.Length>2)
+							newRow[3] = aFields[2];
 						else
 							newRow[3] = "";
 						tDT.Rows.Add(newRow);
@@ -106,7 +106,7 @@ namespace soldeTec
 				finally
 				{
 					if(tFile!=null)
-						(tFile as IDisposable).Dispose();
+						tFile.Dispose();
 				}
 
 				mDS.AcceptChanges();
@@ -122,10 +122,10 @@ namespace soldeTec
 			{
 				return getCityNameList(iCountryISOCode, iRegionISOCode);
 			}
-			catch(Exception A)
+			catch(Exception e)
 			{
 				DebugLogger.SLogLine(this, 0, "GetCityNameList E0001");
-				DebugLogger.SLogSuppLine(this, 0, A.Message);
+				DebugLogger.SLogSuppLine(this, 0, e.Message);
 				return null;
 			}
 		}

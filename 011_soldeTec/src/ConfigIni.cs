@@ -87,14 +87,14 @@ namespace soldeTec
 			string	line;
 			// Besides '#' comments, lines starting with '[' (section headers) are skipped, so
 			// labels from every section end up in one flat table.
-			char[] commands = new char[2]{'#', '['};
+			char[] skipChars = new char[2]{'#', '['};
 
 			do
 			{
 				line = tr.ReadLine();
 			}
 			while (line != null &&
-				(line == "" || line.IndexOfAny(commands) == 0));
+				(line == "" || line.IndexOfAny(skipChars) == 0));
 
 			return line;
 		}

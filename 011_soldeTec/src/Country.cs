@@ -38,10 +38,10 @@ namespace soldeTec
 			{
 				return getCountryNameList(iCountryCodeList);
 			}
-			catch(Exception A)
+			catch(Exception e)
 			{
 				DebugLogger.SLogLine(this, 0, "getCountryNameList E0001");
-				DebugLogger.SLogSuppLine(this, 0, A.Message);
+				DebugLogger.SLogSuppLine(this, 0, e.Message);
 				return null;
 			}
 

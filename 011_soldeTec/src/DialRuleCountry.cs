@@ -89,7 +89,7 @@ namespace soldeTec
 			if(aFindedRows.Length<1)
 				return tDT;
 
-			foreach(DataRow A in aFindedRows)
+			foreach(DataRow aIndexRow in aFindedRows)
 			{
 				int nLineNumber = 0;
 
@@ -106,46 +106,46 @@ namespace soldeTec
 					nLineNumber++;
 
 					int nReadedLines;
-					DebugLogger.SLogLine(this, 10, "start index " + A[0].ToString());
-					while(nLineNumber<Convert.ToInt32(A[0]))
+					DebugLogger.SLogLine(this, 10, "start index " + aIndexRow[0].ToString());
+					while(nLineNumber<Convert.ToInt32(aIndexRow[0]))
 					{
 						sLine = ReadSydeTixLine(tFile, out nReadedLines);
 						nLineNumber+=nReadedLines;
 					}
-					DebugLogger.SLogLine(this, 10, "end index " + A[1].ToString());
-					while((nLineNumber<=Convert.ToInt32(A[1]))&&(sLine!= null))
+					DebugLogger.SLogLine(this, 10, "end index " + aIndexRow[1].ToString());
+					while((nLineNumber<=Convert.ToInt32(aIndexRow[1]))&&(sLine!= null))
 					{
 						// Up to seven tab-separated fields map in order onto the columns; any
 						// missing field becomes "".
-						string[] LV = System.Text.RegularExpressions.Regex.Split(sLine, @"\t[\f\n\r\v]*");
+						string[] aFields = System.Text.RegularExpressions.Regex.Split(sLine, @"\t[\f\n\r\v]*");
 
 						DataRow newRow = tDT.NewRow();
-						if(LV.Length>0)
-							newRow[0] = LV[0];
+						if(aFields.Length>0)
+							newRow[0] = aFields[0];
 						else
 							newRow[0] = "";
-						if(LV.Length>1)
-							newRow[1] = LV[1];
+						if(aFields.Length>1)
+							newRow[1] = aFields[1];
 						else
 							newRow[1] = "";
-						if(LV.Length>2)
-							newRow[2] = LV[2];
+						if(aFields.Length>2)
+							newRow[2] = aFields[2];
 						else
 							newRow[2] = "";
-						if(LV.Length>3)
-							newRow[3] = LV[3];
+						if(aFields.Length>3)
+							newRow[3] = aFields[3];
 						else
 							newRow[3] = "";
-						if(LV.Length>4)
-							newRow[4] = LV[4];
+						if(aFields.Length>4)
+							newRow[4] = aFields[4];
 						else
 							newRow[4] = "";
-						if(LV.Length>5)
-							newRow[5] = LV[5];
+						if(aFields.Length>5)
+							newRow[5] = aFields[5];
 						else
 							newRow[5] = "";
-						if(LV.Length>6)
-							newRow[6] = LV[6];
+						if(aFields.Length>6)
+							newRow[6] = aFields[6];
 						else
 							newRow[6] = "";
 						
@@ -159,7 +159,7 @@ namespace soldeTec
 				finally
 				{
 					if(tFile!=null)
-						(tFile as IDisposable).Dispose();
+						tFile.Dispose();
 				}
 
 				mDS.AcceptChanges();

@@ -74,8 +74,8 @@ namespace soldeTec
 		}
 		public void ReplaceRow (DataRow iRow, int iIndex)
 		{
-			DataRow srcRow = mConnectDT.Rows[iIndex];
-			srcRow.ItemArray = iRow.ItemArray;
+			DataRow destRow = mConnectDT.Rows[iIndex];
+			destRow.ItemArray = iRow.ItemArray;
 			mConnectDT.AcceptChanges();
 			Save();
 		}

@@ -81,7 +81,7 @@ namespace soldeTec
 				DebugLogger.SLogLine(this, 10,"update  Personal WiFi Row");
 			else
 			{
-				DataRow newrow = DuplicateRow();
+				DataRow newrow = NewEmptyRow();
 				newrow["PersonalWiFiName"] = Ntdata.SSID;
 				newrow["Mode"] = Ntdata.Mode;
 				// The lowercase "networkkey" still reaches the NetworkKey column because DataRow
@@ -96,7 +96,7 @@ namespace soldeTec
 			}
 		}
 		//--------------------------------------------
-		protected DataRow DuplicateRow()
+		protected DataRow NewEmptyRow()
 		{
 			DataRow	newrow;
 

@@ -100,7 +100,7 @@ namespace soldeTec
                 {
                     if(itr != null)
                     {
-                        ((IDisposable)itr).Dispose();
+                        itr.Dispose();
                     }
                 }
 				mDS.AcceptChanges();

@@ -149,7 +149,7 @@ namespace soldeTec
 		/// </summary>
 		internal String Encryptuserdetails(String sUserDetails)
 		{
-			String sPlainString = "";
+			String sCipherText = "";
 			ASCIIEncoding textConverter = new ASCIIEncoding();
 			Base64 base64 = new Base64();
 			byte[] encryptedString;
@@ -160,19 +160,19 @@ namespace soldeTec
 				encryptedString = Crypto.Encrypt(textConverter.GetBytes(sUserDetails),sKEY);
 				if(base64.base64Encode(encryptedString, encryptedString.Length, ref outBuf) > 0)
 				{
-					sPlainString = textConverter.GetString(outBuf, 0, outBuf.Length);
+					sCipherText = textConverter.GetString(outBuf, 0, outBuf.Length);
 				}
 				else
 				{
-					sPlainString = "";
+					sCipherText = "";
 				}
 			}
 			catch (Exception e)
 			{
 				DebugLogger.SLogLine(this, 1, "Caught Exception in sydeTixData setUserDetails" + e.Message);
-				sPlainString = textConverter.GetString(outBuf,0, outBuf.Length);
+				sCipherText = textConverter.GetString(outBuf,0, outBuf.Length);
 			}
-			return sPlainString;
+			return sCipherText;
 		}
 
 		/// <summary>

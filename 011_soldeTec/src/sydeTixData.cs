@@ -367,11 +367,11 @@ namespace soldeTec
 		public static DataRow GetPersonalWiFiSSID(NotifyCompletion iNotify, string iSSID)
 		{
 			DebugLogger.SLogLine(SiPassData, 1, "GetPersonalWiFiSSID start");
-			DataRow lDT = null;
+			DataRow lRow = null;
 			if(iNotify == null)
 			{
 				DebugLogger.SLogLine(SiPassData, 9, "Synchronous call");
-				lDT = SiPassData.getPersonalWifiSSID(iSSID);
+				lRow = SiPassData.getPersonalWifiSSID(iSSID);
 			}
 			else
 			{
@@ -380,7 +380,7 @@ namespace soldeTec
 				SiPassData.mWorkerThread.SetAction("getPersonalWifissid", iNotify);
 			}
 			DebugLogger.SLogLine(SiPassData, 1, "GetPersonalWiFiSSID end");
-			return(lDT);
+			return(lRow);
 		}
 
         public static bool IsSSIDKnown(string iSSID)

@@ -31,14 +31,14 @@ namespace soldeTec
 			// Returns the next line that is neither empty nor starting with '#', or null at end of
 			// input.
 			string	line;
-			char[] commands = new char[1]{'#'};
+			char[] commentChars = new char[1]{'#'};
 
 			do
 			{
 				line = tr.ReadLine();
 			}
 			while (line != null &&
-				(line == "" || line.IndexOfAny(commands) == 0));
+				(line == "" || line.IndexOfAny(commentChars) == 0));
 
 			return line;
 		}
@@ -49,7 +49,7 @@ namespace soldeTec
 			// oLinesRead counts every physical line consumed, skipped ones included, so callers
 			// can track their position in the file.
 			oLinesRead = 0;
-			char[] commands = new char[1]{'#'};
+			char[] commentChars = new char[1]{'#'};
 
 			// A line such as "  # x" is kept, because only a '#' at index 0 counts as a comment.
 			do
@@ -58,7 +58,7 @@ namespace soldeTec
 				oLinesRead++;
 			}
 			while (line != null &&
-				(line == "" || line.IndexOfAny(commands) == 0));
+				(line == "" || line.IndexOfAny(commentChars) == 0));
 
 			return line;
 		}
@@ -66,14 +66,14 @@ namespace soldeTec
 		protected string ReadSydeTixLine(sydeTixFileEncryptReader tr)
 		{
 			string	line;
-			char[] commands = new char[1]{'#'};
+			char[] commentChars = new char[1]{'#'};
 
 			do
 			{
 				line = tr.ReadLine();
 			}
 			while (line != null &&
-				(line == "" || line.IndexOfAny(commands) == 0));
+				(line == "" || line.IndexOfAny(commentChars) == 0));
 
 			return line;
 		}
@@ -82,7 +82,7 @@ namespace soldeTec
 		{
 			string	line;
 			oLinesRead = 0;
-			char[] commands = new char[1]{'#'};
+			char[] commentChars = new char[1]{'#'};
 
 			do
 			{
@@ -90,7 +90,7 @@ namespace soldeTec
 				oLinesRead++;
 			}
 			while (line != null &&
-				(line == "" || line.IndexOfAny(commands) == 0));
+				(line == "" || line.IndexOfAny(commentChars) == 0));
 
 			return line;
 		}
@@ -107,9 +107,7 @@ namespace soldeTec
 		//--------------------------------------------
 		protected string UnEscapeString(string iString)
 		{
-			string newstring = iString;
-			newstring = newstring.Replace("/U0027", "'");
-			return newstring;
+			return iString.Replace("/U0027", "'");
 		}
 		//--------------------------------------------
 		protected string EscapeFilterValue(string iValue)
