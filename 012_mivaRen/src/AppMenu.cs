@@ -399,15 +399,15 @@ namespace mivaRen
 		private void menuFileDialProperties_Click(object sender, System.EventArgs e)
 		{
 			// current values
-			DialString udpDialRaw = DialString.GetUserPrefDialString();
+			DialString userDialString = DialString.GetUserPrefDialString();
 
-			// The form edits udpDialRaw by reference, but the values are persisted only when the
+			// The form edits userDialString by reference, but the values are persisted only when the
 			// dialog returns OK. Cancel discards them.
-			DialPropertiesForm f = new DialPropertiesForm(ref udpDialRaw);
+			DialPropertiesForm f = new DialPropertiesForm(ref userDialString);
 			if (f.ShowDialog() == DialogResult.OK)
 			{
 				// save back
-				udpDialRaw.SaveToUserPref();
+				userDialString.SaveToUserPref();
 			}
 			f.Dispose();
 		}

@@ -274,7 +274,7 @@ namespace mivaRen
         bookmarkListBoxPopulate();
         // The reload resets the selection to -1, so the previous neighbour is put back here;
         // setting it in code is followed by an explicit refresh of the button states below.
-        bookmarkListBox.SelectedIndex = (int)nSelectedIndex;
+        bookmarkListBox.SelectedIndex = nSelectedIndex;
         bookmarkListBox_SelectedIndexChanged(null, null);
       }
     }
@@ -377,7 +377,7 @@ namespace mivaRen
       // Dial-up cannot go on without a modem, so a bookmark is refused before the buttons are
       // disabled and SQM data is started.
       if ((string)drBookmark["RowType"] == "DIALUP"
-        && (string)sydeTixData.GetUserPrefValue("DialConnectionSettings.Modem.ModemName", "") == "")
+        && sydeTixData.GetUserPrefValue("DialConnectionSettings.Modem.ModemName", "") == "")
       {
         taltaFen.AppHelpers.ErrorAppMessageBox(ResWrapper.GetString("E0003.NoModemSelected"));
         return;
@@ -473,9 +473,9 @@ namespace mivaRen
       lastWidth = Width;
       // The height the working area lacks compared with the full screen; it is added to the design
       // height so the scale keeps room for it.
-      float fractionHeight = (Screen.PrimaryScreen.Bounds.Height - Screen.PrimaryScreen.WorkingArea.Height);
+      float barHeight = (Screen.PrimaryScreen.Bounds.Height - Screen.PrimaryScreen.WorkingArea.Height);
       // Example: a working area of 268 with a 26 gap gives 268 / (294 + 26) = 0.8375.
-      float scaleFactorY = ((float)Screen.PrimaryScreen.WorkingArea.Height) / (nOriginalHeight + fractionHeight);
+      float scaleFactorY = ((float)Screen.PrimaryScreen.WorkingArea.Height) / (nOriginalHeight + barHeight);
       // Horizontal scale against the 240 design width; a 480 wide working area gives 2.0.
       float scaleFactorX = ((float)Screen.PrimaryScreen.WorkingArea.Width) / nOriginalWidth;
       float scaleFactorFont = scaleFactorY * (92.0f / Device.Resolution);

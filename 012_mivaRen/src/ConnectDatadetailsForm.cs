@@ -424,12 +424,12 @@ mTitleBar = new sydeTixTitleBar(this);
 
             
              #region update the Control's Size & Location
-             float NormalizedProjectedHeight = Screen.PrimaryScreen.Bounds.Height -
+             float dBarHeight = Screen.PrimaryScreen.Bounds.Height -
                        Screen.PrimaryScreen.WorkingArea.Height;
              // Height scale counts the bars outside the working area as part of the design height:
              // 294 design pixels plus 26 pixels of bars on a 320-pixel working area gives 320 /
              // 320 = 1.0.
-             float dHeight = Screen.PrimaryScreen.WorkingArea.Height / (nOriginalHeight + NormalizedProjectedHeight);
+             float dHeight = Screen.PrimaryScreen.WorkingArea.Height / (nOriginalHeight + dBarHeight);
              float dWidth = (Screen.PrimaryScreen.WorkingArea.Width) / nOriginalWidth;
              // dFontSize is computed here but never read in this method.
              float dFontSize = dHeight * (92 / Device.Resolution);          

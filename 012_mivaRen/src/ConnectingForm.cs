@@ -433,10 +433,9 @@ namespace mivaRen
                 d += disableCallWaiting;
             
             char c;
-            string seq = iSequence;
-            for (int i = 0; i < seq.Length; ++i)
+            for (int i = 0; i < iSequence.Length; ++i)
             {
-                c = seq[i];
+                c = iSequence[i];
                 switch (c)
                 {
                     case ',': break;

@@ -294,7 +294,7 @@ namespace mivaRen
 
 			if((string)currentRow["RowType"] == "DIALUP" || (string)currentRow["RowType"] == "WIRED")
 			{
-				ConnectDataDetailsForm form = new ConnectDataDetailsForm(currentRow, 2);
+				ConnectDataDetailsForm form = new ConnectDataDetailsForm(currentRow, ConnectType.History);
 				if(form.ShowDialog() == DialogResult.OK)
 				{
 				}

@@ -319,13 +319,13 @@ namespace mivaRen
 			// Pixels the system reserves outside the working area. They are added to the design
 			// height so the vertical ratio covers the whole layout. For example, a 320-pixel
 			// screen with a 294-pixel working area gives 26, so yRatio = 294 / 320 ≈ 0.92.
-			float TitleBarRatio = (Screen.PrimaryScreen.Bounds.Height - Screen.PrimaryScreen.WorkingArea.Height) ;
-			float yRatio = (float)Screen.PrimaryScreen.WorkingArea.Height/ (nOriginalHeight + TitleBarRatio);
+			float titleBarHeight = (Screen.PrimaryScreen.Bounds.Height - Screen.PrimaryScreen.WorkingArea.Height) ;
+			float yRatio = (float)Screen.PrimaryScreen.WorkingArea.Height/ (nOriginalHeight + titleBarHeight);
 
 			float xRatio = (float)Screen.PrimaryScreen.WorkingArea.Width/nOriginalWidth;
 			const int nFontBaseValue = 92;
 			// finalRatio is computed here but never read below.
-			float finalRatio = yRatio * ((float) nFontBaseValue / (float) VeltaLio.Device.Resolution) ;
+			float finalRatio = yRatio * ((float) nFontBaseValue / VeltaLio.Device.Resolution) ;
 			this.SuspendLayout();
 			foreach( KeyValuePair<Control, Rectangle> cControl in ControlInitalRegion )
 			{

@@ -250,8 +250,7 @@ namespace mivaRen
                     {
                         System.Uri redirectUri = new Uri(httptestconn.RedirectURL);
                         System.Uri yahooUri = new Uri("http://www.yahoo.com");
-                        string rhost = redirectUri.Host.ToString();
-                        if (redirectUri.Host.ToString() == yahooUri.Host.ToString())
+                        if (redirectUri.Host == yahooUri.Host)
                         {
                             if (isConnected)
                                 return InternetConnStatus.Connected;

@@ -120,12 +120,12 @@ namespace mivaRen
 		/// <summary>
 		/// Use to store Wireless key value
 		/// </summary>
-		public uint regKeyVal1 = 0;
+		public uint regKeyValWireless = 0;
 
 		/// <summary>
 		/// Use to store Device Membership key value
 		/// </summary>
-		public uint regKeyVal2 = 0;
+		public uint regKeyValWirelessDevice = 0;
 
 		/// <summary>
 		/// Whether personal Wi-Fi support is allowed by the configuration.
@@ -666,16 +666,16 @@ namespace mivaRen
 			// Now that we have PostMessage routines, we just need to extract the data
 			// here and call the handler.
 
-			if(((object[]) e.mParams)[0] == null)
+			if(e.mParams[0] == null)
 				return;
 
 			// The first element is a message id. Only id 0 (an app state change) is handled, and
 			// other ids are ignored.
-			switch((int) ((object[]) e.mParams)[0])
+			switch((int) e.mParams[0])
 			{
 				case 0:
 					// State change
-					UpdateState((EAppStates) (((object[])e.mParams)[1]));
+					UpdateState((EAppStates) e.mParams[1]);
 					break;
 			
 				default:
@@ -687,8 +687,7 @@ namespace mivaRen
 		{
 			// The id 0 here must match the case in OnMsgEvent. The state is posted to the queue so
 			// the update runs on the queue's handler thread.
-			object[] x = new object[]{0,iState};
-			mMessageQueue.PostMessage(x);			
+			mMessageQueue.PostMessage(new object[]{0,iState});			
 		}
 
 		/// <summary>
@@ -1196,10 +1195,9 @@ namespace mivaRen
 					}
 					filterSniff(ref localDT);
 
-					// The flag is named the other way round from its use: false here means "the
-					// list changed" and triggers a repopulate. It stays true only when the row
-					// count and every SSID in order match the cached table.
-					bool isDataDifferent = true;
+					// Stays true only when the row count and every SSID in order match the cached
+					// table; false triggers a repopulate.
+					bool isDataSame = true;
 					if(mWirelessDT != null)
 					{
 						if(localDT.Rows.Count == mWirelessDT.Rows.Count)
@@ -1211,22 +1209,22 @@ namespace mivaRen
 								// change.
 								if((string)localDT.Rows[i]["SSID"] != (string)mWirelessDT.Rows[i]["SSID"])
 								{
-									isDataDifferent = false;
+									isDataSame = false;
 									break;
 								}
 							}
 						}
 						else
 						{
-							isDataDifferent = false;
+							isDataSame = false;
 						}
 					}
 					else
 					{
-						isDataDifferent = false;
+						isDataSame = false;
 					}
 
-					if(!isDataDifferent)
+					if(!isDataSame)
 					{
 						mWirelessDT = localDT;
 						WirelessListViewPopulate();
@@ -1489,8 +1487,8 @@ namespace mivaRen
 							}
 
 							connectRow=soldeTec.sydeTixData.MakeCurrentConnectRowFromSSID(selRow);
-							WirelessSetupForm messWifiForm = new WirelessSetupForm(connectRow, -1, true);
-							if(messWifiForm.ShowDialog() == DialogResult.OK)
+							WirelessSetupForm wifiForm = new WirelessSetupForm(connectRow, -1, true);
+							if(wifiForm.ShowDialog() == DialogResult.OK)
 							{
 								dr = soldeTec.sydeTixData.GetPersonalWiFiSSID(null,(string)selRow["SSID"]);
 								if(dr!=null)
@@ -1504,14 +1502,14 @@ namespace mivaRen
 							}
 							else
 							{
-								messWifiForm.Dispose();
+								wifiForm.Dispose();
 								// Cancelling the setup dialog re-enables only the personal Wi-Fi
 								// button. The connect button stays disabled.
 								if(bPersonalWifi)
 									customSSIDBtn.Enabled = true;
 								return;
 							}
-							messWifiForm.Dispose();
+							wifiForm.Dispose();
 						}
 					}
 				}
@@ -1602,33 +1600,33 @@ namespace mivaRen
 			tempSSIDRow["IsSydeTix"] = "N";
 			tempSSIDRow["Privacy"] = "1";
 
-			DataRow custCSC = soldeTec.sydeTixData.MakeCurrentConnectRowFromSSID(tempSSIDRow);
+			DataRow customConnectRow = soldeTec.sydeTixData.MakeCurrentConnectRowFromSSID(tempSSIDRow);
 
 			// Change from 'Connect' to 'Custom SSID' 
-			custCSC["TableIntent"] = "Settings";
-			WirelessSetupForm wifiForm = new WirelessSetupForm(custCSC, 3, true);
+			customConnectRow["TableIntent"] = "Settings";
+			WirelessSetupForm wifiForm = new WirelessSetupForm(customConnectRow, 3, true);
 			if (wifiForm.ShowDialog() == DialogResult.OK)
 			{
-				int nIndex = wirelessGetIndex((string)custCSC["SSID"]);
+				int nIndex = wirelessGetIndex((string)customConnectRow["SSID"]);
 				// When the entered SSID is in the visible list, that row takes on the dialog's
 				// security fields and becomes the connect row. Otherwise the dialog's own row is
 				// used as is.
 				if (nIndex > -1)
 				{
 					DataRow dr = mWirelessDT.Rows[nIndex];
-					dr["Privacy"] = custCSC["Privacy"];
-					dr["WepKey"] = custCSC["WepKey"];
-					dr["KeyLength"] = custCSC["KeyLength"];
-					dr["KeyIndex"] = custCSC["KeyIndex"];
-					custCSC = soldeTec.sydeTixData.MakeCurrentConnectRowFromSSID(dr);
+					dr["Privacy"] = customConnectRow["Privacy"];
+					dr["WepKey"] = customConnectRow["WepKey"];
+					dr["KeyLength"] = customConnectRow["KeyLength"];
+					dr["KeyIndex"] = customConnectRow["KeyIndex"];
+					customConnectRow = soldeTec.sydeTixData.MakeCurrentConnectRowFromSSID(dr);
 
 					SQMAssembly.SQM.StartSQMData();
 					SQMAssembly.SQM.SetSQMStaticData(AppHelpers.GetAppVersion());
 					
 					string sqmSSIDSource2 = "";
-					if(sydeTixData.IsSSIDKnown((string)custCSC["SSID"]))
+					if(sydeTixData.IsSSIDKnown((string)customConnectRow["SSID"]))
 					{
-						sqmSSIDSource2 = sydeTixData.GetSSIDSource((string)custCSC["SSID"]);
+						sqmSSIDSource2 = sydeTixData.GetSSIDSource((string)customConnectRow["SSID"]);
 					}
 				
 					soldeTec.sydeTixData.SetCurrentConnectNamedField(
@@ -1636,15 +1634,15 @@ namespace mivaRen
 
 					
 					SQMAssembly.SQM.SetSQMFixedWirelessData(
-						(string)custCSC["PopID"], 
-						(string)custCSC["CountryISOCode"], 
-						(string)custCSC["RegionISOCode"], 
-						(string)custCSC["CityName"],
-						APhonebook.CalculateSQMAccessType( (string)custCSC["MediaAccessType"], 
-						sydeTixData.IsSSIDKnown((string)custCSC["SSID"]) ),
+						(string)customConnectRow["PopID"], 
+						(string)customConnectRow["CountryISOCode"], 
+						(string)customConnectRow["RegionISOCode"], 
+						(string)customConnectRow["CityName"],
+						APhonebook.CalculateSQMAccessType( (string)customConnectRow["MediaAccessType"], 
+						sydeTixData.IsSSIDKnown((string)customConnectRow["SSID"]) ),
 						sqmSSIDSource2,							
-						(string)custCSC["SSID"], 
-						(string)custCSC["AccessProc"]);
+						(string)customConnectRow["SSID"], 
+						(string)customConnectRow["AccessProc"]);
 				}
 				AppStatus.SSetAppState(EAppStates.eEstablishConnect);    
 			}
@@ -1836,9 +1834,9 @@ namespace mivaRen
 
 		private void wirelessContextMenu_Popup(object sender, EventArgs e)
 		{
-			ListView.SelectedIndexCollection SelectedIndex = wirelessListView.SelectedIndices;
+			ListView.SelectedIndexCollection selectedIndices = wirelessListView.SelectedIndices;
 			
-			if ( SelectedIndex.Count == 0 )
+			if ( selectedIndices.Count == 0 )
 			{
 				MenuItemConnect.Enabled = false;
 				MenuItemNSettings.Enabled = false;
@@ -1848,7 +1846,7 @@ namespace mivaRen
 				MenuItemConnect.Enabled = true;
 				// The menu row is read by list index from mWirelessDT, which assumes the list and
 				// table are in the same order.
-				DataRow dr = mWirelessDT.Rows[SelectedIndex[0]];
+				DataRow dr = mWirelessDT.Rows[selectedIndices[0]];
 
 				if( (dr["IsSydeTix"] as string == "N") && bPersonalWifi )
 				{
@@ -1905,7 +1903,7 @@ namespace mivaRen
 				ResizeWidth = (float)System.Windows.Forms.Screen.PrimaryScreen.WorkingArea.Width/nOriginalWidth;
 				// The title bar correction scales by 92 over the device dpi. At 96 dpi with
 				// ResizeHeight 1, YAdjust is about 0.958.
-				float YAdjust = ResizeHeight*((float)92/(float)Device.Resolution); //This corrects for the title bar in gray status mode
+				float YAdjust = ResizeHeight*((float)92/Device.Resolution); //This corrects for the title bar in gray status mode
 				this.SuspendLayout();
 				foreach(KeyValuePair<Control,Rectangle> c in ControlInitalRegion)
 				{
@@ -2029,9 +2027,9 @@ namespace mivaRen
 				{	
 					regKeyValue = (uint)(int)regKey.GetValue("Wireless",0);		                                         
 
-					// Any change of the Wireless power-state value from the stored regKeyVal1 is
+					// Any change of the Wireless power-state value from the stored regKeyValWireless is
 					// taken as a disconnect, but only while Connected.
-					if(regKeyValue != regKeyVal1)
+					if(regKeyValue != regKeyValWireless)
 					{												
 						if(mUIState == EPrimaryUIStates.eConnected)
 						{
@@ -2049,7 +2047,7 @@ namespace mivaRen
 						wirelessDeviceRegValue = (uint)(int)regKey.GetValue( @"{98C5250D-C29A-4985-AE5F-AFE5367E5006}" 
 														  + @"\" + mStrWirelessDeviceName,0); 
 
-						if(wirelessDeviceRegValue != regKeyVal2)
+						if(wirelessDeviceRegValue != regKeyValWirelessDevice)
 							AppStatus.SSetAppState(EAppStates.eDisconnect);
 						
 					}
@@ -2061,7 +2059,7 @@ namespace mivaRen
 				{
 					wirelessDeviceRegValue = (uint)(int)regKey.GetValue(@"{98C5250D-C29A-4985-AE5F-AFE5367E5006}" 
 						+ @"\" + mStrWirelessDeviceName, 0); 
-					if(wirelessDeviceRegValue != regKeyVal2)
+					if(wirelessDeviceRegValue != regKeyValWirelessDevice)
 						AppStatus.SSetAppState(EAppStates.eDisconnect);
 				}
 				catch

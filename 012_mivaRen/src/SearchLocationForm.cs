@@ -166,7 +166,7 @@ public	class SearchLocationForm : Form
             connectBtn.Parent = this;
 
             listTreeView.Parent = this;
-            (( Control ) statusLabel ).Parent = this;        
+            statusLabel.Parent = this;        
 
 			// set location and Add a entry to map 
 			this.ControlInitalRegion[ detailsBtn ] = this.detailsBtn.Bounds = new Rectangle( 0, 248, 80, 20 );
@@ -220,7 +220,7 @@ public	class SearchLocationForm : Form
             // 
             // statusLabel 
             // 
-            this.ControlInitalRegion[statusLabel] = (( Control ) this.statusLabel ).Bounds = new Rectangle( 0, 248, 240, 22);
+            this.ControlInitalRegion[statusLabel] = this.statusLabel.Bounds = new Rectangle( 0, 248, 240, 22);
 
             noPopLabel.Text = ResWrapper.GetString("00003.NoPop");
 			// 
@@ -304,7 +304,7 @@ public	class SearchLocationForm : Form
 			// 
 			// statusLabel 
 			// 
-			(( Control ) this.statusLabel ).Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic);
+			this.statusLabel.Font = new System.Drawing.Font("Tahoma", 9F, System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic);
 			this.statusLabel.ForeColor = System.Drawing.Color.SlateGray;
 
 			//
@@ -541,14 +541,13 @@ public	class SearchLocationForm : Form
 		{
 			// mParams is the object array built by postMessage, and its first element is the
 			// trigger string. A null trigger is dropped.
-			if (( ( object [ ] ) e.mParams )[ 0 ] == null ) return;
-			OnSearchLocationFormEvent( ( string ) ( ( object [ ] ) e.mParams )[ 0 ] );
+			if ( e.mParams[ 0 ] == null ) return;
+			OnSearchLocationFormEvent( ( string ) e.mParams[ 0 ] );
 		}
 
 		protected void postMessage( string iStr )
 		{
-			object [ ] lParams = { iStr };
-			mMessageQueue.PostMessage( lParams );
+			mMessageQueue.PostMessage( new object [ ] { iStr } );
 		}
 
 		private void OnTimerTick( object sender, EventArgs e )
@@ -795,7 +794,7 @@ public	class SearchLocationForm : Form
 										detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 										noPopLabel.Visible = false;
 										
-										(( Control ) statusLabel ).Visible = false;
+										statusLabel.Visible = false;
 										statusLabel.Activate = false;
 										break;
 									}
@@ -807,7 +806,7 @@ public	class SearchLocationForm : Form
 													detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 													noPopLabel.Visible = false;
 
-													(( Control ) statusLabel ).Visible = true;
+													statusLabel.Visible = true;
 													statusLabel.BackColor = kWorkingColor;
 													statusLabel.Activate = true;
 													statusLabel.Text = ResWrapper.GetString( "00003.Working" );
@@ -821,7 +820,7 @@ public	class SearchLocationForm : Form
 													detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 													noPopLabel.Visible = false;
 
-													(( Control ) statusLabel ).Visible = true;
+													statusLabel.Visible = true;
 													statusLabel.BackColor = kReadyColor;
 													statusLabel.Activate = false;
 													statusLabel.Text = ResWrapper.GetString( "00003.SelectCountry" );
@@ -836,7 +835,7 @@ public	class SearchLocationForm : Form
 													detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 													noPopLabel.Visible = false;
 
-													(( Control ) statusLabel ).Visible = true;
+													statusLabel.Visible = true;
 													statusLabel.BackColor = kWorkingColor;
 													statusLabel.Activate = true;
 													statusLabel.Text = ResWrapper.GetString( "00003.Working" );
@@ -855,7 +854,7 @@ public	class SearchLocationForm : Form
 													detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 													noPopLabel.Visible = false;
 
-													(( Control ) statusLabel ).Visible = true;
+													statusLabel.Visible = true;
 													statusLabel.BackColor = kReadyColor;
 													statusLabel.Activate = false;
 													// The status prompt uses the local word for a region
@@ -880,7 +879,7 @@ public	class SearchLocationForm : Form
 													detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 													noPopLabel.Visible = false;
 
-													(( Control ) statusLabel ).Visible = true;
+													statusLabel.Visible = true;
 													statusLabel.BackColor = kWorkingColor;
 													statusLabel.Activate = true;
 													statusLabel.Text = ResWrapper.GetString( "00003.Working" );
@@ -898,7 +897,7 @@ public	class SearchLocationForm : Form
 													detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 													noPopLabel.Visible = false;
 
-													(( Control ) statusLabel ).Visible = true;
+													statusLabel.Visible = true;
 													statusLabel.BackColor = kReadyColor;
 													statusLabel.Activate = false;
 													statusLabel.Text = ResWrapper.GetString( "00003.SelectCity" );
@@ -916,7 +915,7 @@ public	class SearchLocationForm : Form
 													detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 													noPopLabel.Visible = false;
 
-													(( Control ) statusLabel ).Visible = false;
+													statusLabel.Visible = false;
 													statusLabel.Activate = false;
 													break;
 												}
@@ -932,7 +931,7 @@ public	class SearchLocationForm : Form
                                                     detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
                                                     noPopLabel.Visible = false;
 
-                                                    (( Control ) statusLabel ).Visible = true;
+                                                    statusLabel.Visible = true;
                                                     statusLabel.BackColor = kWorkingColor;
                                                     statusLabel.Activate = true;
                                                     statusLabel.Text = ResWrapper.GetString("00003.Working");
@@ -950,7 +949,7 @@ public	class SearchLocationForm : Form
 													detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 													noPopLabel.Visible = false;
 
-													(( Control ) statusLabel ).Visible = true;
+													statusLabel.Visible = true;
 													statusLabel.BackColor = kReadyColor;
 													statusLabel.Activate = false;
 													statusLabel.Text = ResWrapper.GetString( "00003.SelectPOP" );
@@ -974,7 +973,7 @@ public	class SearchLocationForm : Form
 													connectBtn.Visible = true; connectBtn.Enabled = true;
 													noPopLabel.Visible = false;
 
-													(( Control ) statusLabel ).Visible = false;
+													statusLabel.Visible = false;
 													break;
 												}
 				case kUIStateEmptyList:			{
@@ -986,7 +985,7 @@ public	class SearchLocationForm : Form
 													detailsBtn.Visible = false; bookmarkBtn.Visible = false; connectBtn.Visible = false;
 													noPopLabel.Visible = true;
 
-													(( Control ) statusLabel ).Visible = false;
+													statusLabel.Visible = false;
 													break;
 												}
 			}
@@ -1264,8 +1263,7 @@ public	class SearchLocationForm : Form
 
                 // The toll-free city code is "TOLLFREE-" plus the country code, for example
                 // "TOLLFREE-US".
-                string TempString = "TOLLFREE-" + mSelectedCountryISOCode;
-				if ( mStrCityISOCode == TempString )
+				if ( mStrCityISOCode == ("TOLLFREE-" + mSelectedCountryISOCode) )
 				{
 					mFoundListDT = sydeTixData.GetPhoneBook( null, mSelectedCountryISOCode, mSelectedRegionISOCode, mSelectedCityCode );
 				}
@@ -1657,7 +1655,7 @@ public	class SearchLocationForm : Form
 					MakeRow[ "KeyIndex" ] = "0";
 				}
 			}
-			ConnectDataDetailsForm form = new ConnectDataDetailsForm( MakeRow, 0 );
+			ConnectDataDetailsForm form = new ConnectDataDetailsForm( MakeRow, ConnectType.Current );
 			if ( form.ShowDialog( ) == DialogResult.OK )
 			{
 			}
@@ -2021,10 +2019,10 @@ public	class SearchLocationForm : Form
             // height does not include them.
             float fZoomHeight = Screen.PrimaryScreen.WorkingArea.Height / (nOriginalHeight + fDeskHeight);
             float fZoomWidth = Screen.PrimaryScreen.WorkingArea.Width / nOriginalWidth;
-            // fTemp rescales the height zoom by 92 over the device resolution, so at a resolution
+            // fStatusZoom rescales the height zoom by 92 over the device resolution, so at a resolution
             // of 92 it equals fZoomHeight and at 192 it is a little under half of it. The status
             // label's height and font size both use it.
-            float fTemp = fZoomHeight * (92f / Device.Resolution);
+            float fStatusZoom = fZoomHeight * (92f / Device.Resolution);
 
             this.SuspendLayout();
 
@@ -2036,15 +2034,15 @@ public	class SearchLocationForm : Form
             }
 
             Rectangle Rec = ControlInitalRegion[statusLabel];
-            ((Control)statusLabel).Width = (int)(Rec.Width * fZoomWidth);
-            ((Control)statusLabel).Height = (int)(Rec.Height * fZoomHeight);
+            statusLabel.Width = (int)(Rec.Width * fZoomWidth);
+            statusLabel.Height = (int)(Rec.Height * fZoomHeight);
 
             // The status label is pinned to the bottom edge of the form, and its font is scaled
             // with the same factor as its height.
-            float fHeight = ((Control)statusLabel).Height * fTemp;
-            ((Control)statusLabel).Top = this.Height - (int)fHeight;
-            ((Control)statusLabel).Left = 0;
-            ((Control)statusLabel).Font = new System.Drawing.Font("Tahoma", 9F * fTemp, System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic);
+            float fHeight = statusLabel.Height * fStatusZoom;
+            statusLabel.Top = this.Height - (int)fHeight;
+            statusLabel.Left = 0;
+            statusLabel.Font = new System.Drawing.Font("Tahoma", 9F * fStatusZoom, System.Drawing.FontStyle.Bold | System.Drawing.FontStyle.Italic);
             
             this.ResumeLayout();
         }

@@ -55,7 +55,7 @@ namespace mivaRen
         private const int kState_Exiting = 4;
 
         private const string kTrigger_LoadCountries = "loadcountries";
-        private const string kTrigger_CountiesFound = "countiesfound";
+        private const string kTrigger_CountriesFound = "countiesfound";
         private const string kTrigger_ListViewFilled = "listviewfilled";
 
         private const string kPrefHardwareShowModemKey = "Preferences.Hardware.ShowModem";
@@ -133,7 +133,7 @@ namespace mivaRen
             bFormCreated = true;
             // Country loading starts through the message queue rather than by a direct call, so it
             // runs through the state machine from Inactive.
-            postMessage("loadcountries");
+            postMessage(kTrigger_LoadCountries);
         }
 
         /// <summary>
@@ -684,8 +684,8 @@ namespace mivaRen
 
         private void cancelBtn_Click(object sender, EventArgs e)
         {
-            // The literal 4 is kState_Exiting; it halts further country batches.
-            mUIState = 4;
+            // Halts further country batches.
+            mUIState = kState_Exiting;
         }
 
         private void okBtn_Click(object sender, EventArgs e)
@@ -696,15 +696,14 @@ namespace mivaRen
        {
            // Messages carry an object array whose first element is the trigger string; a null
            // trigger is dropped.
-           if (((object[])e.mParams)[0] == null)
+           if (e.mParams[0] == null)
                return;
-           OnPreferencesFormEvent((string)((object[])e.mParams)[0]);
+           OnPreferencesFormEvent((string)e.mParams[0]);
        }
 
         protected void postMessage(string iStr)
         {
-            object[] lOutMessage = { iStr };
-            mMessageQueue.PostMessage(lOutMessage);
+            mMessageQueue.PostMessage(new object[] { iStr });
         }
 
         protected void OnPreferencesFormEvent(string iTrigger)
@@ -727,7 +726,7 @@ namespace mivaRen
                         }
                     case kState_Preparing:
                         {
-                            if (iTrigger == kTrigger_CountiesFound)
+                            if (iTrigger == kTrigger_CountriesFound)
                             {
                                 // BeginUpdate is called once on the first batch and matched by
                                 // EndUpdate when ListViewFilled arrives, spanning all batches.
@@ -744,7 +743,7 @@ namespace mivaRen
                                 countryListView.EndUpdate();
                                 mUIState = kState_Ready;
                             }
-                            else if (iTrigger == kTrigger_CountiesFound)
+                            else if (iTrigger == kTrigger_CountriesFound)
                             {
                                 populateCountryListView();
                                 mUIState = kState_PreparingLV;
@@ -938,7 +937,7 @@ namespace mivaRen
             // On failure no trigger is posted, so the state stays Preparing and the working label
             // remains shown.
             if(iResult)
-                postMessage(kTrigger_CountiesFound);
+                postMessage(kTrigger_CountriesFound);
             else
             {
                 // Error getting countries
@@ -977,7 +976,7 @@ namespace mivaRen
                 // Posting CountiesFound again lets the message queue run the next batch, so the
                 // screen is not held for the whole list in one call.
                 mCurrentStart = i;
-                postMessage(kTrigger_CountiesFound);
+                postMessage(kTrigger_CountriesFound);
             }
         }
 

@@ -55,7 +55,7 @@ namespace mivaRen
 			mMenu.DisableMenu( true );
 
 			// Build Title Component
-			mTitleBar = new sydeTixTitleBar((Form)this);
+			mTitleBar = new sydeTixTitleBar(this);
 			mTitleBar.initializeTitle(jalsaLor3App.GetProductString(), ResWrapper.GetString("00012.WirelessHardware"));
 			mTitleBar.initializeHelpButton(
 				ResWrapper.GetImage(ResWrapper.GetString("BG000.HelpBtnImage")), 
@@ -273,7 +273,7 @@ namespace mivaRen
 			// With no adapters, both value labels are cleared to empty strings.
 			if ( adapterComboBox.Items.Count > 0 )
 			{
-				sMAC = ((object)HardwareAssembly.HALWrapper.GetMACAddress(adapterComboBox.SelectedValue.ToString())).ToString();
+				sMAC = HardwareAssembly.HALWrapper.GetMACAddress(adapterComboBox.SelectedValue.ToString()).ToString();
 			    sIP = HardwareAssembly.HALWrapper.GetIPAddress(adapterComboBox.SelectedValue.ToString());
 			}
 

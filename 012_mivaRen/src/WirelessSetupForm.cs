@@ -992,8 +992,7 @@ namespace mivaRen
             c = Char.ToUpper(c);
             // BinarySearch needs HEX_CHARS to stay in ascending order. The input is upper-cased
             // first, so 'a'..'f' also match.
-            bool result = Array.BinarySearch<char>(HEX_CHARS, c) >= 0;
-            return result;
+            return Array.BinarySearch<char>(HEX_CHARS, c) >= 0;
         }
         /// <summary>
         /// WPA-PSK (index 2) needs a passphrase of 8 to 63 characters. The 63 limit matches the
@@ -1312,41 +1311,41 @@ namespace mivaRen
         }
         private int getAuthenticationindex(string strAuthenticator)
         {
-            int iin = 0;
+            int index = 0;
             // strAuthenticator is trimmed before matching, so a null Mode throws here. Any
             // unmatched text maps to index 0, so an unknown stored mode shows as the first entry.
             switch (strAuthenticator.Trim())
             {
                 case "None":
-                    iin = 0;
+                    index = 0;
                     break;
                 case "WEP":
-                    iin = 1;
+                    index = 1;
                     break;
                 case "WPA-PSK/TKIP":
-                    iin = 2;
+                    index = 2;
                     break;
 
 
             }
-            return iin;
+            return index;
         }
         private int getEncrytionindex(string strEncryptor)
         {
-            int iin = -1;
+            int index = -1;
             switch (strEncryptor.Trim())
             {
                 case "Disabled":
-                    iin = 0;
+                    index = 0;
                     break;
                 case "WEP":
-                    iin = 1;
+                    index = 1;
                     break;
                 case "TKIP":
-                    iin = 2;
+                    index = 2;
                     break;
             }
-            return iin;
+            return index;
         }
 
         /// <summary>
@@ -1359,23 +1358,23 @@ namespace mivaRen
         {
             VeltaLio.DebugLogger.SLogLine(this, 5, "Personal Wi-Fi Launch-getPrivacy start");
 
-            int iin;
+            int privacy;
             switch (Authentication)
             {
                 case "WPA-PSK/TKIP":
-                    iin = 6;
+                    privacy = 6;
                     break;
 
                 case "WEP":
-                    iin = 0;
+                    privacy = 0;
                     break;
 
                 default:
-                    iin = 1;
+                    privacy = 1;
                     break;
             }
             VeltaLio.DebugLogger.SLogLine(this, 10, "Personal Wi-Fi Launch-getPrivacy End");
-            return iin.ToString();
+            return privacy.ToString();
         }
 
         private void OnResize(object sender, EventArgs e)

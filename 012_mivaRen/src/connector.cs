@@ -188,15 +188,15 @@ namespace mivaRen
                         {
                             // A failure on the first value lands in the catch, which retries
                             // only the second value.
-                            SPrimaryForm.regKeyVal1 = (UInt32)(int)lmPowerState.GetValue("Wireless", 0);
-                            SPrimaryForm.regKeyVal2 = (UInt32)(int)lmPowerState.GetValue("{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\" + SPrimaryForm.mStrWirelessDeviceName, 0);
+                            SPrimaryForm.regKeyValWireless = (UInt32)(int)lmPowerState.GetValue("Wireless", 0);
+                            SPrimaryForm.regKeyValWirelessDevice = (UInt32)(int)lmPowerState.GetValue("{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\" + SPrimaryForm.mStrWirelessDeviceName, 0);
                         }
                     }
                     catch
                     {
                         try
                         {
-                            SPrimaryForm.regKeyVal2 = (UInt32)(int)lmPowerState.GetValue("{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\" + SPrimaryForm.mStrWirelessDeviceName, 0);
+                            SPrimaryForm.regKeyValWirelessDevice = (UInt32)(int)lmPowerState.GetValue("{98C5250D-C29A-4985-AE5F-AFE5367E5006}\\" + SPrimaryForm.mStrWirelessDeviceName, 0);
                         }
                         catch
                         {
@@ -469,8 +469,7 @@ namespace mivaRen
             if (!isFileCntSet && !String.IsNullOrEmpty(maxFiles))
             {
 
-                int cnt = Convert.ToInt32(maxFiles);
-                mLog.setFilecount(cnt);
+                mLog.setFilecount(Convert.ToInt32(maxFiles));
                 isFileCntSet = true;
             }
             mLog.Start();

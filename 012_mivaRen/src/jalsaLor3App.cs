@@ -316,7 +316,7 @@ namespace mivaRen
         /// </summary>
         public static void OnStatusEvent(object sender, MessageAvailEventArgs eMsg)
         {
-            StatusEventArgs e = (StatusEventArgs)((object[])eMsg.mParams)[0];
+            StatusEventArgs e = (StatusEventArgs)eMsg.mParams[0];
             
             try
             {
