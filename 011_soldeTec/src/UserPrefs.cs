@@ -53,7 +53,7 @@ namespace soldeTec
 			{
 				// xml does not (yet) exist => create a new empty dataset
 
-				SetUserPrefValue("Install.UniqueID", PocketGUID.NewGuid().ToString() );
+				SetUserPrefValue("Install.UniqueID", Guid.NewGuid().ToString() );
 
 				DebugLogger.SLogLine(this, 5, "Write xml");
 				writeXMLEncrypted(mXFile);

@@ -183,7 +183,7 @@ namespace taltaFen
         {
             if (sUserDetails == "") return ("");
 
-            byte[] lbInput = new byte[0];
+            byte[] lbDecrypted = new byte[0];
             ASCIIEncoding lAE = new ASCIIEncoding();
             Base64 lBase64 = new Base64();
             byte[] DecodedData = new byte[0];
@@ -194,14 +194,14 @@ namespace taltaFen
                 Byte[] lEncodedInput = lAE.GetBytes(sUserDetails);
                 if (0 == lBase64.base64Decode(lEncodedInput, lEncodedInput.Length, ref DecodedData))
                     return ("");
-                lbInput = Crypto.Decrypt(DecodedData, lKey);
+                lbDecrypted = Crypto.Decrypt(DecodedData, lKey);
             }
             catch (Exception e)
             {
                 DebugLogger.SLogLine(null, LogEntryType.Error, "Caught Exception in sydeTixData getUserDetails" + e.Message);
             }
 
-            return lAE.GetString(lbInput, 0, lbInput.Length);
+            return lAE.GetString(lbDecrypted, 0, lbDecrypted.Length);
         }
 
         public static string Encryptdetails(string sUserDetails)

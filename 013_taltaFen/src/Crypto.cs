@@ -93,7 +93,7 @@ namespace taltaFen
 
 
 		// Encrypt the specified byte[] using the specified passphrase
-		public static byte[] Encrypt(byte[] data, string sdata)
+		public static byte[] Encrypt(byte[] data, string passphrase)
 		{
 			byte[] edata = null;
 			IntPtr hProv = IntPtr.Zero; // cryptographic service provider handle
@@ -114,7 +114,7 @@ namespace taltaFen
 				}
 
 				// get cryptokey based on passphrase
-				hKey = Crypto.GetCryptoKey(hProv, sdata);
+				hKey = Crypto.GetCryptoKey(hProv, passphrase);
 				
 				// figure out data length required for encryption
 				uint dwCount = (uint)data.Length;
@@ -170,7 +170,7 @@ namespace taltaFen
 
 
 		// Decrypt the specified byte[] using the specifed passphrase
-		public static byte[] Decrypt(byte[] data, string sdata)
+		public static byte[] Decrypt(byte[] data, string passphrase)
 		{
 			byte[] edata = (data.Clone()) as byte[]; // we need a copy since we're going to modify it in CryptDecrypt
 			byte[] ddata = null;
@@ -192,7 +192,7 @@ namespace taltaFen
 				}
 
 				// get cryptokey based on passphrase
-				hKey = Crypto.GetCryptoKey(hProv, sdata);
+				hKey = Crypto.GetCryptoKey(hProv, passphrase);
 				
 				// decrypt data
 				uint dwCount = (uint)edata.Length;
@@ -267,7 +267,7 @@ namespace taltaFen
 					hProv,							// handle cryptoapi
 					WinApi.CALG_RC4,				// algorthim
 					hHash,							// hashed data
-					1,								// dwFlags : 1 = export
+					WinApi.CRYPT_EXPORTABLE,		// dwFlags
 					ref hKey);						// out pointer
 				if (!b)
 				{

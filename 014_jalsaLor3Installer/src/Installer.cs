@@ -176,14 +176,14 @@ namespace jalsaLor3Installer
 			}
 
 			gbNetCF2Present = false;
-			uint dwOpenKeyRetVal = 0;
+			uint hNetCFKey = 0;
 			uint hKey = 0; 
 			uint disposition = 0;
 
 			dwRetVal = CeRegCreateKeyEx(HKEY_LOCAL_MACHINE,
 				"SOFTWARE\\Microsoft\\.NETCompactFramework",
-				0, "", 0, 0, 0, out dwOpenKeyRetVal, out disposition);  
-			if (dwRetVal != 0 && dwOpenKeyRetVal == 0) 
+				0, "", 0, 0, 0, out hNetCFKey, out disposition);  
+			if (dwRetVal != 0 && hNetCFKey == 0) 
 			{
 				MessageBox.Show("Failed to get .Net Compact framework version from the Windows Mobile device. Please make sure device is connected to the desktop machine", "Warning", MessageBoxButtons.OK, MessageBoxIcon.Warning);
 				return;
@@ -208,7 +208,7 @@ namespace jalsaLor3Installer
 				lenValueName = 256; 
 				lenData = 256; 
 
-                retval = CeRegEnumValue(dwOpenKeyRetVal, dwindex++, lpValueName, ref lenValueName, 
+                retval = CeRegEnumValue(hNetCFKey, dwindex++, lpValueName, ref lenValueName, 
 					ref lpReserved, ref lpType, lpData, ref lenData);
 			
                 // The value name is parsed as the version and the data is never read.
@@ -221,8 +221,8 @@ namespace jalsaLor3Installer
                     }
                 }
 			}while (retval == 0); 
-			CeRegCloseKey(dwOpenKeyRetVal);
-			CeCloseHandle(dwOpenKeyRetVal);
+			CeRegCloseKey(hNetCFKey);
+			CeCloseHandle(hNetCFKey);
 		}
 		
         /// <summary>

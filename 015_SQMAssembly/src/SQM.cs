@@ -558,7 +558,7 @@ namespace SQMAssembly
 			// The OS version and the current culture name (for example "en-US") are read here at
 			// call time. The caller supplies only its own version, and the second field is always
 			// passed empty.
-			mDataTable.SetSQMStaticData(Environment.OSVersion.ToString(), "", iMyVersion, CultureInfo.CurrentCulture.Name.ToString());
+			mDataTable.SetSQMStaticData(Environment.OSVersion.ToString(), "", iMyVersion, CultureInfo.CurrentCulture.Name);
 			DebugLogger.SLogLine(this, 1, "End setSQMStaticData");
 		}
 

@@ -515,7 +515,7 @@ namespace SQMAssembly
             mDT.Rows[0]["SQMDialerVersion"] = iMyVersion;
             mDT.Rows[0]["SQMProfileID"] = sydeTixData.GetConfigValue("ProfileID");
             mDT.Rows[0]["SQMOSLanguage"] = iOSLanguage;
-            mDT.Rows[0]["SQMInstallID"] = sydeTixData.GetUserPrefValue("Install.UniqueID", PocketGUID.NewGuid().ToString());
+            mDT.Rows[0]["SQMInstallID"] = sydeTixData.GetUserPrefValue("Install.UniqueID", Guid.NewGuid().ToString());
             mDT.Rows[0]["SQMSessionID"] = GetSessionID();
             // These constant values are reported as they stand for every session. SQMErrorCode
             // starts at "13" here until SetErrorCode replaces it.

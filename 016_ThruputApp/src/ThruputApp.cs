@@ -43,7 +43,7 @@ namespace ThruputApp
 
             msSupportDir = args[2];
             msSupportDir = msSupportDir.Replace("\"", "");
-            msDebugLevel = Convert.ToInt32(args[3].ToString());
+            msDebugLevel = Convert.ToInt32(args[3]);
             //Check for command line args
             string appPath = Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
             // An empty base dir switches to paths under the executable folder and the maximum
@@ -226,7 +226,7 @@ namespace ThruputApp
         protected static bool handleMessage()
         {
             string messageString;
-            string event1;
+            string verb;
             string parms;
             byte[] byteParms = null;
             // Drains every queued message each time the queue is signalled, not just one.
@@ -254,15 +254,15 @@ namespace ThruputApp
                 int iFind = messageString.IndexOf(":");
                 if (iFind < 0)
                 {
-                    event1 = messageString;
+                    verb = messageString;
                     parms = "";
                 }
                 else
                 {
-                    event1 = messageString.Substring(0, iFind);
+                    verb = messageString.Substring(0, iFind);
                     parms = messageString.Substring(iFind + 1);
                 }
-                switch (event1)
+                switch (verb)
                 {
                     case "event":
                         switch (parms)
@@ -295,7 +295,7 @@ namespace ThruputApp
                     default:
                         // Any event other than "event" is forwarded to the worker with its
                         // parameters.
-                        msWorkerThread.QueueCommand(event1, parms);
+                        msWorkerThread.QueueCommand(verb, parms);
                         break;
                 }
             }

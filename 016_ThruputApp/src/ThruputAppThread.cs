@@ -593,7 +593,7 @@ namespace ThruputApp
 								{
 									string lFileName = lSeparatedStrings[0];
 									string lFileSize = lSeparatedStrings[1];				// when Progress is equal to FileSize, it means it's done, else it's unfinished
-									string lBlobType = lSeparatedStrings[2];
+									string lVersion = lSeparatedStrings[2];
 									string lL1File = lSeparatedStrings[3];				// The local file path and file name where the blob needs to go
 									string lFileTypeFlag = lSeparatedStrings[4];			// a for ascii(like html/js), otherwise binary
 
@@ -603,7 +603,7 @@ namespace ThruputApp
 										continue;
 									}
 										
-									mDataManifest.AddRow( lCookie, lFileName, lFileSize, lBlobType, "0", 
+									mDataManifest.AddRow( lCookie, lFileName, lFileSize, lVersion, "0", 
 										FileHelpers.AppendPath( iBaseDir, lL1File ), 
 										FileHelpers.AppendPath( iBaseDir, "DataDownload" ),
 										lFileTypeFlag,
@@ -1196,7 +1196,7 @@ namespace ThruputApp
 						writer = new StreamWriter( iSWStarterLink );
 						writer.Write(iLocalSWLocationForCabExec.Length.ToString() 
 							+ "#\"" 
-							+ iLocalSWLocationForCabExec.ToString() + "\"" );
+							+ iLocalSWLocationForCabExec + "\"" );
 						writer.Close();
 					}
 					catch(Exception e)
@@ -1217,11 +1217,11 @@ namespace ThruputApp
 			int lRangeEnd = ( iProgress + ( 65536 - 1 ) > iFileSize - 1 ? 
 				iFileSize - 1 : iProgress + ( 65536 - 1 ) );/* 65536 byte block */
 						
-			ThruputApp.DebugLogIt(10, iURL.ToString() + " " + iRangeStart.ToString() + " " + lRangeEnd.ToString() );
+			ThruputApp.DebugLogIt(10, iURL + " " + iRangeStart.ToString() + " " + lRangeEnd.ToString() );
 			
 			HttpStatusCode	lResult;
 			
-			if ( mTransaction.SendGetRequest( iURL.ToString(), iRangeStart, lRangeEnd, iSessionID, false ) )
+			if ( mTransaction.SendGetRequest( iURL, iRangeStart, lRangeEnd, iSessionID, false ) )
 			{
 				mTransaction.SetCredentials(mPhonebookCred);
 				lResult = HttpStatusCode.Unused;
@@ -1283,11 +1283,11 @@ namespace ThruputApp
 			int lRangeEnd = ( iProgress + ( 4096 - 1 ) > iFileSize - 1 ? 
 				iFileSize - 1 : iProgress + ( 4096 - 1 ) );/* 4096 byte block */
 						
-			ThruputApp.DebugLogIt(10, iURL.ToString() + " " + iRangeStart.ToString() + " " + lRangeEnd.ToString() );
+			ThruputApp.DebugLogIt(10, iURL + " " + iRangeStart.ToString() + " " + lRangeEnd.ToString() );
 			
 			HttpStatusCode	lResult;
 			
-			if ( mBinaryTransaction.SendGetRequest( iURL.ToString(), iRangeStart, lRangeEnd, iSessionID, false ) )
+			if ( mBinaryTransaction.SendGetRequest( iURL, iRangeStart, lRangeEnd, iSessionID, false ) )
 			{
 				mBinaryTransaction.SetCredentials(mPhonebookCred);
 				lResult = HttpStatusCode.Unused;
@@ -1423,15 +1423,15 @@ namespace ThruputApp
 		protected int figureOutContinueDownload(
 			Manifest iManifest, string iManifestString )
 		{
-			bool lWeAreDone = ( iManifestString == null || iManifestString == "" );
+			bool lNoManifestString = ( iManifestString == null || iManifestString == "" );
 
-			if ( iManifest.GetLastHistoryStatus() != "InProgress" && lWeAreDone )
+			if ( iManifest.GetLastHistoryStatus() != "InProgress" && lNoManifestString )
 			{
 				ThruputApp.DebugLogIt(10, "no active manifest and no manifest string");
 				return 1;	// no command available
 			}
 
-			if ( iManifest.GetLastHistoryStatus() == "InProgress" && lWeAreDone )
+			if ( iManifest.GetLastHistoryStatus() == "InProgress" && lNoManifestString )
 			{
 				ThruputApp.DebugLogIt(10, "active manifest and no manifest string");
 				return 2; //continue progress

@@ -225,10 +225,10 @@ namespace ThruputAssembly
 
 			DebugLogger.SLogSuppLine(this,5,"tMsgString " + tMsgString);
 			
-			bool tSendPingResult = SThruput.postMessage( tMsgString );
+			bool tPostResult = SThruput.postMessage( tMsgString );
 		
 			DebugLogger.SLogLine(this,1,"End uploadSQM");
-			return tSendPingResult;
+			return tPostResult;
 		}
 		
 		protected void doAutoUpdateData()
@@ -383,10 +383,10 @@ namespace ThruputAssembly
 			}
 
 			DebugLogger.SLogLine(this,5,"00014");
-			bool tSendPingResult = SThruput.postMessage( tMsgString );
+			bool tPostResult = SThruput.postMessage( tMsgString );
 		
 			DebugLogger.SLogLine( this,1, "End updateData");
-			return tSendPingResult;
+			return tPostResult;
 		}
 		
 		protected bool updateSoftware()
@@ -425,10 +425,10 @@ namespace ThruputAssembly
 			DebugLogger.SLogSuppLine(this,5,"tMsgString " + tMsgString);
 			
 			DebugLogger.SLogLine(this,5,"00009");
-			bool tSendPingResult = SThruput.postMessage( tMsgString );
+			bool tPostResult = SThruput.postMessage( tMsgString );
 		
 			DebugLogger.SLogLine(this,1,"End updateSoftware");
-			return tSendPingResult;
+			return tPostResult;
 		}
 		
 		private void clearLeftOverPLFiles(string iPath)

@@ -55,9 +55,7 @@ namespace WirelessAssembly
 				if (((mIteration >= mCount) || (mIteration < 0)))
 					throw new  System.Exception("InterfaceNameCollection overflow exception");
 
-				// The length field is at the start of each entry, which is the same as
-				// lengthOffset.
-				int length = BitConverter.ToInt32(mData, 0 + (mIteration * mSize));
+				int length = BitConverter.ToInt32(mData, lengthOffset + (mIteration * mSize));
 				char[] sz = new char[length];
                 			
 				for (int i = 0; i < length; i++)  
@@ -74,7 +72,7 @@ namespace WirelessAssembly
 				if (((mIteration >= mCount) || (mIteration < 0)))
 					throw new  System.Exception("InterfaceNameCollection overflow exception");
 
-				return BitConverter.ToInt32(mData, 0 + (mIteration * mSize)); 
+				return BitConverter.ToInt32(mData, lengthOffset + (mIteration * mSize)); 
 			}
 		}
 	}

@@ -339,7 +339,7 @@ namespace WirelessAssembly
             // The native side expects a null-terminated wide string; the trailing '\0' is what
             // ends the name inside the pinned char array.
             string strTmp = adapterName+'\0';
-            char[] charTmp = strTmp.ToCharArray();
+            char[] charAdapterName = strTmp.ToCharArray();
             WZCInterface wzcInterface = new WZCInterface();
 
             // These sizes go in as buffer capacities and come back from QueryWZC as the number of
@@ -369,7 +369,7 @@ namespace WirelessAssembly
                 // the last QueryWZC call reported.
                 WZCConfigCollection bssidData = new WZCConfigCollection(bssidBufferSize);
                 WZCConfigCollection stSsidData = new WZCConfigCollection(stSsidBufferSize);
-                fixed (char* charTmpP=&charTmp[0])
+                fixed (char* charAdapterNameP=&charAdapterName[0])
                 {			
                     fixed(byte* wzcInterfaceP=&wzcInterface.Data[0],
                                bssidDataP=&bssidData.Data[0],
@@ -377,7 +377,7 @@ namespace WirelessAssembly
                     {
                         // bssidBufferSize and stSsidBufferSize are passed by ref here, so after a
                         // successful call they hold the entry counts used by the loops below.
-                        int result = QueryWZC(charTmpP,wzcInterfaceP,bssidDataP,ref bssidBufferSize,stSsidDataP,ref stSsidBufferSize);
+                        int result = QueryWZC(charAdapterNameP,wzcInterfaceP,bssidDataP,ref bssidBufferSize,stSsidDataP,ref stSsidBufferSize);
                         if (result == WZC_STATUS_SUCCESS)
                         {
                             querySuccessful = true;
@@ -408,7 +408,7 @@ namespace WirelessAssembly
                             DebugLogger.SLogLine(this,20,"Wep status: " +wzcInterface.WepStatus.ToString());
                             DebugLogger.SLogLine(this,20,"CtlFlags: " +wzcInterface.CtlFlags.ToString());
                             DebugLogger.SLogLine(this,20,"Capabilities: " +wzcInterface.Capabilities.ToString());
-                            DebugLogger.SLogLine(this,20,"SSID: " + wzcInterface.Ssid.ToString());
+                            DebugLogger.SLogLine(this,20,"SSID: " + wzcInterface.Ssid);
                             DebugLogger.SLogLine(this,20,"BSSID: " + wzcInterface.Bssid.ToString());
                             //bssid table
                             for (int i = 0; i<bssidBufferSize;i++)
@@ -595,11 +595,11 @@ namespace WirelessAssembly
                     (eWepStatus)  Convert.ToInt32(currentConnection["Privacy"]), 
                     wepKey);
 
-                fixed (char* charTmpP=&charAdapterName[0])
+                fixed (char* charAdapterNameP=&charAdapterName[0])
                 {
                     fixed (byte* inputP = &connInfo.Data[0])
                     {
-                        result = ConnectWZC(charTmpP,inputP,connInfo.ItemSize);
+                        result = ConnectWZC(charAdapterNameP,inputP,connInfo.ItemSize);
                         if (WZC_STATUS_SUCCESS != result)
                         {
                             // The failure code is recorded before the verify branch, so callers
