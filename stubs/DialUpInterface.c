@@ -1,4 +1,4 @@
-/* Stands in for DialUpInterface.dll, the device's modem and RAS dialer (004_DialUpAssembly/src/DialUp.cs).
+/* Stands in for DialUpInterface.dll, the device's modem and RAS dialer (DialUpAssembly/src/DialUp.cs).
    The modems are modems.txt of the device folder; AddRASEntry keeps the one phonebook entry in
    run/rasentry.txt; a dial gets the result dial.txt names. Debug logging is ignored. */
 #include "stub.h"

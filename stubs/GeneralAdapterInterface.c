@@ -1,5 +1,5 @@
 /* Stands in for GeneralAdapterInterface.dll, the device's network adapter list
-   (008_HardwareAssembly/src/General.HardwareCS.cs): the adapters present (adapters.txt of the device
+   (HardwareAssembly/src/General.HardwareCS.cs): the adapters present (adapters.txt of the device
    folder less those detached). Debug logging is ignored. */
 #include "stub.h"
 

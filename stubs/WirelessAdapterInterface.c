@@ -1,4 +1,4 @@
-/* Stands in for WirelessAdapterInterface.dll, the device's Wi-Fi radio (018_WirelessAssembly/src/Wireless.cs).
+/* Stands in for WirelessAdapterInterface.dll, the device's Wi-Fi radio (WirelessAssembly/src/Wireless.cs).
    Its interfaces are the adapters present (adapters.txt less those detached) of type 71 (IEEE 802.11);
    every interface sees the networks of networks.txt; the network an interface is associated with is
    kept in run/ssid.<adapter>. Debug logging is ignored. */

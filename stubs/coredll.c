@@ -1,5 +1,5 @@
 /* Stands in for coredll.dll, the device's operating system, as the C# calls it
-   (010_VeltaLio/src/Win32.cs, 013_taltaFen/src/Crypto.cs):
+   (VeltaLio/src/Win32.cs, taltaFen/src/Crypto.cs):
    - CryptoAPI: MD5 hash, RC4 key derived from it, encrypt/decrypt in place (Debian's libcrypto);
      KernelIoControl answers the device ID from device.txt;
    - named message queues between processes: FIFOs in run/q/ of the device folder, each message one

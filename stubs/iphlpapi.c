@@ -1,4 +1,4 @@
-/* Stands in for iphlpapi.dll, the device's IP helper (008_HardwareAssembly/src/General.HardwareCS.cs):
+/* Stands in for iphlpapi.dll, the device's IP helper (HardwareAssembly/src/General.HardwareCS.cs):
    GetAdaptersInfo lists the adapters present (adapters.txt of the device folder less those detached). */
 #include "stub.h"
 

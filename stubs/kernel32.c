@@ -1,5 +1,5 @@
 /* Stands in for the desktop's kernel32.dll, for the one call the installer makes to it
-   (014_jalsaLor3Installer/src/Installer.cs): waiting on the event that CeRapiInitEx (rapi.c) hands
+   (jalsaLor3Installer/src/Installer.cs): waiting on the event that CeRapiInitEx (rapi.c) hands
    back. An event is an int32 that its owner sets to 1 when it is signalled. */
 #include "stub.h"
 #include <unistd.h>

@@ -1,5 +1,5 @@
 /* Stands in for rapi.dll, the desktop's link to a device on its cradle
-   (014_jalsaLor3Installer/src/Installer.cs): the device is connected when its folder exists (E_FAIL
+   (jalsaLor3Installer/src/Installer.cs): the device is connected when its folder exists (E_FAIL
    when not; when it does, the init event, waited on through kernel32.c, is signalled at once), and
    its registry is registry.txt of that folder. Keys open under HKEY_LOCAL_MACHINE
    only; a key handle is 1 + its slot. */
