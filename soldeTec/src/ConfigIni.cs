@@ -52,14 +52,14 @@ namespace soldeTec
 		{
 			DebugLogger.SLogLine(this, 1, "Start load");
 
-			// The text file takes priority over the XML and is deleted only after it has been
-			// read, so a failed read leaves it in place for the next load.
+			// The text file takes priority over the XML and is deleted only after its encrypted
+			// copy is written, so a failed read or write leaves it in place for the next load.
 			if (File.Exists(mAFile))
 			{
 				DebugLogger.SLogLine(this, 5,"00001");
 				readTxtFile(mAFile);
-				File.Delete(mAFile);
 				writeXMLEncrypted(mXFile);	// use default version
+				File.Delete(mAFile);
 				DebugLogger.SLogLine(this, 1, "End load");
 				return true;
 			}
