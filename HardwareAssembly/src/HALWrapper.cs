@@ -90,9 +90,9 @@ namespace HardwareAssembly {
       mGeneralHardware.EndDebugLog();
       mWireless.EndDebugLog();
       mDialUp.EndDebugLog();
-      // The finalizer hangs up through the static instance, not this object, and also removes the
-      // connection manager entry.
-      HangUp( true );
+      // The finalizer hangs up this object's own connection, and also removes the connection
+      // manager entry.
+      hangUp( true );
       DebugLogger.SLogLine( this, (uint)DebugLogger.LogTarget.DEBUG_HAL, "End destructor" ) ;
     }
 
