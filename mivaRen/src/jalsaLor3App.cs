@@ -735,7 +735,7 @@ namespace mivaRen
 
             foreach (DataRow dr in dt.Rows)
             {
-                string parms = dr["Parameters"] as string;
+                string parms = dr["Parameters"].ToString();
                 parms = parms.Replace("[UserName]", sydeTixData.GetFullUserName("full"));
                 parms = parms.Replace("[Password]", sydeTixData.GetUserPrefValue("UserPassword", ""));
                 theExecuteAction.DoExecuteAction(null,
