@@ -1674,7 +1674,7 @@ namespace mivaRen
 			{
 				string privacy = getPrivacy(pwDr["Mode"] as string);
 				connectRow["SSID"]=pwDr["PersonalWiFiName"];
-				selRow["Privacy"]=privacy;
+				connectRow["Privacy"]=privacy;
 				connectRow["WepKey"]=pwDr["NetworkKey"];
 				connectRow["KeyLength"]="";
 				connectRow["KeyIndex"]=1;
