@@ -44,9 +44,17 @@ namespace mivaRen
 	 */
 	protected override void Dispose( bool disposing )
 	{
-	    // The animation stops with the form, so it no longer draws into a closed window.
-	    if (splashTimer != null)
-		splashTimer.Dispose();
+	    // The animation stops with the form, so it no longer draws into a closed window; its
+	    // Graphics and the bitmap, which holds the file open, go with it.
+	    lock(this)
+	    {
+		if (splashTimer != null)
+		    splashTimer.Dispose();
+		if (g != null)
+		    g.Dispose();
+		g = null;
+		bmpSplash.Dispose();
+	    }
 	    base.Dispose( disposing );
 	}
 
@@ -205,8 +213,8 @@ namespace mivaRen
         //
         protected void Draw()
         {
-            // A timer tick can arrive after the form and its Graphics are disposed. The
-            // ObjectDisposedException that results is swallowed.
+            // A timer tick can arrive after the form is disposed: its Graphics is then gone, and an
+            // ObjectDisposedException from the closed window is swallowed.
             try
             {
                 if (g == null)
@@ -218,7 +226,8 @@ namespace mivaRen
                 // serialises them.
                 lock(this)
                 {
-                    g.DrawImage(bmpSplash, splashRegion, splashSrc, GraphicsUnit.Pixel);
+                    if (g != null)
+                        g.DrawImage(bmpSplash, splashRegion, splashSrc, GraphicsUnit.Pixel);
                 }
             }
             catch (ObjectDisposedException)
